@@ -1,0 +1,11 @@
+namespace ZALLATRA
+{
+    enum LogLevel
+    {
+        DEBUG,
+        CALL,
+        INFO,
+        WARNING,
+        ERROR
+    }
+}

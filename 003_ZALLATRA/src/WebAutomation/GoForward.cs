@@ -1,0 +1,63 @@
+using OpenQA.Selenium;
+using Newtonsoft.Json;
+using System;
+using System.Windows.Automation;
+using static ZALLATRA.WebAutomationClass;
+using System.Management;
+using ZALLATRA;
+
+namespace ZALLATRA.WebAutomation
+{
+    /// <summary>
+    /// Task that moves the browser one step forward in its history.
+    /// </summary>
+    class GoForward : WebAutomationTask
+    {
+        /// <summary>
+        /// Class Name
+        /// </summary>
+        private readonly string className = "GoForward";
+
+        /// <summary>
+        /// Enable or disable checking element is disabled property in element (default enabled)
+        /// </summary>
+        public override bool checkAndThrowErrorForWebElementDisabled => false;
+
+        /// <summary>
+        /// Enable or disable checking element is displayable property in element (default enabled)
+        /// </summary>
+        public override bool checkAndThrowErrorForWebElementDisplayed => false;
+
+        /// <summary>
+        /// Run method for GoForward, navigates the browser one page forward
+        /// </summary>
+        public override void Run()
+        {
+            try
+            {
+                // With no driver the null-conditional makes this a no-op.
+                GetWebDriver()?.Navigate().Forward();
+            }
+            catch (Exception ex)
+            {
+                // Only lost-session and lost-window errors are reported, as
+                // OpenURLTaskNotConfiguredException; every other exception is swallowed and the
+                // task counts as done.
+                if (ex.Message.Contains("invalid session id") ||
+                    ex.Message.Contains("An error occurred while sending the request") ||
+                    ex.Message.Contains("no such window") ||
+                    ex.Message.Contains("Tried to run command without establishing a connection") ||
+                    ex is OpenURLTaskNotConfiguredException)
+                {
+                    throw new OpenURLTaskNotConfiguredException(ex.Message);
+                }
+            }
+        }
+
+        public override void ValidateRunServerContract()
+        {
+            string logStrPrefix = className + ".ValidateRunServerContract";
+            logger.Entry(logStrPrefix);
+        }
+    }
+}
