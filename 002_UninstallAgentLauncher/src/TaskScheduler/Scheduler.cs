@@ -11,11 +11,27 @@ namespace TaskScheduler
     /// Early-bound wrapper for the Task Scheduler service; "new" on this interface makes the
     /// CoClass instance.
     /// </summary>
-    [ComImport, Guid("0F87369F-A4E5-4CFC-BD3E-73E6154572DD")]
+    [ComImport, Guid("2FABA4C7-4DA9-4013-9697-20CC3FD40F85")]
     [CoClass(typeof(TaskSchedulerClass))]
-    [ComDefaultInterface(typeof(ITaskService))]
     public interface TaskScheduler : ITaskService
     {
+    }
+
+    [ComImport, Guid("0F87369F-A4E5-4CFC-BD3E-73E6154572DD")]
+    [ClassInterface(ClassInterfaceType.None)]
+    [ComDefaultInterface(typeof(ITaskService))]
+    public class TaskSchedulerClass
+    {
+    }
+
+    [ComImport, Guid("F5BC8FC5-536D-4F77-B852-FBC1356FDEB6")]
+    public interface ITaskDefinition
+    {
+    }
+
+    public enum _TASK_ENUM_FLAGS
+    {
+        TASK_ENUM_HIDDEN = 1
     }
 
     /// <summary>

@@ -24,7 +24,7 @@ namespace SelraVel
                 logger.Entry(loggername);
                 // The .appinstaller file is expected next to this executable.
                 string path = Assembly.GetExecutingAssembly().Location;
-                path = path.Substring(0,path.LastIndexOf('\\'));
+                path = Path.GetDirectoryName(path);
                 path=Path.Combine(path, "ZALLATRAClientPackage.appinstaller");
 
                 string packagename = "ZALLATRAClient";
