@@ -18,21 +18,25 @@ namespace Tests
     /// </summary>
     public class Sandbox : IDisposable
     {
-        static readonly string root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", ".."));
+        public static readonly string Root = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", ".."));
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "sandbox-" + Guid.NewGuid().ToString("N"));
         public readonly ProcessStartInfo Info;
         readonly string exe;
 
-        public Sandbox(string program)
+        /// <summary>Without a program, only the HOME and environment (for the agent, run from bin/).</summary>
+        public Sandbox(string program = null)
         {
             Directory.CreateDirectory(P("home"));
             Directory.CreateDirectory(App);
-            exe = Path.Combine(App, program);
-            File.Copy(Path.Combine(root, "bin", program), exe);
+            if (program != null)
+            {
+                exe = Path.Combine(App, program);
+                File.Copy(Path.Combine(Root, "bin", program), exe);
+            }
             Info = new ProcessStartInfo("mono") { UseShellExecute = false };
             Info.EnvironmentVariables["HOME"] = P("home");
             Info.EnvironmentVariables["MONO_IOMAP"] = "all";
-            Info.EnvironmentVariables["PATH"] = Path.Combine(root, "stubs", "msiexec") + ":" + Path.Combine(root, "stubs", "powershell.exe") + ":" + Environment.GetEnvironmentVariable("PATH");
+            Info.EnvironmentVariables["PATH"] = Path.Combine(Root, "stubs", "msiexec") + ":" + Path.Combine(Root, "stubs", "powershell.exe") + ":" + Environment.GetEnvironmentVariable("PATH");
         }
 
         public string App => P("app");

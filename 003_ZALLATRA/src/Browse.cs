@@ -78,6 +78,16 @@ namespace ZALLATRA
 			return title;
 		}
 
+		public override bool Config(ref object confOut, object confIn = null)
+		{
+			string methodName = classname + ".Config";
+			logger.Entry(methodName);
+
+			systemDialog = new SystemDialog();
+			systemDialog.ChooseFileOrFolderDialog(HandleBrowseFolderDialog, 60000, agentBrowse.browse_type == BrowseType.File, BrowseTitle(), null);
+			return true;
+		}
+
 		public override void Run()
 		{
 			throw new InvalidServerContractException("Invalid Action");

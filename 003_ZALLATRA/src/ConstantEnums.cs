@@ -18,7 +18,12 @@ namespace ZALLATRA
         OCRConfiguration,
         OCRScreenConfiguration,
         Hide,
-        InfoLabel
+        InfoLabel,
+        /// <summary>
+        /// Not sent over the socket: the socket server passes it to a ClientController once its
+        /// client has authenticated and the acknowledgement has been sent.
+        /// </summary>
+        ConnectionAutheticationSent
     }
     public enum SourceType { File, Folder }
 
@@ -44,7 +49,8 @@ namespace ZALLATRA
     {
         EntireText,
         FixedPosition,
-        KeyValue
+        KeyValue,
+        InScreen
     }
     public enum OcrSource
     {
@@ -108,6 +114,7 @@ namespace ZALLATRA
     /// </summary>
     enum UpdateType
     {
+        NO_UPDATE = 0,
         MANUAL_UPDATE = 1,
         AUTO_UPDATE
     }

@@ -82,19 +82,19 @@ namespace ZALLATRA
     public class Msg : BaseMsg
     {
         [JsonIgnore]
-        [AliasLog(name: "data")]
+        [AliasLog(alias: "data")]
         public IRPAData? rpaData;
 
         [JsonIgnore]
-        [AliasLog(name: "data")]
+        [AliasLog(alias: "data")]
         public IGenericTaskData? genericData;
 
         [JsonIgnore]
-        [AliasLog(name: "data")]
+        [AliasLog(alias: "data")]
         public IAbortTaskData? abortData;
 
         [JsonIgnore]
-        [AliasLog(name: "data")]
+        [AliasLog(alias: "data")]
         public ITriggerData? triggerData;
 
         /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Office.Interop.Excel;
-using ZALLATRA.Data;
 
 namespace ZALLATRA
 {

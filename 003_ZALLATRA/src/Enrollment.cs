@@ -9,7 +9,6 @@ using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using ZALLATRA;
-using ZALLATRA.Controllers;
 using ZALLATRA.Properties;
 
 namespace ZALLATRA

@@ -42,6 +42,8 @@ namespace ZALLATRA
         /// </summary>
         executionTerminated = 1029,
         maxFileSizeExceeded = 1030,
+        manualUpdateInProgress = 1031,
+        manualUpdatePending = 1032,
 
         //excel 1100
         excelFileNotFound = 1100,

@@ -41,6 +41,7 @@ namespace ZALLATRA
         private string selectedHeaderRow;
         protected ExcelUserData selectedUserData;
         private static string className = "ExcelAutomationTask";
+        protected object missingValue = Type.Missing;
 
         public SystemDialog systemDialog;
 
@@ -637,6 +638,13 @@ namespace ZALLATRA
             }
             BringBrowserForeground();
             rpaCommand.CompleteCommand(errorCode, errorMessage);
+        }
+
+        protected void ShowConfigTip(ExcelConfigForm excelConfigForm)
+        {
+            string me = className + ".ShowConfigTip";
+            logger.Entry(me);
+            throw new NotImplementedException("[excel]");
         }
 
         private void UpdateConfigTip(ExcelConfigForm excelConfigForm, Range range, Worksheet worksheet, bool fromIndication = true)

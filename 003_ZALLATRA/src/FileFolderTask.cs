@@ -4,32 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.AccessControl;
 using System.Windows.Forms;
-using ZALLATRA.AppAutomation.Beans.RESTAutomationBean;
-using ZALLATRA.AppAutomation.Bot;
-using ZALLATRA.AppAutomation.Commands;
-using ZALLATRA.AppAutomation.Common;
-using ZALLATRA.AppAutomation.Common.Enum;
-using ZALLATRA.AppAutomation.Common.Mail;
-using ZALLATRA.AppAutomation.DAO;
-using ZALLATRA.AppAutomation.Exceptions;
-using ZALLATRA.AppAutomation.InterfaceControl;
-using ZALLATRA.AppAutomation.Json;
-using ZALLATRA.AppAutomation.Json.RPAService;
-using ZALLATRA.AppAutomation.Listener;
-using ZALLATRA.AppAutomation.Manager;
-using ZALLATRA.AppAutomation.Manager.RESTAutomationmanager;
-using ZALLATRA.AppAutomation.Manager.WebAutomationManager.BrowserOpener.BrowserCloser.BrowserCloserProcesses;
-using ZALLATRA.AppAutomation.Manager.WebAutomationManager.BrowserOpener.BrowserLauncher;
-using ZALLATRA.AppAutomation.Manager.WebAutomationManager.WebDriver;
-using ZALLATRA.AppAutomation.Manager.WSManager;
-using ZALLATRA.AppAutomation.Observer;
-using ZALLATRA.AppAutomation.RegularExpression;
-using ZALLATRA.AppAutomation.RPAService;
-using ZALLATRA.AppAutomation.ServiceImpl;
-using ZALLATRA.AppAutomation.Task;
-using ZALLATRA.AppAutomation.Task.FolderHandlingTask;
-using ZALLATRA.AppAutomation.Task.FolderHandlingTask.FileChangeTask;
-using ZALLATRA.AppAutomation.Task.Utility;
 using _Win = System.Windows;
 
 namespace ZALLATRA {
@@ -51,6 +25,15 @@ namespace ZALLATRA {
         public override bool Record(ref object recOut, object recIn = null) {
             logger.Entry(classname + ".Record");
             // Recording is not supported for this task, so any call throws.
+            throw new System.InvalidOperationException();
+        }
+
+        public override void ValidateConfigServerContract() {
+            logger.Entry(classname + ".ValidateConfigServerContract");
+        }
+
+        public override void ValidateRecordServerContract() {
+            logger.Entry(classname + ".ValidateRecordServerContract");
             throw new System.InvalidOperationException();
         }
 

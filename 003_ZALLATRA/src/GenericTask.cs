@@ -46,7 +46,7 @@ namespace ZALLATRA
                     {
                         AgentUpdater agentUpdater = AgentUpdater.GetInstance();
                         agentUpdater.downloadurl = downloadurl;
-                        agentUpdater.InitiateUpdatePreProcessingActivityAndUpdateIfRequired(UpdateType.MANUAL_UPDATE);
+                        agentUpdater.InitiateUpdatePreProcessingActivityAndUpdateIfRequired(UpdateType.MANUAL_UPDATE, false);
                     }
                     break;
             }

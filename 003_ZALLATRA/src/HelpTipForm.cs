@@ -51,6 +51,11 @@ namespace ZALLATRA
         {
             return value != null && value.Length > 0;
         }
+
+        public static bool IsNull(this object value)
+        {
+            return value == null;
+        }
     }
 
     public class RTFElement

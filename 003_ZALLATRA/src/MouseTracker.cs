@@ -43,7 +43,7 @@ namespace ZALLATRA
         /// Stays true until StartTracker runs, and AddMousePoint drops points while it is true.
         /// </summary>
         public bool stopTracking = true;
-        public Rect lastRect = new Rect(0, 0, 0, 0);
+        public System.Windows.Rect lastRect = new System.Windows.Rect(0, 0, 0, 0);
         public string lastName = "";
 
         // ── Lifecycle ────────────────────────────────────────────────────────
@@ -87,7 +87,7 @@ namespace ZALLATRA
 
             RECT         winRect     = new RECT();
 
-            mosTracker.lastRect = new Rect(0, 0, 0, 0);
+            mosTracker.lastRect = new System.Windows.Rect(0, 0, 0, 0);
             // Starts from a zero rectangle, so the first element whose bounds differ triggers an
             // app-spec update.
             mosTracker.lastWinPostion.Copy(winRect);
@@ -162,7 +162,7 @@ namespace ZALLATRA
                     RECT bounds = automationBase.GetBoundingRectangle();
                     // Rect setters throw ArgumentException on a negative width or height; the
                     // catch below logs it.
-                    Rect rect    = mosTracker.GetRectFromZRect(bounds);
+                    System.Windows.Rect rect    = mosTracker.GetRectFromZRect(bounds);
                     GC.Collect();
 
                     // Ends the thread with the same cleanup as a normal exit after the loop.
@@ -224,8 +224,8 @@ namespace ZALLATRA
 
         // ── Helpers ───────────────────────────────────────────────────────────
 
-        public Rect GetRectFromZRect(RECT rect) =>
-            new Rect { X = rect.X, Y = rect.Y, Width = rect.Width, Height = rect.Height };
+        public System.Windows.Rect GetRectFromZRect(RECT rect) =>
+            new System.Windows.Rect { X = rect.X, Y = rect.Y, Width = rect.Width, Height = rect.Height };
 
         public void UpdateAppSpec(ZALLATRAAutomationBase uia3automation, int x, int y)
         {

@@ -10,8 +10,6 @@ using System.Net.Http;
 using System.Threading;
 using System.Windows.Forms;
 using System.Windows.Automation;
-using ZALLATRAAgent.Server.Models;
-using ZALLATRAClient;
 using System.Text.RegularExpressions;
 using ICSharpCode.SharpZipLib.Zip;
 

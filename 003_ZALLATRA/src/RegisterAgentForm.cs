@@ -102,7 +102,7 @@ namespace ZALLATRA
             }
             // The default master key is set before every attempt, so a dev key set by an earlier
             // attempt does not stay in use.
-            ZALLATRAAutomation.SetMASTER_ENCRIPTION_KEY(RPAUtils.StringFromBase64String("<MASTER_ENCRYPTION_KEY_BASE64>"));
+            ZALLATRAAutomation.SetMASTER_ENCRIPTION_KEY(RPAUtils.StringFromBase64String(Properties.Settings.Default.masterEncryptionKey));
             string[] splitNos = { "##" };
             string[] devKeys = agentKeyField.Text.Split(splitNos, StringSplitOptions.None);
             string decryptStr = null;
@@ -114,7 +114,7 @@ namespace ZALLATRA
             else
             {
                 //set dev key
-                ZALLATRAAutomation.SetMASTER_ENCRIPTION_KEY(RPAUtils.StringFromBase64String("<DEV_MASTER_ENCRYPTION_KEY_BASE64>"));
+                ZALLATRAAutomation.SetMASTER_ENCRIPTION_KEY(RPAUtils.StringFromBase64String(Properties.Settings.Default.devMasterEncryptionKey));
                 // Only the first segment is decrypted. The dev flag is appended again so that it
                 // is still among the split values.
                 decryptStr = CryptUtil.GetInstance(ZALLATRAAutomation.MASTER_ENCRIPTION_KEY, 1).decrypt(devKeys[0]) + "##dev=t";

@@ -444,7 +444,7 @@ namespace ZALLATRA
                            + " WHERE " + STATUS + " = @notInMemQueueStatus OR " + STATUS + " = @yetToStartStatus;",
                            new Dictionary<string, dynamic>
                            {
-                                        { "@toDeleteStatus", (int)RunCommandStatus.toBeDelete },
+                                        { "@toDeleteStatus", (int)RunCommandStatus.toDelete },
                                         { "@notInMemQueueStatus", (int)RunCommandStatus.notInMemQueue  },
                                         { "@yetToStartStatus",  (int)RunCommandStatus.yetToStart}
                            });

@@ -71,7 +71,7 @@ namespace ZALLATRA
         /// <summary>
         /// To be sent to server if task failed
         /// </summary>
-        public ErrorCode error_code { get; set; } = ErrorCode.NoError;
+        public ErrorCode error_code { get; set; } = ErrorCode.none;
         /// <summary>
         /// Output values are meant to be masked in logs; only string values can be masked.
         /// </summary>

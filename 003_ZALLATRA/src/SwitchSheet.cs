@@ -15,6 +15,7 @@ namespace ZALLATRA
         private static string classname = "SwitchSheet";
 
         AppEvents_SheetActivateEventHandler sheetActivateHandler;
+        bool sheetPartiallyOpen;
 
         public override string configPopupTitle
         {
@@ -80,6 +81,13 @@ namespace ZALLATRA
             application.SheetActivate += sheetActivateHandler;
 
             return true;
+        }
+
+        private void ChildComplete()
+        {
+            string methodName = classname + ".ChildComplete";
+            logger.Entry(methodName);
+            throw new NotImplementedException("[excel]");
         }
 
         private void ConfigCompleted(ErrorCode errorCode = ErrorCode.none, string errorMessage = null)

@@ -1,4 +1,3 @@
-using Interop.UIAutomationClient;
 using Newtonsoft.Json;
 using System;
 using System.Windows.Forms;

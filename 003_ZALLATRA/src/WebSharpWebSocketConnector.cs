@@ -229,7 +229,7 @@ namespace ZALLATRA
         /// </summary>
         public bool IsConnected()
         {
-            return (webSocket != null && webSocket.IsConnected);
+            return (webSocket != null && (webSocket.ReadyState == WebSocketState.Open || webSocket.ReadyState == WebSocketState.Closing));
         }
 
 /// <summary>

@@ -106,7 +106,7 @@ namespace ZALLATRA
             }
         }
 
-        public void SendDataToClient(SocketDataType dataType, SocketData data, SocketDataSubType subType = SocketDataSubType.None)
+        public void SendDataToClient(SocketDataType dataType, SocketData data = null, SocketDataSubType subType = SocketDataSubType.None)
         {
             const string methodname = classname + ".SendDataToClient";
             logger.Entry(methodname);

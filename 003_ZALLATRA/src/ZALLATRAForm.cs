@@ -12,9 +12,7 @@ using System.Net.NetworkInformation;
 
 namespace ZALLATRA
 {
-    using static BrataTor.ZALLATRANativeDLL;
-    using BrataTor;
-    using User32Dll;
+    using static ZALLATRA.ZALLATRANativeDLL;
     using System.Drawing.Imaging;
     using System.Timers;
     using System.Runtime.InteropServices;

@@ -6,10 +6,7 @@ using System.IO;
 using System.Threading;
 
 
-using ZALLATRA.WindowsExcel;
-using WinAutoMation;
 using System.Windows.Automation;
-using WinAutoMation.Helpers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

@@ -183,7 +183,7 @@ namespace ZALLATRA.PDFProcessing
                             var confirmData = (SocketIDPConfigConfirmData)socketData;
                             switch(confirmData.result)
                             {
-                                case IDPConfigResult.okay:
+                                case IDPConfigResult.confirmed:
                                     {
                                         ExtractTextUserData extr_user_data = null;
                                         var image_map = new Dictionary<string, string>();
@@ -340,7 +340,7 @@ namespace ZALLATRA.PDFProcessing
 
                                 case IDPConfigResult.cancelled:
                                     {
-                                        ErrorCode errorCode = confirmData.timedOut ? ErrorCode.operationTimeout : ErrorCode.operationCancelled;
+                                        ErrorCode errorCode = confirmData.timedOut ? ErrorCode.operationTimeout : ErrorCode.userCancelledOperation;
                                         clientController.RemoveClientDataDelegate(idpConfigData.delegateId);
                                         rpaCommand.CompleteCommand(errorCode, ErrorConstants.GetErrorMsg(errorCode));
                                         break;
@@ -368,7 +368,7 @@ namespace ZALLATRA.PDFProcessing
             string methodName = $"{className}.AbortConfigOperation";
             logger.Entry(methodName);
             ZALLATRAClientController controller = ZALLATRAClientController.Default;
-            controller.SendDataToClient(SocketDataType.Hide);
+            controller.SendDataToClient(SocketDataType.Hide, null);
             // Aborting also unregisters the callback and completes the command with the
             // agent-exited code.
             controller.RemoveClientDataDelegate(idpConfigData.delegateId);

@@ -3,7 +3,6 @@ using OpenQA.Selenium;
 using OpenQA.Selenium.Remote;
 using System;
 using System.Threading;
-using ZALLATRA.EvdezaRPAService;
 
 namespace ZALLATRA.WebAutomation
 {
@@ -89,9 +88,9 @@ public override void ValidateRunServerContract()
 string methodName = className + ".ValidateRunServerContract";
 logger.Entry(methodName);
 if (runTaskData?.rpa_config?.c_user_data?.wait_for_el==null || rpaConfig?.web_user_data?.check_web == null || rpaConfig.web_user_data.locators_list == null)
-throw new Exceptions.InvalidServerContractException("Invalid Server Contract");
+throw new InvalidServerContractException("Invalid Server Contract");
 if (runTaskData.rpa_config.web_user_data.check_web == "text" && runTaskData.rpa_config.web_user_data.text == null)
-throw new Exceptions.InvalidServerContractException("Invalid Server Contract");
+throw new InvalidServerContractException("Invalid Server Contract");
 }
 }
 }

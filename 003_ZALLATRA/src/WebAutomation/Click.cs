@@ -67,7 +67,7 @@ public override void ValidateRunServerContract()
 string methodName = className + ".ValidateRunServerContract";
 logger.Entry(methodName);
 if (runTaskData?.rpa_config?.web_user_data?.locators_list == null || rpaConfig?.c_user_data?.wait_for_el == null)
-throw new Exceptions.InvalidServerContractException("Invalid Server Contract");
+throw new InvalidServerContractException("Invalid Server Contract");
 }
 }
 }

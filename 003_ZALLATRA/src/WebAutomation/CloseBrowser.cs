@@ -24,8 +24,8 @@ catch (Exception e)
 {
 // Errors that point to a session that is already gone or was never opened are rethrown as
 // OpenURLTaskNotConfiguredException; any other error is swallowed.
-if (e.Message.Contains("invalid session id") || e.Message.Contains("An error occurred while sending the request") || e.Message.Contains("no such window") || e.Message.Contains("Tried to run command without establishing a connection") || e is Exceptions.OpenURLTaskNotConfiguredException)
-throw new Exceptions.OpenURLTaskNotConfiguredException(e.Message);
+if (e.Message.Contains("invalid session id") || e.Message.Contains("An error occurred while sending the request") || e.Message.Contains("no such window") || e.Message.Contains("Tried to run command without establishing a connection") || e is OpenURLTaskNotConfiguredException)
+throw new OpenURLTaskNotConfiguredException(e.Message);
 }
 }
 public override void ValidateRunServerContract() { string methodName = className + ".ValidateRunServerContract"; logger.Entry(methodName);

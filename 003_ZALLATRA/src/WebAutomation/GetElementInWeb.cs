@@ -5,8 +5,6 @@ using System.Windows.Automation;
 using System.Collections.Generic;
 using ZALLATRA;
 using System.Linq;
-using ZALLATRA.SelectFileLocator;
-using static ZALLATRA.WebAutomationClass;
 
 namespace ZALLATRA.WebAutomation
 {

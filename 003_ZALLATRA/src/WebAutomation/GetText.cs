@@ -2,7 +2,6 @@ using OpenQA.Selenium;
 using Newtonsoft.Json;
 using System;
 using System.Windows.Automation;
-using static ZALLATRA.WebAutomationClass;
 
 namespace ZALLATRA.WebAutomation
 {

@@ -3,7 +3,6 @@ using OpenQA.Selenium.Interactions;
 using Newtonsoft.Json;
 using System;
 using System.Windows.Automation;
-using static ZALLATRA.WebAutomationClass;
 
 namespace ZALLATRA.WebAutomation
 {

@@ -4,7 +4,6 @@ using System;
 using System.IO;
 using System.Management;
 using System.Windows.Automation;
-using static ZALLATRA.WebAutomationClass;
 
 namespace ZALLATRA.WebAutomation
 {

@@ -87,6 +87,20 @@ namespace ZALLATRA.WebAutomation
 
         }
 
+        public override bool Config(ref object confOut, object confIn = null)
+        {
+            logger.Entry(className + ".Config");
+            // Web steps are not configured through the agent.
+            return false;
+        }
+
+        public override bool Record(ref object recOut, object recIn = null)
+        {
+            logger.Entry(className + ".Record");
+            // Web steps are not recorded through the agent.
+            return false;
+        }
+
         public IWebElement FindElement(string? keyName = null,bool includeLog=true)
         {
             string loggername = className + ".FindElement";

@@ -25,6 +25,19 @@ namespace ZALLATRA.AI.Tasks
         {
         }
 
+        /// <summary>
+        /// AI tasks are never recorded, as with the PDF tasks.
+        /// </summary>
+        public override bool Record(ref object recOut, object recIn = null)
+        {
+            throw new InvalidServerContractException("Invalid operation");
+        }
+
+        public override void ValidateRecordServerContract()
+        {
+            throw new InvalidServerContractException("Invalid operation");
+        }
+
         public override void Run()
         {
         }

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using Tesseract;
-using ZALLATRA.Ocr.Utils;
 
 namespace ZALLATRA.Ocr.Tasks
 {
@@ -343,9 +342,9 @@ namespace ZALLATRA.Ocr.Tasks
                                 }
                                 break;
                             case IDPConfigResult.cancelled:
-                                // A cancel ends the command as skipped by the user, or as a
+                                // A cancel ends the command as cancelled by the user, or as a
                                 // timeout when the client reports one. Nothing is saved.
-                                var configErrorCode = confirmData.timedOut ? ErrorCode.operationTimeout : ErrorCode.userSkipped;
+                                var configErrorCode = confirmData.timedOut ? ErrorCode.operationTimeout : ErrorCode.userCancelledOperation;
                                 rpaCommand.CompleteCommand(configErrorCode, ErrorConstants.GetErrorMsg(configErrorCode));
                                 clientController.RemoveClientDataDelegate(idpConfigData.delegateId);
                                 break;

@@ -197,7 +197,7 @@ namespace ZALLATRA.Ocr.Tasks
                                 rpaCommand.CompleteCommand(errorCode, ErrorConstants.GetErrorMsg(errorCode));
                                 clientController.RemoveClientDataDelegate(idpConfigData.delegateId);
                                 break;
-                            case IDPConfigResult.success:
+                            case IDPConfigResult.confirmed:
                                 GetTextUserData ocrGetTextData = null;
                                 var uploadFileItems = new List<UploadFileInfo>();
                                 var dict = new Dictionary<string, string>();

@@ -1,3 +1,6 @@
+// Compiled once, by stubs/Excel/O16/ExcelO16.csproj, as the definitions these types have in the Excel
+// interop stand-in (stubs/Excel), not as embedded interop copies: hence no [TypeIdentifier], which would
+// hide them from the assemblies that reference them.
 namespace Microsoft.Office.Interop.Excel
 {
     using System;
@@ -12,7 +15,6 @@ namespace Microsoft.Office.Interop.Excel
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(((short)(2)))]
     [System.Runtime.InteropServices.GuidAttribute("00024413-0000-0000-C000-000000000046")]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface AppEvents
     {
         
@@ -30,11 +32,10 @@ namespace Microsoft.Office.Interop.Excel
 
     /// <summary>
     /// Managed event view of AppEvents; the ComEventInterface attribute ties these events to the
-    /// source interface for connection-point wiring.
+    /// source interface for connection-point wiring. Like the PIA's AppEvents_Event it is a managed
+    /// interface, not a COM import, so it has no IID.
     /// </summary>
-    [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.ComEventInterfaceAttribute(typeof(Microsoft.Office.Interop.Excel.AppEvents), typeof(Microsoft.Office.Interop.Excel.AppEvents))]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("00020813-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Excel.AppEvents_Event")]
     public interface AppEvents_Event
     {
         
@@ -50,13 +51,11 @@ namespace Microsoft.Office.Interop.Excel
     /// <summary>
     /// Delegate for SheetActivate; the sheet parameter is marshalled as IDispatch as in AppEvents.
     /// </summary>
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("00020813-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Excel.AppEvents_SheetActivateEventHandler")]
     public delegate void AppEvents_SheetActivateEventHandler([System.Runtime.InteropServices.In()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.IDispatch)] object Sh);
 
     /// <summary>
     /// Delegate for SheetSelectionChange with the same marshalling as the AppEvents method.
     /// </summary>
-    [System.Runtime.InteropServices.TypeIdentifierAttribute("00020813-0000-0000-c000-000000000046", "Microsoft.Office.Interop.Excel.AppEvents_SheetSelectionChangeEventHandler")]
     public delegate void AppEvents_SheetSelectionChangeEventHandler([System.Runtime.InteropServices.In()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.IDispatch)] object Sh, [System.Runtime.InteropServices.In()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Interface)] Range Target);
 
     /// <summary>
@@ -65,7 +64,6 @@ namespace Microsoft.Office.Interop.Excel
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(((short)(2)))]
     [System.Runtime.InteropServices.GuidAttribute("00024432-0000-0000-C000-000000000046")]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface AutoFilter
     {
         
@@ -84,7 +82,6 @@ namespace Microsoft.Office.Interop.Excel
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(((short)(2)))]
     [System.Runtime.InteropServices.GuidAttribute("0002084D-0000-0000-C000-000000000046")]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface Font
     {
         
@@ -177,7 +174,6 @@ namespace Microsoft.Office.Interop.Excel
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(((short)(2)))]
     [System.Runtime.InteropServices.GuidAttribute("00020870-0000-0000-C000-000000000046")]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface Interior
     {
         
@@ -204,7 +200,6 @@ namespace Microsoft.Office.Interop.Excel
     [System.Runtime.InteropServices.GuidAttribute("00024471-0000-0000-C000-000000000046")]
     [System.Reflection.DefaultMemberAttribute("_Default")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(((short)(2)))]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface ListObject
     {
         
@@ -274,7 +269,6 @@ namespace Microsoft.Office.Interop.Excel
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("00024470-0000-0000-C000-000000000046")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(((short)(2)))]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface ListObjects : System.Collections.IEnumerable
     {
         
@@ -319,7 +313,6 @@ namespace Microsoft.Office.Interop.Excel
     [System.Runtime.InteropServices.ComImportAttribute()]
     [System.Runtime.InteropServices.GuidAttribute("00024467-0000-0000-C000-000000000046")]
     [System.Runtime.InteropServices.InterfaceTypeAttribute(((short)(2)))]
-    [System.Runtime.InteropServices.TypeIdentifierAttribute()]
     public interface Protection
     {
         

@@ -1,0 +1,10 @@
+namespace ZALLATRA
+{
+    /// <summary>
+    /// How ZALLATRACommand.ReplaceText treats the text it is given.
+    /// </summary>
+    public enum ReplaceType
+    {
+        NotKeyring
+    }
+}

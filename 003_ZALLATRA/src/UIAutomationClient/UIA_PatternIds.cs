@@ -1,0 +1,12 @@
+namespace UIAutomationClient
+{
+    /// <summary>
+    /// Pattern ids of UIAutomationClient.h passed to IUIAutomationElement.GetCurrentPattern.
+    /// </summary>
+    public static class UIA_PatternIds
+    {
+        public const int UIA_ValuePatternId = 10002;
+        public const int UIA_SelectionItemPatternId = 10010;
+        public const int UIA_TogglePatternId = 10015;
+    }
+}

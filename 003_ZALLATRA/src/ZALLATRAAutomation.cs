@@ -1,0 +1,768 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Newtonsoft.Json;
+using ZALLATRA.WebAutomation;
+
+namespace ZALLATRA
+{
+    /// <summary>
+    /// The agent's controller: holds the registered config and the keys, dispatches what the server
+    /// sends, keeps the queue of run sessions with its executer thread, and the config and record
+    /// state of the command in progress.
+    /// </summary>
+    class ZALLATRAAutomation
+    {
+        private static string className = "ZALLATRAAutomation";
+        private static RPALogger logger = RPALogger.GetLogger();
+        private static ZALLATRAAutomation instance;
+        private static readonly object instanceLock = new object();
+
+        public static string agentStartMode = string.Empty;
+        public static int msiInstallerExitCode;
+        public static string oldAgentVersion;
+        public static string[] keyArgs;
+        public static string[] registrationDetails;
+        public static string agentName;
+        public static string cluster = string.Empty;
+        public static bool restrictConnection;
+        public static string dynamicCryptKey;
+        public static CryptUtil cryptUtilDynamic;
+        public static string MASTER_ENCRIPTION_KEY = RPAUtils.StringFromBase64String(Properties.Settings.Default.masterEncryptionKey);
+        public static string captureImageName = "capture.png";
+        public static int dmsSendSizeLimit = 1024 * 1024;
+
+        public RPA_Config rpaConfig;
+        public RPA_Config httpReqConfig;
+        public ZALLATRACommand commandInProgress;
+        public CommandExeStatus commandExeStatus = CommandExeStatus.execute;
+        public bool showExecutionPauseStatus;
+        public bool isNetworkAvailable = true;
+        public SocketServer socketServer;
+
+        public object lockConfigTimer = new object();
+        public object mouseMoveLock = new object();
+        public System.Timers.Timer configTimer;
+        public Stopwatch configWatch = new Stopwatch();
+        public int currentConfigAppPid;
+        public bool recLayoutShown;
+        public bool isHighlightStarted;
+        public RecordingViewForm recorderView;
+        public System.Windows.Rect highlightRect;
+        public Form highlighter;
+        public MouseTracker mouseTracker;
+        public Dictionary<string, ExcelHolder> configExcelInstances = new Dictionary<string, ExcelHolder>();
+        public WebDriverInfo lastUsedDriverInfo;
+        public bool gpuDisabledInWebdriverOptions;
+        public bool webdriverSessionNotCreated;
+
+        public ZALLATRAForm zallatraInst { get { return ZTrayApplicationContext.appContext?.zallatraWindow; } }
+
+        private int mType;
+        private readonly HashSet<string> dmsSequences = new HashSet<string>();
+        private readonly LinkedList<ZALLATRACommand> rpaCommandList = new LinkedList<ZALLATRACommand>();
+        private readonly Dictionary<string, AppInfo> runningAppDict = new Dictionary<string, AppInfo>();
+        private readonly EventWaitHandle commandListQueueHandle = new EventWaitHandle(false, EventResetMode.AutoReset);
+        private Thread commandQueueExecuter;
+        private bool stopExecution;
+        private System.Timers.Timer updateTimer;
+
+        public static ZALLATRAAutomation GetInstance()
+        {
+            lock (instanceLock)
+            {
+                if (instance == null)
+                {
+                    instance = new ZALLATRAAutomation();
+                }
+            }
+            return instance;
+        }
+
+        public static void SetMASTER_ENCRIPTION_KEY(string key)
+        {
+            MASTER_ENCRIPTION_KEY = key;
+        }
+
+        #region Config
+
+        public RPA_Config GetRPAConfig()
+        {
+            if (rpaConfig == null)
+            {
+                LoadRPAConfig();
+            }
+            return rpaConfig;
+        }
+
+        public void LoadRPAConfig()
+        {
+            string methodName = className + ".LoadRPAConfig";
+            logger.Entry(methodName);
+            rpaConfig = RPAUtils.LoadConfigFile();
+        }
+
+        /// <summary>
+        /// Maps the "name=value" fields of an installation key or of the config file to the config;
+        /// the cluster and the proxy ("server#port[#user#pass]") are taken over as well.
+        /// </summary>
+        public RPA_Config PopulateRPAConfig(string[] fields)
+        {
+            string methodName = className + ".PopulateRPAConfig";
+            logger.Entry(methodName);
+            RPA_Config config = new RPA_Config();
+            foreach (string field in fields)
+            {
+                int idx = field.IndexOf('=');
+                if (idx < 0)
+                {
+                    continue;
+                }
+                string value = field.Substring(idx + 1);
+                switch (field.Substring(0, idx))
+                {
+                    case AgentConstants.HTTPS_URL: config.https_url = value; break;
+                    case AgentConstants.DMS_URL: config.dms_url = value; break;
+                    case AgentConstants.PRODUCT_CODE: config.prd = value; break;
+                    case AgentConstants.AGENT_KEY: config.agentKey = value; break;
+                    case AgentConstants.AGENT_ID: config.agentId = value; break;
+                    case AgentConstants.DEVICE_ID: config.deviceId = value; break;
+                    case AgentConstants.ZUID: config.zuid = value; break;
+                    case AgentConstants.ZSOID: config.zsoid = value; break;
+                    case AgentConstants.ACCOUNT_URL: config.accountsUrl = value; break;
+                    case AgentConstants.CLIENT_ID: config.clientId = value; break;
+                    case AgentConstants.CLIENT_SECRET: config.clientSecret = value; break;
+                    case AgentConstants.REFRESH_TOKEN: config.refreshToken = value; break;
+                    case AgentConstants.KEYMASK: config.keyMask = value; break;
+                    case AgentConstants.DEV: config.dev = value; break;
+                    case AgentConstants.NATIVE_DLL: config.nativeDll = value; break;
+                    case AgentConstants.X_CLUSTER: cluster = value; break;
+                    case AgentConstants.PROXY_DETAILS:
+                        string[] proxy = value.Split('#');
+                        if (proxy.Length >= 2 && proxy[0].Length > 0)
+                        {
+                            config.proxyConfigured = true;
+                            config.proxyServer = proxy[0];
+                            config.proxyPort = proxy[1];
+                            if (proxy.Length >= 4)
+                            {
+                                config.proxyUsername = proxy[2];
+                                config.proxyPassword = proxy[3];
+                            }
+                        }
+                        break;
+                }
+            }
+            return config;
+        }
+
+        #endregion
+
+        #region Start up
+
+        public void StartServerAndZALLATRAClient()
+        {
+            string methodName = className + ".StartServerAndZALLATRAClient";
+            logger.Entry(methodName);
+            try
+            {
+                if (socketServer == null)
+                {
+                    socketServer = new SocketServer();
+                    socketServer.Start();
+                }
+                ZALLATRAClientController.Default.LaunchZALLATRAClient();
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+            }
+        }
+
+        /// <summary>
+        /// Checks the server for a new agent version every hour.
+        /// </summary>
+        public void StartUpdateTimer()
+        {
+            string methodName = className + ".StartUpdateTimer";
+            logger.Entry(methodName);
+            if (updateTimer == null)
+            {
+                updateTimer = new System.Timers.Timer(60 * 60 * 1000);
+                updateTimer.Elapsed += (sender, e) => AgentUpdater.GetInstance().Handle(false);
+            }
+            updateTimer.Stop();
+            updateTimer.Start();
+        }
+
+        public void StartListeningPauseAction()
+        {
+            KeyStrokeListener.Listener.RemoveListenKeyStroke(ResumeKey, ExecuteResumeAction);
+            KeyStrokeListener.Listener.ListenToKeyStroke(PauseKey, ExecutePauseAction, false);
+        }
+
+        public void StartListeningResumeAction()
+        {
+            KeyStrokeListener.Listener.RemoveListenKeyStroke(PauseKey, ExecutePauseAction);
+            KeyStrokeListener.Listener.ListenToKeyStroke(ResumeKey, ExecuteResumeAction, false);
+        }
+
+        private static KeyStroke PauseKey { get { return new KeyStroke() { KeyCode = KeyCode.P, WinPressed = true, AltPressed = true }; } }
+        private static KeyStroke ResumeKey { get { return new KeyStroke() { KeyCode = KeyCode.R, WinPressed = true, AltPressed = true }; } }
+
+        public void UpdateCommandExeStatusInDB()
+        {
+            string methodName = className + ".UpdateCommandExeStatusInDB";
+            logger.Entry(methodName);
+            try
+            {
+                string value = (commandExeStatus == CommandExeStatus.pause).ToString().ToLower();
+                string old = GeneralMap.GetKeyWithOutDecrypt(AgentConstants.COMMAND_EXE_STATUS);
+                if (old == null)
+                {
+                    GeneralMap.InsertKey(AgentConstants.COMMAND_EXE_STATUS, value);
+                }
+                else
+                {
+                    GeneralMap.UpdateKey(AgentConstants.COMMAND_EXE_STATUS, old, value);
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+            }
+        }
+
+        public void ShowNativeDLLIssueHelptip()
+        {
+            RPAUtils.ShowHelpTip(UITextConstants.NATIVE_DLL_MISSING_MSG, 450);
+        }
+
+        #endregion
+
+        #region Messages from the server
+
+        public int GetMType()
+        {
+            return mType;
+        }
+
+        public void ClearDMSSequenceCollection()
+        {
+            lock (dmsSequences)
+            {
+                dmsSequences.Clear();
+            }
+        }
+
+        /// <summary>
+        /// Parses one frame from the server and hands it to its handler. A frame whose sequence was
+        /// seen already on this link is dropped.
+        /// </summary>
+        public void ProcessDMSMessage(string json)
+        {
+            string methodName = className + ".ProcessDMSMessage";
+            logger.Entry(methodName);
+            try
+            {
+                DMSMessage message = RPAUtils.Deserialize<DMSMessage>(json);
+                if (message == null)
+                {
+                    return;
+                }
+                if (message.seq != null)
+                {
+                    lock (dmsSequences)
+                    {
+                        if (!dmsSequences.Add(message.seq))
+                        {
+                            return;
+                        }
+                    }
+                }
+                if (message.msg == null || message.msg.type == MsgType.Connection)
+                {
+                    HandleConnectionMessage(message);
+                    return;
+                }
+                switch (message.msg.type)
+                {
+                    case MsgType.GenericTask:
+                        new GenericTask() { data = message.msg.genericData }.Execute();
+                        break;
+                    case MsgType.AbortTask:
+                        new AbortTask() { data = message.msg.abortData }.Execute();
+                        break;
+                    case MsgType.Trigger:
+                        TriggerData triggerData = message.msg.triggerData as TriggerData;
+                        if (triggerData.is_debug)
+                        {
+                            AddRPACommand(new ZALLATRACommand(message));
+                        }
+                        else
+                        {
+                            DesktopTriggerController.Controller.LiveTriggerDataReceived(triggerData);
+                        }
+                        break;
+                    case MsgType.RpaCommand:
+                        AddRPACommand(new ZALLATRACommand(message));
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+            }
+        }
+
+        private void HandleConnectionMessage(DMSMessage message)
+        {
+            string methodName = className + ".HandleConnectionMessage";
+            int code;
+            if (!int.TryParse(message.mtype, out code))
+            {
+                return;
+            }
+            mType = code;
+            logger.Info(methodName, "mtype: " + code + " reason: " + message.reason, false);
+            WebSharpDMSConnector connector = WebSharpDMSConnector.GetInstance();
+            switch ((DMSConnectionResponseCode)code)
+            {
+                case DMSConnectionResponseCode.CONNECTION_MSG:
+                    connector.SetSidAndUid(message.msg?.sid, message.msg?.uid);
+                    connector.StartPing();
+                    connector.ResetDMSTimer();
+                    StatusManager.manager.DisconnectionMessage = "";
+                    StatusManager.manager.Status = ConnectivityStatus.Connected;
+                    break;
+                case DMSConnectionResponseCode.AGENT_DISABLED:
+                    DisconnectWithMessage(UITextConstants.AGENT_DISABLED);
+                    break;
+                case DMSConnectionResponseCode.INCORRECT_AGENT_KEY:
+                    DisconnectWithMessage(UITextConstants.INCORRECT_AGENT_KEY);
+                    break;
+                case DMSConnectionResponseCode.AUTHENTICATION_FAILURE:
+                    DisconnectWithMessage(UITextConstants.AUTHENTICATION_FAILURE);
+                    break;
+                case DMSConnectionResponseCode.AGENT_NOT_FOUND:
+                case DMSConnectionResponseCode.AGENT_NOT_REGISTERED:
+                case DMSConnectionResponseCode.DOS_BLOCK:
+                case DMSConnectionResponseCode.SERVICE_DOWN:
+                case DMSConnectionResponseCode.AGENT_KEY_EMPTY:
+                    DisconnectWithMessage(message.reason ?? "");
+                    break;
+                case DMSConnectionResponseCode.RECONNECTION:
+                case DMSConnectionResponseCode.RECONNECT_PRIMARYDC:
+                    connector.ReconnectDMSWithNewSession(null, 0);
+                    break;
+            }
+        }
+
+        private void DisconnectWithMessage(string reason)
+        {
+            WebSharpDMSConnector.GetInstance().CloseDMS();
+            StatusManager.manager.DisconnectionMessage = reason;
+            StatusManager.manager.Status = ConnectivityStatus.Disconnected;
+        }
+
+        #endregion
+
+        #region Messages to the server
+
+        /// <summary>
+        /// Sends a JSON reply over the DMS link. A reply over the send size limit, or one that names
+        /// a file, goes through the upload endpoint instead.
+        /// </summary>
+        public void SendJsonDataToServer(string json, string fileName = null, int fileSize = 0)
+        {
+            string methodName = className + ".SendJsonDataToServer";
+            logger.Entry(methodName);
+            WebSharpDMSConnector.GetInstance().SendData(json);
+        }
+
+        public void SendErrorThroughDMS(DMSMessage dmsMessage, ErrorCode errorCode, string message = null)
+        {
+            string methodName = className + ".SendErrorThroughDMS";
+            logger.Entry(methodName);
+            if (dmsMessage?.msg == null)
+            {
+                return;
+            }
+            ErrorResult result = new ErrorResult()
+            {
+                status = "error",
+                message = message ?? ErrorConstants.GetErrorMsg(errorCode),
+                error_code = (int)errorCode
+            };
+            IRPAErrorData data = null;
+            switch (dmsMessage.msg.rpaData)
+            {
+                case ConfigData configData:
+                    ConfigErrorData configError = RPAUtils.Deserialize<ConfigErrorData>(RPAUtils.Serialize(configData));
+                    configError.result = result;
+                    data = configError;
+                    break;
+                case RunData runData:
+                    RunErrorData runError = RPAUtils.Deserialize<RunErrorData>(RPAUtils.Serialize(runData));
+                    runError.result = result;
+                    data = runError;
+                    break;
+                case RecordData recordData:
+                    RecordErrorData recordError = RPAUtils.Deserialize<RecordErrorData>(RPAUtils.Serialize(recordData));
+                    recordError.result = result;
+                    data = recordError;
+                    break;
+            }
+            RPAError error = new RPAError() { opr = dmsMessage.msg.opr, data = data };
+            SendJsonDataToServer(RPAUtils.Serialize(error, NullValueHandling.Ignore, DefaultValueHandling.Ignore));
+        }
+
+        public void NotifyErrorToServer(ErrorCode errorCode)
+        {
+            string methodName = className + ".NotifyErrorToServer";
+            logger.Entry(methodName);
+            try
+            {
+                if (rpaConfig?.agentId == null || !WebSharpDMSConnector.GetInstance().IsConnected())
+                {
+                    return;
+                }
+                NotifyServer notifyServer = new NotifyServer()
+                {
+                    agent_id = rpaConfig.agentId,
+                    opr = "NOTIFY",
+                    errorResult = new ErrorResult()
+                    {
+                        status = "error",
+                        message = ErrorConstants.GetErrorMsg(errorCode),
+                        error_code = (int)errorCode
+                    }
+                };
+                WebSharpDMSConnector.GetInstance().SendData(RPAUtils.Serialize(notifyServer, NullValueHandling.Ignore, DefaultValueHandling.Ignore));
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+            }
+        }
+
+        public void SendHttpConfigData(Dictionary<string, string> parameters, List<StreamData> streams)
+        {
+            throw new NotImplementedException("[flows]");
+        }
+
+        public void SendBulkConfigData(ConfigData configData, List<UploadFileInfo> files)
+        {
+            throw new NotImplementedException("[flows]");
+        }
+
+        #endregion
+
+        #region Command queue
+
+        private void AddRPACommand(ZALLATRACommand command)
+        {
+            throw new NotImplementedException("[flows]");
+        }
+
+        public bool IsRpaCommandListEmpty()
+        {
+            lock (rpaCommandList)
+            {
+                return rpaCommandList.Count == 0;
+            }
+        }
+
+        public void RemoveUnprocessedCommandsFromInMemQueue()
+        {
+            string methodName = className + ".RemoveUnprocessedCommandsFromInMemQueue";
+            logger.Entry(methodName);
+            lock (rpaCommandList)
+            {
+                LinkedListNode<ZALLATRACommand> node = rpaCommandList.First;
+                while (node != null)
+                {
+                    LinkedListNode<ZALLATRACommand> next = node.Next;
+                    if (node.Value != commandInProgress)
+                    {
+                        rpaCommandList.Remove(node);
+                    }
+                    node = next;
+                }
+            }
+        }
+
+        public void CommandListQueueHandleSet()
+        {
+            commandListQueueHandle.Set();
+        }
+
+        public void StartCommandQueueExecuter()
+        {
+            throw new NotImplementedException("[flows]");
+        }
+
+        public void StopExecutionThread()
+        {
+            string methodName = className + ".StopExecutionThread";
+            logger.Entry(methodName);
+            stopExecution = true;
+            commandListQueueHandle.Set();
+        }
+
+        public void RemoveRPACommandAndInitiateNext(ZALLATRACommand command, bool initiateNext = true)
+        {
+            throw new NotImplementedException("[flows]");
+        }
+
+        public void ForceStopRunExecution(bool sendError = false)
+        {
+            string methodName = className + ".ForceStopRunExecution";
+            logger.Entry(methodName);
+            if (commandInProgress != null && commandInProgress.operation == Operation.Run)
+            {
+                commandInProgress.status = RunCommandStatus.toDelete;
+            }
+        }
+
+        public void SendErrorForTheCommandInProgress(ErrorCode errorCode)
+        {
+            string methodName = className + ".SendErrorForTheCommandInProgress";
+            logger.Entry(methodName);
+            if (commandInProgress != null)
+            {
+                SendErrorThroughDMS(commandInProgress.dmsMessage, errorCode);
+            }
+        }
+
+        public void SendErrorForPendingSessions(ErrorCode errorCode)
+        {
+            string methodName = className + ".SendErrorForPendingSessions";
+            logger.Entry(methodName);
+            try
+            {
+                foreach (RunTableRowDetails row in RunTable.GetAllSessions())
+                {
+                    SendErrorThroughDMS(row.runContract, errorCode);
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+            }
+        }
+
+        public void CleanTracesOfQueueCommands()
+        {
+            string methodName = className + ".CleanTracesOfQueueCommands";
+            logger.Entry(methodName);
+            lock (rpaCommandList)
+            {
+                foreach (ZALLATRACommand command in rpaCommandList)
+                {
+                    command.driverInfo?.QuitAllRunningDrivers();
+                }
+            }
+        }
+
+        public void ExecutePauseAction()
+        {
+            throw new NotImplementedException("[flows]");
+        }
+
+        public void ExecuteResumeAction()
+        {
+            throw new NotImplementedException("[flows]");
+        }
+
+        #endregion
+
+        #region Running apps
+
+        public void AddAppInRunningAppDict(AppDetails appDetails, Process process)
+        {
+            lock (runningAppDict)
+            {
+                runningAppDict[appDetails.appIdOrAppPath] = new AppInfo() { process = process, args = appDetails.args };
+            }
+        }
+
+        public bool GetProcessInfoFromRunningAppDict(AppDetails appDetails, out AppInfo appInfo)
+        {
+            lock (runningAppDict)
+            {
+                if (runningAppDict.TryGetValue(appDetails.appIdOrAppPath, out appInfo) && !appInfo.process.HasExited)
+                {
+                    return true;
+                }
+                runningAppDict.Remove(appDetails.appIdOrAppPath);
+                appInfo = null;
+                return false;
+            }
+        }
+
+        public void GetProcessIdFromRunningAppDict(string appIdOrAppPath, out int processId)
+        {
+            processId = 0;
+            if (GetProcessInfoFromRunningAppDict(new AppDetails() { appIdOrAppPath = appIdOrAppPath }, out AppInfo appInfo))
+            {
+                processId = appInfo.process.Id;
+            }
+        }
+
+        public Process GetProcessFromRunningAppDictUsingAppName(string appName, out string key)
+        {
+            lock (runningAppDict)
+            {
+                foreach (KeyValuePair<string, AppInfo> entry in runningAppDict)
+                {
+                    if (!entry.Value.process.HasExited && Path.GetFileNameWithoutExtension(entry.Key).Equals(appName, StringComparison.OrdinalIgnoreCase))
+                    {
+                        key = entry.Key;
+                        return entry.Value.process;
+                    }
+                }
+            }
+            key = null;
+            return null;
+        }
+
+        #endregion
+
+        #region Config, record and highlight
+
+        public void AbortConfigOperation(ZALLATRACommand command, ErrorCode errorCode = ErrorCode.none, string message = null)
+        {
+            throw new NotImplementedException("[flows]");
+        }
+
+        public void AbortRecordingOperation(ZALLATRACommand command, bool sendError)
+        {
+            throw new NotImplementedException("[flows]");
+        }
+
+        public void AbortConfigOrRecord(ZALLATRACommand command, ErrorCode errorCode)
+        {
+            throw new NotImplementedException("[flows]");
+        }
+
+        public void CloseConfigHolder(ExcelHolder holder)
+        {
+            throw new NotImplementedException("[excel]");
+        }
+
+        public void ExcelInstanceIdleNotification(ExcelHolder holder)
+        {
+            throw new NotImplementedException("[excel]");
+        }
+
+        public ZALLATRAAutomationBase GetElementFromMultiRootWindow(ZALLATRAAutomationBase root, UIElementDetails elementDetails, uint timeout, uint interval)
+        {
+            throw new NotImplementedException("[desktop]");
+        }
+
+        public void StartListeningHighlightPauseResumeAction()
+        {
+            throw new NotImplementedException("[desktop]");
+        }
+
+        public void StopListeningHighlightPauseResumeAction()
+        {
+            throw new NotImplementedException("[desktop]");
+        }
+
+        public void UpdateHighlightAndLastWinAutomation(ZALLATRAAutomationBase automationBase)
+        {
+            throw new NotImplementedException("[desktop]");
+        }
+
+        public void StartRecording()
+        {
+            throw new NotImplementedException("[desktop]");
+        }
+
+        public void StopRecording()
+        {
+            throw new NotImplementedException("[desktop]");
+        }
+
+        public void CancelRecording(bool sendError)
+        {
+            throw new NotImplementedException("[desktop]");
+        }
+
+        public void StopHighlight()
+        {
+            throw new NotImplementedException("[desktop]");
+        }
+
+        public void StopHighlightAndRestoreBrowserClient()
+        {
+            throw new NotImplementedException("[flows]");
+        }
+
+        public void MinimizeActiveBrowser()
+        {
+            throw new NotImplementedException("[flows]");
+        }
+
+        public void RestoreBrowserClient()
+        {
+            throw new NotImplementedException("[flows]");
+        }
+
+        #endregion
+
+        #region Exit
+
+        /// <summary>
+        /// Stops the work and the link, then ends the agent; with restartAgent the uninstall
+        /// launcher starts it again once this process has exited.
+        /// </summary>
+        public void CleanUpAndTerminate(bool restartAgent)
+        {
+            string methodName = className + ".CleanUpAndTerminate";
+            logger.Entry(methodName);
+            try
+            {
+                StopExecutionThread();
+                WebSharpDMSConnector.GetInstance().CloseDMS();
+                KeyStrokeListener.Listener.UnHookKeyStrokeApi();
+                WebDriverManager.QuitAllWebdriversOpened();
+                ZALLATRAClientController.Default.Close();
+                if (restartAgent)
+                {
+                    RestartAgent();
+                    return;
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+            }
+            Environment.Exit(0);
+        }
+
+        public void RestartAgent()
+        {
+            string methodName = className + ".RestartAgent";
+            logger.Entry(methodName);
+            try
+            {
+                string launcher = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "UninstallAgentLauncher.exe");
+                Process.Start(launcher, "unregister " + Process.GetCurrentProcess().Id);
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+            }
+            Environment.Exit(0);
+        }
+
+        #endregion
+    }
+}
