@@ -602,7 +602,9 @@ namespace ZALLATRA
                 startInfoo.UseShellExecute = true;
 
                 string processId = Process.GetCurrentProcess().Id.ToString();
-                string updateFolderPath = (Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Evdeza", "RPAAgent", "update")) + @"\";
+                // The separator of the platform: a trailing "\" would escape the next space in Mono's
+                // POSIX splitting of the argument string.
+                string updateFolderPath = (Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Evdeza", "RPAAgent", "update")) + Path.DirectorySeparatorChar;
                 string updateType = ((int)this.updateType).ToString();
                 string installedLoc = Assembly.GetEntryAssembly().Location;
                 string curVersion = Assembly.GetEntryAssembly().GetName().Version.ToString(3);
@@ -620,8 +622,10 @@ namespace ZALLATRA
                     RPAUtils.DeletePermissionCheckFile();
                     WebSharpDMSConnector.GetInstance().CloseDMS();
                     // The updater has been started with this process id, so the app exits here to
-                    // release its files before installation.
-                    ZTrayApplicationContext.appContext.ExitApp(true);
+                    // release its files before installation. The exit runs on the UI thread: under
+                    // Mono, Environment.Exit from this worker thread often left the finalizer thread
+                    // blocked, and shutdown waited out Mono's 40 s finalizer timeout or longer.
+                    ZALLATRAAutomation.GetInstance().zallatraInst.Invoke((Action)(() => ZTrayApplicationContext.appContext.ExitApp(true)));
                 }
             }
             catch (Exception e)

@@ -34,8 +34,17 @@ namespace ZALLATRA
 			List<TriggerDBData> dbEntries = TriggerTable.GetAllDBTriggers();
 			dbEntries.ForEach(dbData =>
 			{
-				// Add throws on a duplicate workflow id.
-				observerDictionary.Add(dbData.workflowId, GetObserverAndStartObserving(dbData.data));
+				// Runs at start: a stored trigger that cannot start (its folder is gone, or a
+				// process or hotkey trigger where WMI or the keyboard hook is missing) is logged
+				// and skipped, so it stops neither the start nor the other triggers.
+				try
+				{
+					observerDictionary.Add(dbData.workflowId, GetObserverAndStartObserving(dbData.data));
+				}
+				catch (Exception ex)
+				{
+					logger.Exception(className + ".Configure", ex);
+				}
 			});
 		}
 
@@ -59,8 +68,10 @@ namespace ZALLATRA
 			switch (triggerData.action)
 			{
 				case TriggerConstants.create:
-					// Observer starts before the row is stored; a duplicate workflow id throws
-					// before anything is persisted.
+					// A CREATE for a workflow that has a trigger already replaces it (the row is
+					// replaced too): its observer stops first, so none is left running unreferenced.
+					// The new observer starts before the row is stored.
+					StopObservingIfNeeded(triggerData);
 					observerDictionary.Add(triggerData.user_workflow_id, GetObserverAndStartObserving(triggerData));
 					TriggerTable.Insert(new TriggerDBData { workflowId = data.user_workflow_id, data = triggerData});
 					break;

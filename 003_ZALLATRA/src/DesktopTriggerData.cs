@@ -94,11 +94,12 @@ namespace ZALLATRA
 		public string path { get; set; }
 
 		/// <summary>
-		/// Gives an equality test, not an ordering: any difference returns 1, never -1.
+		/// Orders by the flags, then by name and path (ordinal; null first), so the SortedSet of
+		/// gathered events holds each distinct event once.
 		/// </summary>
 		public int CompareTo(TriggerOutput obj)
 		{
-			// A null argument sorts after this one, returning 1.
+			// A null argument sorts before this one, returning 1.
 			if (obj == null)
 			{
 				return 1;
@@ -107,36 +108,36 @@ namespace ZALLATRA
 			{
 				return 0;
 			}
-			else
+			int result = is_file.CompareTo(obj.is_file);
+			if (result == 0)
 			{
-				if (is_file.CompareTo(obj.is_file) == 0)
-				{
-					if (is_folder.CompareTo(obj.is_folder) == 0)
-					{
-						if (created.CompareTo(obj.created) == 0)
-						{
-							if (modified.CompareTo(obj.modified) == 0)
-							{
-								if (renamed.CompareTo(obj.renamed) == 0)
-								{
-									if (deleted.CompareTo(obj.deleted) == 0)
-									{
-										// Throws if name or path is null on this instance.
-										if (name.CompareTo(obj.name) == 0)
-										{
-											if (path.CompareTo(obj.path) == 0)
-											{
-												return 0;
-											}
-										}
-									}
-								}
-							}
-						}
-					}
-				}
-				return 1;
+				result = is_folder.CompareTo(obj.is_folder);
 			}
+			if (result == 0)
+			{
+				result = created.CompareTo(obj.created);
+			}
+			if (result == 0)
+			{
+				result = modified.CompareTo(obj.modified);
+			}
+			if (result == 0)
+			{
+				result = renamed.CompareTo(obj.renamed);
+			}
+			if (result == 0)
+			{
+				result = deleted.CompareTo(obj.deleted);
+			}
+			if (result == 0)
+			{
+				result = string.CompareOrdinal(name, obj.name);
+			}
+			if (result == 0)
+			{
+				result = string.CompareOrdinal(path, obj.path);
+			}
+			return result;
 		}
 	}
 

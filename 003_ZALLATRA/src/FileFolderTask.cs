@@ -76,10 +76,11 @@ namespace ZALLATRA {
             if(System.IO.Path.GetPathRoot(normalizedPath) == normalizedPath) {
                 return normalizedPath;
             }
-            // Trailing backslashes are stripped so that suffixes added later ("~tmp", a counter)
-            // give a sibling name, and so that the exact string comparison in IsParentFolder
-            // matches; "C:\data\\" becomes "C:\data".
-            while(normalizedPath.EndsWith("\\")) {
+            // Trailing separators (backslash or slash) are stripped so that suffixes added later
+            // ("~tmp", a counter) give a sibling name, so that Path.GetFileName gives the folder's
+            // name, and so that the exact string comparison in IsParentFolder matches;
+            // "C:\data\\" becomes "C:\data" and "/tmp/data/" becomes "/tmp/data".
+            while(normalizedPath.EndsWith("\\") || normalizedPath.EndsWith("/")) {
                 normalizedPath = normalizedPath.Remove(normalizedPath.Length - 1);
             }
             return normalizedPath;

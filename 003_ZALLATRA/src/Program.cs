@@ -159,7 +159,7 @@ namespace ZALLATRA
                 // Four to six arguments come from an update launch: start mode, installer exit
                 // code, update type and old agent version. int.Parse throws if the second or third
                 // argument is not numeric.
-                if (args.Length == 4 || args.Length == 5 || args.Length == 6)
+                if ((args.Length == 4 || args.Length == 5 || args.Length == 6) && !args[0].Equals("runAsAdmin"))
                 {
                     if (args.Length == 6)
                     {

@@ -250,7 +250,7 @@ namespace ZALLATRA
                 return;
             }
             logger.Info(methodName, "Elevated agent started, this agent ends.");
-            ZALLATRAAutomation.GetInstance().CleanUpAndTerminate(false);
+            ZTrayApplicationContext.appContext.ExitApp(false);
         }
 
         /// <summary>

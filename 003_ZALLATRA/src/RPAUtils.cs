@@ -790,7 +790,7 @@ namespace ZALLATRA
         /// <summary>
         /// user.config lives in &lt;user config folder&gt;\&lt;version&gt;\user.config, the user config
         /// folder being named "&lt;exe name&gt;_&lt;evidence&gt;_&lt;hash&gt;" (on Mono
-        /// "&lt;product&gt;_&lt;evidence&gt;"). False when the folder is not named so, so nothing outside
+        /// "&lt;product&gt;_&lt;evidence&gt;"). False when the folder is absent or not named so, so nothing outside
         /// the agent's own folder is removed.
         /// </summary>
         private static bool GetUserConfigFolders(out DirectoryInfo versionFolder, out DirectoryInfo userConfigFolder)
@@ -798,7 +798,7 @@ namespace ZALLATRA
             string userConfigFile = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.PerUserRoamingAndLocal).FilePath;
             versionFolder = new FileInfo(userConfigFile).Directory;
             userConfigFolder = versionFolder?.Parent;
-            if (userConfigFolder == null)
+            if (userConfigFolder == null || !userConfigFolder.Exists)
             {
                 return false;
             }

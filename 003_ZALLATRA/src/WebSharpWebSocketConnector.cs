@@ -74,9 +74,11 @@ namespace ZALLATRA
                 // Sets the library's wait time to 60 s, matching the join timeout below.
                 webSocket.WaitTime = TimeSpan.FromSeconds(60);
                 var ip = RPAUtils.GetLocalIPv4And6();
+                // The thread keeps its own reference: Close may clear the field meanwhile.
+                WebSocket socket = webSocket;
                 Thread connectionThread = new Thread(() =>
                 {
-                    webSocket.Connect();
+                    socket.Connect();
                     Logger.Info(loggername, string.Format("Connected to DMS server with websocket client Id : {0}, Ip Address : {1}", webSocketId, ip));
                 });
                 connectionThread.Start();

@@ -2,7 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Newtonsoft.Json;
 
 namespace ZALLATRA
 {
@@ -12,25 +16,302 @@ namespace ZALLATRA
     /// </summary>
     partial class ZALLATRAAutomation
     {
-        #region Config uploads
+        private const int WM_SYSCOMMAND = 0x0112;
+        private const int SC_MINIMIZE = 0xF020;
+        private const int SC_RESTORE = 0xF120;
 
-        public void SendHttpConfigData(Dictionary<string, string> parameters, List<StreamData> streams)
+        /// <summary>
+        /// Browsers whose window, when it is in front as a flow starts, is the one showing the
+        /// server's web UI.
+        /// </summary>
+        private static readonly string[] browserProcessNames = { "chrome", "msedge", "firefox", "ulaa", "brave", "opera", "iexplore" };
+
+        private IntPtr minimizedBrowserWindow = IntPtr.Zero;
+        private bool droppedSessionsHandled;
+
+        /// <summary>
+        /// The run ForceStopRunExecution stopped: its thread may leave the queue before the caller
+        /// reports its error through SendErrorForTheCommandInProgress.
+        /// </summary>
+        private ZALLATRACommand forceStoppedCommand;
+
+        #region Uploads
+
+        /// <summary>
+        /// POSTs form fields and files (multipart when there are files) to an endpoint of the
+        /// server; the call runs on a pool thread, so a caller on the UI thread does not block the
+        /// response on its own context.
+        /// </summary>
+        public ZALLATRAResponse UploadToServer(string endUrl, Dictionary<string, string> formData, List<StreamData> streams)
         {
-            throw new NotImplementedException("[flows]");
+            string methodName = className + ".UploadToServer";
+            logger.Entry(methodName);
+            try
+            {
+                HttpRequestConfig requestConfig = new HttpRequestConfig()
+                {
+                    endUrl = endUrl,
+                    requestType = RequestType.post,
+                    formData = formData,
+                    streamData = streams
+                };
+                return Task.Run(() => new HttpClientController(requestConfig).HttpRequestHandler()).Result;
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+                return null;
+            }
         }
 
+        /// <summary>
+        /// The dms_unique_id of the command in progress, sent with its uploads.
+        /// </summary>
+        private string DmsUniqueIdOfCommandInProgress()
+        {
+            return (commandInProgress?.dmsMessage?.msg?.rpaData as IRPAData)?.dms_unique_id;
+        }
+
+        /// <summary>
+        /// A config answer that carries a file (the AI config's document): the fields and files
+        /// go to the upload endpoint as multipart. Without a network the user is told the config
+        /// could not be completed.
+        /// </summary>
+        public void SendHttpConfigData(Dictionary<string, string> parameters, List<StreamData> streams)
+        {
+            string methodName = className + ".SendHttpConfigData";
+            logger.Entry(methodName);
+            Dictionary<string, string> formData = new Dictionary<string, string>(parameters);
+            string dmsUniqueId = DmsUniqueIdOfCommandInProgress();
+            if (dmsUniqueId != null && !formData.ContainsKey(AgentConstants.DMS_UNIQUE_ID_PARAM))
+            {
+                formData[AgentConstants.DMS_UNIQUE_ID_PARAM] = dmsUniqueId;
+            }
+            CheckConfigUpload(UploadToServer(AgentConstants.UPLOAD_SETUP_URL, formData, streams));
+        }
+
+        /// <summary>
+        /// A config answer with its images (the PDF and OCR field marking): the answer as the
+        /// "content" field, each image as a file part under its field name.
+        /// </summary>
         public void SendBulkConfigData(ConfigData configData, List<UploadFileInfo> files)
         {
-            throw new NotImplementedException("[flows]");
+            string methodName = className + ".SendBulkConfigData";
+            logger.Entry(methodName);
+            ConfigResponse response = new ConfigResponse() { opr = Operation.Config, data = configData };
+            Dictionary<string, string> formData = new Dictionary<string, string>()
+            {
+                { "content", RPAUtils.Serialize(response, NullValueHandling.Ignore, DefaultValueHandling.Ignore) }
+            };
+            if (configData.dms_unique_id != null)
+            {
+                formData[AgentConstants.DMS_UNIQUE_ID_PARAM] = configData.dms_unique_id;
+            }
+            List<StreamData> streams = new List<StreamData>();
+            foreach (UploadFileInfo file in files ?? new List<UploadFileInfo>())
+            {
+                streams.Add(new StreamData() { filePath = file.path, param = file.fieldName, fileName = file.name });
+            }
+            CheckConfigUpload(UploadToServer(AgentConstants.UPLOAD_SETUP_URL, formData, streams));
+        }
+
+        /// <summary>
+        /// SendJsonDataToServer's way around the DMS send size limit: a named file at or above it
+        /// (the config's capture image, in the application data folder) goes to the thumbnail
+        /// endpoint with the JSON as "content"; JSON at or above it goes to the upload endpoint.
+        /// False when the DMS link should carry the JSON.
+        /// </summary>
+        private bool UploadIfAboveSendSizeLimit(string json, string fileName, int fileSize)
+        {
+            string methodName = className + ".UploadIfAboveSendSizeLimit";
+            Dictionary<string, string> formData = new Dictionary<string, string>() { { "content", json } };
+            string dmsUniqueId = DmsUniqueIdOfCommandInProgress();
+            if (dmsUniqueId != null)
+            {
+                formData[AgentConstants.DMS_UNIQUE_ID_PARAM] = dmsUniqueId;
+            }
+            if (fileName != null && fileSize >= dmsSendSizeLimit)
+            {
+                logger.Info(methodName, "Uploading " + fileName);
+                List<StreamData> streams = new List<StreamData>()
+                {
+                    new StreamData() { filePath = Path.Combine(Application.UserAppDataPath, fileName), param = "file", fileName = fileName }
+                };
+                CheckConfigUpload(UploadToServer(AgentConstants.UPLOAD_THUMBNAIL_URL, formData, streams));
+                return true;
+            }
+            if (json.Length >= dmsSendSizeLimit)
+            {
+                logger.Info(methodName, "Uploading " + json.Length + " characters");
+                CheckConfigUpload(UploadToServer(AgentConstants.UPLOAD_SETUP_URL, formData, null));
+                return true;
+            }
+            return false;
+        }
+
+        private void CheckConfigUpload(ZALLATRAResponse response)
+        {
+            string methodName = className + ".CheckConfigUpload";
+            if (response?.status == AgentConstants.SUCCESS)
+            {
+                return;
+            }
+            logger.Error(methodName, "Config upload failed: " + (response?.status ?? "no response"));
+            if (response?.status == AgentConstants.NO_NETWORK)
+            {
+                RPAUtils.ShowHelpTip(UITextConstants.CONFIG_FAILED_DUE_TO_NO_INTERNET);
+            }
         }
 
         #endregion
 
         #region Command queue
 
+        /// <summary>
+        /// A message of kind RpaCommand. A RUN goes to the run table only; its command is built
+        /// when the executer takes the session into memory (FillSessionsInList), which is where a
+        /// task type no class is mapped to is reported with unknownTask.
+        /// </summary>
+        private void AddRPACommand(DMSMessage message)
+        {
+            if (message.msg.opr == Operation.Run)
+            {
+                AddRunSession(message);
+                return;
+            }
+            AddRPACommand(new ZALLATRACommand(message));
+        }
+
+        /// <summary>
+        /// RUN: stored as a new session (notInMemQueue, batch 1), or as the next batch of a known
+        /// session. EXEC_CTRL: stops the named sessions at once. CONFIG, RECORD and a debug
+        /// TRIGGER go to the front of the in-memory queue, or are answered agentBusy while
+        /// another command is in progress.
+        /// </summary>
         private void AddRPACommand(ZALLATRACommand command)
         {
-            throw new NotImplementedException("[flows]");
+            string methodName = className + ".AddRPACommand";
+            logger.Entry(methodName);
+            switch (command.operation)
+            {
+                case Operation.Run:
+                    AddRunSession(command.dmsMessage);
+                    return;
+                case Operation.ExecutionControl:
+                    TerminateSessions(command.dmsMessage.msg.rpaData as TerminateExecutionData);
+                    return;
+            }
+            bool busy;
+            lock (rpaCommandList)
+            {
+                busy = commandInProgress != null;
+                if (!busy)
+                {
+                    rpaCommandList.AddFirst(command);
+                }
+            }
+            if (busy)
+            {
+                logger.Info(methodName, string.Format("{0} rejected: {1} in progress.", command.operation, commandInProgress?.operation));
+                SendErrorThroughDMS(command.dmsMessage, ErrorCode.agentBusy);
+                return;
+            }
+            StartCommandQueueExecuter();
+        }
+
+        private void AddRunSession(DMSMessage message)
+        {
+            string methodName = className + ".AddRunSession";
+            logger.Entry(methodName);
+            RunData runData = message.msg.rpaData as RunData;
+            RunTableRowDetails row = new RunTableRowDetails()
+            {
+                sessionId = runData.session_id,
+                runContract = message,
+                runStatus = RunCommandStatus.notInMemQueue
+            };
+            ZALLATRACommand running = null;
+            lock (rpaCommandList)
+            {
+                ZALLATRACommand current = commandInProgress;
+                if (current != null && current.operation == Operation.Run && current.baseData.session_id == runData.session_id)
+                {
+                    running = current;
+                    RunTable.UpdateBatchOfExistingSession(row);
+                }
+                else if (RunTable.GetBatchNoBasedOnSessionID(runData.session_id) > 0)
+                {
+                    RunTable.UpdateBatchOfExistingSession(row);
+                }
+                else
+                {
+                    RunTable.InsertNewSession(row);
+                    logger.Info(methodName, string.Format("Session {0} stored.", runData.session_id));
+                }
+            }
+            if (running != null)
+            {
+                try
+                {
+                    running.AddNextBatch(message);
+                }
+                catch (UnKnownTaskRecievedException ex)
+                {
+                    logger.Exception(methodName, ex);
+                    SendErrorThroughDMS(message, ErrorCode.unknownTask, ex.Message);
+                    ForceStopRunExecution(true);
+                }
+                return;
+            }
+            StartCommandQueueExecuter();
+        }
+
+        /// <summary>
+        /// EXEC_CTRL: each session named by its trans_id, running or waiting, is ended and
+        /// answered executionTerminated.
+        /// </summary>
+        private void TerminateSessions(TerminateExecutionData terminateData)
+        {
+            string methodName = className + ".TerminateSessions";
+            logger.Entry(methodName);
+            List<string> transIds = terminateData?.data?.trans_id;
+            if (transIds == null || transIds.Count == 0)
+            {
+                return;
+            }
+            logger.Info(methodName, "Terminating " + string.Join(", ", transIds) + " (" + terminateData.data.status + ")");
+            ZALLATRACommand running = commandInProgress;
+            if (running != null && running.operation == Operation.Run && transIds.Contains(running.baseData.trans_id))
+            {
+                SendErrorThroughDMS(running.dmsMessage, ErrorCode.executionTerminated);
+                running.StopExecution();
+                RunTable.DeleteSessionBasedonSessionId(running.baseData.session_id);
+            }
+            lock (rpaCommandList)
+            {
+                LinkedListNode<ZALLATRACommand> node = rpaCommandList.First;
+                while (node != null)
+                {
+                    LinkedListNode<ZALLATRACommand> next = node.Next;
+                    ZALLATRACommand queued = node.Value;
+                    if (queued != commandInProgress && queued.operation == Operation.Run && transIds.Contains(queued.baseData.trans_id))
+                    {
+                        rpaCommandList.Remove(node);
+                        RunTable.DeleteSessionBasedonSessionId(queued.baseData.session_id);
+                        SendErrorThroughDMS(queued.dmsMessage, ErrorCode.executionTerminated);
+                    }
+                    node = next;
+                }
+                foreach (RunTableRowDetails row in RunTable.GetAllSessionsBasedOnQuery(RunCommandStatus.notInMemQueue))
+                {
+                    if (row.runContract?.msg?.rpaData is RunData runData && transIds.Contains(runData.trans_id))
+                    {
+                        RunTable.DeleteSessionBasedonSessionId(row.sessionId);
+                        SendErrorThroughDMS(row.runContract, ErrorCode.executionTerminated);
+                    }
+                }
+            }
+            commandListQueueHandle.Set();
         }
 
         public bool IsRpaCommandListEmpty()
@@ -65,9 +346,116 @@ namespace ZALLATRA
             commandListQueueHandle.Set();
         }
 
+        /// <summary>
+        /// Starts the executer thread unless it runs, and wakes it. Called on each connection
+        /// message (start-up, after registration, reconnects), for each command received, and
+        /// after a rolled-back manual update. The first start of this process drops the sessions
+        /// an earlier process left behind (see DropSessionsOfEarlierLaunch).
+        /// </summary>
         public void StartCommandQueueExecuter()
         {
-            throw new NotImplementedException("[flows]");
+            string methodName = className + ".StartCommandQueueExecuter";
+            logger.Entry(methodName);
+            lock (commandListQueueHandle)
+            {
+                stopExecution = false;
+                if (!droppedSessionsHandled)
+                {
+                    droppedSessionsHandled = true;
+                    DropSessionsOfEarlierLaunch();
+                }
+                if (commandQueueExecuter == null || !commandQueueExecuter.IsAlive)
+                {
+                    commandQueueExecuter = new Thread(ExecuteCommandQueue) { IsBackground = true, Name = "CommandQueueExecuter" };
+                    commandQueueExecuter.SetApartmentState(ApartmentState.STA);
+                    commandQueueExecuter.Start();
+                }
+            }
+            commandListQueueHandle.Set();
+        }
+
+        /// <summary>
+        /// At start-up ZALLATRA_Load requeued the sessions that were waiting (notInMemQueue) after
+        /// an update or with runInNxtLaunch, and marked them toDelete otherwise; any other row was
+        /// in progress when the earlier process ended. Every such row is answered agentExited and
+        /// removed.
+        /// </summary>
+        private void DropSessionsOfEarlierLaunch()
+        {
+            string methodName = className + ".DropSessionsOfEarlierLaunch";
+            logger.Entry(methodName);
+            try
+            {
+                foreach (RunTableRowDetails row in RunTable.GetAllSessionsOtherThanTheStatus(RunCommandStatus.notInMemQueue))
+                {
+                    logger.Info(methodName, string.Format("Session {0} (status {1}) dropped.", row.sessionId, row.runStatus));
+                    SendErrorThroughDMS(row.runContract, ErrorCode.agentExited);
+                    RunTable.DeleteSessionBasedonSessionId(row.sessionId);
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+            }
+        }
+
+        /// <summary>
+        /// The executer: takes the next command when none is in progress (CONFIG, RECORD and
+        /// debug TRIGGER first; runs only while execution is not paused, topped up from the run
+        /// table), runs it, and waits to be woken.
+        /// </summary>
+        private void ExecuteCommandQueue()
+        {
+            string methodName = className + ".ExecuteCommandQueue";
+            logger.Entry(methodName);
+            while (!stopExecution)
+            {
+                ZALLATRACommand command = null;
+                try
+                {
+                    command = TakeNextCommand();
+                    if (command == null)
+                    {
+                        commandListQueueHandle.WaitOne();
+                        continue;
+                    }
+                    logger.Info(methodName, "Executing " + command.operation);
+                    command.Execute();
+                }
+                catch (Exception ex)
+                {
+                    logger.Exception(methodName, ex);
+                    if (command != null)
+                    {
+                        command.CompleteCommand(ErrorCode.unknownError, ex.Message);
+                    }
+                }
+            }
+            logger.Info(methodName, "Executer stopped.");
+        }
+
+        private ZALLATRACommand TakeNextCommand()
+        {
+            lock (rpaCommandList)
+            {
+                if (commandInProgress != null || stopExecution)
+                {
+                    return null;
+                }
+                bool executing = commandExeStatus == CommandExeStatus.execute;
+                if (executing && rpaCommandList.Count < AgentConstants.RUNNING_QUEUE_SIZE && DBConnector.GetInstance().sqLiteConnection != null)
+                {
+                    RunTable.FillSessionsInList(RunCommandStatus.notInMemQueue, rpaCommandList);
+                }
+                ZALLATRACommand next = rpaCommandList.FirstOrDefault(command => command.operation != Operation.Run)
+                    ?? (executing ? rpaCommandList.FirstOrDefault() : null);
+                if (next != null)
+                {
+                    forceStoppedCommand = null;
+                }
+                commandInProgress = next;
+                return next;
+            }
         }
 
         public void StopExecutionThread()
@@ -78,18 +466,47 @@ namespace ZALLATRA
             commandListQueueHandle.Set();
         }
 
+        /// <summary>
+        /// Takes the command out of the queue; when it was the one in progress, the next may
+        /// start. An automatic update waiting for the queue to drain is told.
+        /// </summary>
         public void RemoveRPACommandAndInitiateNext(ZALLATRACommand command, bool initiateNext = true)
         {
-            throw new NotImplementedException("[flows]");
+            string methodName = className + ".RemoveRPACommandAndInitiateNext";
+            logger.Entry(methodName);
+            lock (rpaCommandList)
+            {
+                rpaCommandList.Remove(command);
+                if (commandInProgress == command)
+                {
+                    commandInProgress = null;
+                }
+            }
+            AgentUpdater.GetInstance().autoUpdateEventWaitHandle?.Set();
+            if (initiateNext)
+            {
+                commandListQueueHandle.Set();
+            }
         }
 
+        /// <summary>
+        /// Stops the run in progress at its next task, cutting its waits short. With sendError
+        /// the caller reports the session's error now, so its row goes; without (no network) the
+        /// row stays and the next start reports it.
+        /// </summary>
         public void ForceStopRunExecution(bool sendError = false)
         {
             string methodName = className + ".ForceStopRunExecution";
             logger.Entry(methodName);
-            if (commandInProgress != null && commandInProgress.operation == Operation.Run)
+            ZALLATRACommand command = commandInProgress;
+            if (command != null && command.operation == Operation.Run)
             {
-                commandInProgress.status = RunCommandStatus.toDelete;
+                forceStoppedCommand = command;
+                command.StopExecution();
+                if (sendError)
+                {
+                    RunTable.DeleteSessionBasedonSessionId(command.baseData.session_id);
+                }
             }
         }
 
@@ -97,9 +514,11 @@ namespace ZALLATRA
         {
             string methodName = className + ".SendErrorForTheCommandInProgress";
             logger.Entry(methodName);
-            if (commandInProgress != null)
+            ZALLATRACommand command = commandInProgress ?? forceStoppedCommand;
+            forceStoppedCommand = null;
+            if (command != null)
             {
-                SendErrorThroughDMS(commandInProgress.dmsMessage, errorCode);
+                SendErrorThroughDMS(command.dmsMessage, errorCode);
             }
         }
 
@@ -133,14 +552,205 @@ namespace ZALLATRA
             }
         }
 
+        #endregion
+
+        #region Pause and resume
+
+        /// <summary>
+        /// Win+Alt+P or the tray's Pause item: after the user confirms, the run in progress stops
+        /// before its next task and no further run starts until Resume.
+        /// </summary>
         public void ExecutePauseAction()
         {
-            throw new NotImplementedException("[flows]");
+            string methodName = className + ".ExecutePauseAction";
+            logger.Entry(methodName);
+            if (commandExeStatus == CommandExeStatus.pause)
+            {
+                return;
+            }
+            string flowName = RunningFlowName();
+            ConfirmInUIThread(flowName == null ? UITextConstants.EXECUTION_PAUSE_CONFIRMATION : string.Format(UITextConstants.EXECUTION_PAUSE_CONFIRMATION_DURING_EXECUTION, flowName),
+                UITextConstants.PAUSE, PauseExecution);
         }
 
+        /// <summary>
+        /// Win+Alt+R or the tray's Resume item: after the user confirms, the paused run goes on
+        /// and queued runs start again.
+        /// </summary>
         public void ExecuteResumeAction()
         {
-            throw new NotImplementedException("[flows]");
+            string methodName = className + ".ExecuteResumeAction";
+            logger.Entry(methodName);
+            if (commandExeStatus == CommandExeStatus.execute)
+            {
+                return;
+            }
+            string flowName = RunningFlowName();
+            ConfirmInUIThread(flowName == null ? UITextConstants.EXECUTION_RESUME_CONFIRMATION : string.Format(UITextConstants.EXECUTION_RESUME_CONFIRMATION_DURING_EXECUTION, flowName),
+                UITextConstants.RESUME, ResumeExecution);
+        }
+
+        private string RunningFlowName()
+        {
+            ZALLATRACommand command = commandInProgress;
+            return command != null && command.operation == Operation.Run ? command.baseData.fl_name : null;
+        }
+
+        private void ConfirmInUIThread(string richTextMessage, string confirmText, Action confirmAction)
+        {
+            CustomHelpTipConfig config = new CustomHelpTipConfig()
+            {
+                richTextMessage = richTextMessage,
+                leftButtonText = "Cancel",
+                rightButtonText = confirmText,
+                rightButtonAction = confirmAction
+            };
+            Action show = () => new CustomHelpTip(config).Show();
+            ZALLATRAForm form = zallatraInst;
+            if (form != null && form.InvokeRequired)
+            {
+                form.BeginInvoke(show);
+            }
+            else
+            {
+                show();
+            }
+        }
+
+        private void PauseExecution()
+        {
+            string methodName = className + ".PauseExecution";
+            logger.Entry(methodName);
+            commandExeStatus = CommandExeStatus.pause;
+            UpdateCommandExeStatusInDB();
+            StartListeningResumeAction();
+            showExecutionPauseStatus = true;
+            ZALLATRACommand command = commandInProgress;
+            List<ZALLATRACommand> runs = new List<ZALLATRACommand>();
+            if (command != null && command.operation == Operation.Run)
+            {
+                command.PauseRun();
+                runs.Add(command);
+            }
+            NotifyPauseResume(UITextConstants.PAUSE.ToLower(), runs);
+            ShowPauseResumeStatus();
+        }
+
+        private void ResumeExecution()
+        {
+            string methodName = className + ".ResumeExecution";
+            logger.Entry(methodName);
+            commandExeStatus = CommandExeStatus.execute;
+            UpdateCommandExeStatusInDB();
+            StartListeningPauseAction();
+            showExecutionPauseStatus = false;
+            ZALLATRACommand command = commandInProgress;
+            List<ZALLATRACommand> runs = new List<ZALLATRACommand>();
+            if (command != null && command.operation == Operation.Run)
+            {
+                command.ResumeRun();
+                runs.Add(command);
+            }
+            NotifyPauseResume(UITextConstants.RESUME.ToLower(), runs);
+            ShowPauseResumeStatus();
+            commandListQueueHandle.Set();
+        }
+
+        /// <summary>
+        /// The notice to the server, {"opr":"EXEC_CTRL","data":{"status":"pause"|"resume",
+        /// "trans_id":[..],"wflow_name":[..]}} with the run it held or released. Without a link
+        /// it is kept in general_map (pendingPauseResumeData), replacing an earlier one, and sent
+        /// on the next connection, also after a restart.
+        /// </summary>
+        private void NotifyPauseResume(string status, List<ZALLATRACommand> runs)
+        {
+            string methodName = className + ".NotifyPauseResume";
+            logger.Entry(methodName);
+            NotifyPauseResumeToServer notice = new NotifyPauseResumeToServer()
+            {
+                opr = Operation.ExecutionControl,
+                data = new PauseResumeData()
+                {
+                    status = status,
+                    trans_id = runs.Select(run => run.baseData.trans_id).ToList(),
+                    wflow_name = runs.Select(run => run.baseData.fl_name).ToList()
+                }
+            };
+            string json = RPAUtils.Serialize(notice);
+            try
+            {
+                GeneralMap.DeleteKey(AgentConstants.PENDING_PAUSE_RESUME_DATA);
+                if (WebSharpDMSConnector.GetInstance().IsConnected())
+                {
+                    SendJsonDataToServer(json);
+                }
+                else
+                {
+                    logger.Info(methodName, "Not connected; the notice is kept for the next connection.");
+                    GeneralMap.InsertKey(AgentConstants.PENDING_PAUSE_RESUME_DATA, json);
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+            }
+        }
+
+        /// <summary>
+        /// Sends the pause or resume notice kept while the link was down (connection message).
+        /// </summary>
+        public void SendPendingPauseResumeData()
+        {
+            string methodName = className + ".SendPendingPauseResumeData";
+            logger.Entry(methodName);
+            try
+            {
+                string json = GeneralMap.GetKeyWithOutDecrypt(AgentConstants.PENDING_PAUSE_RESUME_DATA);
+                if (json != null)
+                {
+                    SendJsonDataToServer(json);
+                    GeneralMap.DeleteKey(AgentConstants.PENDING_PAUSE_RESUME_DATA);
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+            }
+        }
+
+        /// <summary>
+        /// The tray's Pause/Resume item and the status window with its paused banner.
+        /// </summary>
+        private void ShowPauseResumeStatus()
+        {
+            string methodName = className + ".ShowPauseResumeStatus";
+            logger.Entry(methodName);
+            ZALLATRAForm form = zallatraInst;
+            if (form == null)
+            {
+                return;
+            }
+            Action show = () =>
+            {
+                ZTrayApplicationContext.appContext?.RedefineMenus();
+                if (form.Visible)
+                {
+                    form.StatusChangedInMainThread(StatusManager.manager.Status);
+                }
+                else
+                {
+                    form.Show();
+                }
+                logger.Info(methodName, showExecutionPauseStatus ? UITextConstants.PAUSE_STATUS : "Executions resumed");
+            };
+            if (form.InvokeRequired)
+            {
+                form.BeginInvoke(show);
+            }
+            else
+            {
+                show();
+            }
         }
 
         #endregion
@@ -199,19 +809,86 @@ namespace ZALLATRA
 
         #region Config, record and highlight
 
+        /// <summary>
+        /// Ends a config: its timer and highlight stop, the command completes (an error code other
+        /// than none goes to the server), then the task closes what it opened. Callers hold
+        /// lockConfigTimer.
+        /// </summary>
         public void AbortConfigOperation(ZALLATRACommand command, ErrorCode errorCode = ErrorCode.none, string message = null)
         {
-            throw new NotImplementedException("[flows]");
+            string methodName = className + ".AbortConfigOperation";
+            logger.Entry(methodName);
+            if (command == null || command.operation != Operation.Config)
+            {
+                return;
+            }
+            configTimer?.Stop();
+            if (isHighlightStarted)
+            {
+                StopHighlight();
+            }
+            ZALLATRAForm form = zallatraInst;
+            if (form != null && form.IsHandleCreated)
+            {
+                form.BeginInvoke(form.closeHelptipWhenConfigAborted);
+            }
+            command.CompleteCommand(errorCode, message);
+            command.AbortConfig();
         }
 
+        /// <summary>
+        /// Ends a record: a recording under way is cancelled (sendError passes on to
+        /// CancelRecording); a recorder not yet started only closes.
+        /// </summary>
         public void AbortRecordingOperation(ZALLATRACommand command, bool sendError)
         {
-            throw new NotImplementedException("[flows]");
+            string methodName = className + ".AbortRecordingOperation";
+            logger.Entry(methodName);
+            if (command == null || command.operation != Operation.Record)
+            {
+                return;
+            }
+            if (isHighlightStarted)
+            {
+                CancelRecording(sendError);
+            }
+            else if (recorderView != null)
+            {
+                recorderView.controller.recordingTimer.Stop();
+                if (!recorderView.IsDisposed)
+                {
+                    recorderView.CloseForm();
+                }
+            }
+            recorderView = null;
+            recLayoutShown = false;
+            RestoreBrowserClient();
+            command.CompleteCommand(ErrorCode.none);
         }
 
+        /// <summary>
+        /// A config or record that failed to start its highlight: the error goes to the server.
+        /// </summary>
         public void AbortConfigOrRecord(ZALLATRACommand command, ErrorCode errorCode)
         {
-            throw new NotImplementedException("[flows]");
+            string methodName = className + ".AbortConfigOrRecord";
+            logger.Entry(methodName);
+            if (command == null)
+            {
+                return;
+            }
+            if (command.operation == Operation.Config)
+            {
+                lock (lockConfigTimer)
+                {
+                    AbortConfigOperation(command, errorCode, ErrorConstants.GetErrorMsg(errorCode));
+                }
+            }
+            else if (command.operation == Operation.Record)
+            {
+                SendErrorThroughDMS(command.dmsMessage, errorCode);
+                AbortRecordingOperation(command, true);
+            }
         }
 
         public void CloseConfigHolder(ExcelHolder holder)
@@ -266,17 +943,65 @@ namespace ZALLATRA
 
         public void StopHighlightAndRestoreBrowserClient()
         {
-            throw new NotImplementedException("[flows]");
+            string methodName = className + ".StopHighlightAndRestoreBrowserClient";
+            logger.Entry(methodName);
+            if (isHighlightStarted)
+            {
+                StopHighlight();
+            }
+            RestoreBrowserClient();
         }
 
+        /// <summary>
+        /// Minimises the browser in front (the one showing the server's web UI) while a flow
+        /// works on the desktop; user32 calls, which only log where they are missing.
+        /// </summary>
         public void MinimizeActiveBrowser()
         {
-            throw new NotImplementedException("[flows]");
+            string methodName = className + ".MinimizeActiveBrowser";
+            logger.Entry(methodName);
+            try
+            {
+                string appPath;
+                RPAUtils.GetAppIdOrAppPathOfForgroundApp(out appPath);
+                string processName = Path.GetFileNameWithoutExtension(appPath ?? string.Empty).ToLower();
+                if (!browserProcessNames.Contains(processName))
+                {
+                    return;
+                }
+                IntPtr window = NativeUtils.GetForegroundWindow();
+                NativeUtils.SendMessage(window, WM_SYSCOMMAND, SC_MINIMIZE, IntPtr.Zero);
+                minimizedBrowserWindow = window;
+                logger.Info(methodName, processName + " minimised.");
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+            }
         }
 
+        /// <summary>
+        /// Restores and brings back the browser MinimizeActiveBrowser minimised, if any.
+        /// </summary>
         public void RestoreBrowserClient()
         {
-            throw new NotImplementedException("[flows]");
+            string methodName = className + ".RestoreBrowserClient";
+            logger.Entry(methodName);
+            IntPtr window = minimizedBrowserWindow;
+            minimizedBrowserWindow = IntPtr.Zero;
+            if (window == IntPtr.Zero)
+            {
+                return;
+            }
+            try
+            {
+                NativeUtils.SendMessage(window, WM_SYSCOMMAND, SC_RESTORE, IntPtr.Zero);
+                NativeUtils.SetForegroundWindow(window);
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+            }
         }
 
         #endregion

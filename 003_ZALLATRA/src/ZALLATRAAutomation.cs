@@ -107,8 +107,10 @@ namespace ZALLATRA
         }
 
         /// <summary>
-        /// Maps the "name=value" fields of an installation key or of the config file to the config;
-        /// the cluster and the proxy ("server#port[#user#pass]") are taken over as well.
+        /// Maps the "name=value" fields of an installation key or of the config file to the config,
+        /// which becomes the agent's config (during registration the key's, so that the request goes
+        /// through a proxy set in the register window); the cluster and the proxy
+        /// ("server#port[#user#pass]") are taken over as well.
         /// </summary>
         public RPA_Config PopulateRPAConfig(string[] fields)
         {
@@ -157,6 +159,7 @@ namespace ZALLATRA
                         break;
                 }
             }
+            rpaConfig = config;
             return config;
         }
 
@@ -309,7 +312,7 @@ namespace ZALLATRA
                         }
                         break;
                     case MsgType.RpaCommand:
-                        AddRPACommand(new ZALLATRACommand(message));
+                        AddRPACommand(message);
                         break;
                 }
             }
@@ -338,6 +341,9 @@ namespace ZALLATRA
                     connector.ResetDMSTimer();
                     StatusManager.manager.DisconnectionMessage = "";
                     StatusManager.manager.Status = ConnectivityStatus.Connected;
+                    StartCommandQueueExecuter();
+                    SendPendingPauseResumeData();
+                    ZTrayApplicationContext.appContext?.RedefineMenus();
                     break;
                 case DMSConnectionResponseCode.AGENT_DISABLED:
                     DisconnectWithMessage(UITextConstants.AGENT_DISABLED);
@@ -367,6 +373,7 @@ namespace ZALLATRA
             WebSharpDMSConnector.GetInstance().CloseDMS();
             StatusManager.manager.DisconnectionMessage = reason;
             StatusManager.manager.Status = ConnectivityStatus.Disconnected;
+            ZTrayApplicationContext.appContext?.RedefineMenus();
         }
 
         #endregion
@@ -381,6 +388,10 @@ namespace ZALLATRA
         {
             string methodName = className + ".SendJsonDataToServer";
             logger.Entry(methodName);
+            if (UploadIfAboveSendSizeLimit(json, fileName, fileSize))
+            {
+                return;
+            }
             WebSharpDMSConnector.GetInstance().SendData(json);
         }
 
@@ -421,28 +432,18 @@ namespace ZALLATRA
             SendJsonDataToServer(RPAUtils.Serialize(error, NullValueHandling.Ignore, DefaultValueHandling.Ignore));
         }
 
+        /// <summary>
+        /// Tells the server that the command in progress ends with this error (agentExited from the
+        /// tray's Exit, agentCrashed from the crash handlers), as the unregister paths do with
+        /// SendErrorForTheCommandInProgress; the caller has already force-stopped a run.
+        /// </summary>
         public void NotifyErrorToServer(ErrorCode errorCode)
         {
             string methodName = className + ".NotifyErrorToServer";
             logger.Entry(methodName);
             try
             {
-                if (rpaConfig?.agentId == null || !WebSharpDMSConnector.GetInstance().IsConnected())
-                {
-                    return;
-                }
-                NotifyServer notifyServer = new NotifyServer()
-                {
-                    agent_id = rpaConfig.agentId,
-                    opr = "NOTIFY",
-                    errorResult = new ErrorResult()
-                    {
-                        status = "error",
-                        message = ErrorConstants.GetErrorMsg(errorCode),
-                        error_code = (int)errorCode
-                    }
-                };
-                WebSharpDMSConnector.GetInstance().SendData(RPAUtils.Serialize(notifyServer, NullValueHandling.Ignore, DefaultValueHandling.Ignore));
+                SendErrorForTheCommandInProgress(errorCode);
             }
             catch (Exception ex)
             {
@@ -455,8 +456,10 @@ namespace ZALLATRA
         #region Exit
 
         /// <summary>
-        /// Stops the work and the link, then ends the agent; with restartAgent the uninstall
-        /// launcher starts it again once this process has exited.
+        /// Ends an unregistered agent (tray Unregister, DELETE_AGENT, the uninstall launch): stops the
+        /// work and the link, removes the agent's database and clears the config file; an uninstall
+        /// also removes the config file and the settings database. With restartAgent the uninstall
+        /// launcher starts the agent again ("Postunregister") once this process has exited.
         /// </summary>
         public void CleanUpAndTerminate(bool restartAgent)
         {
@@ -465,7 +468,13 @@ namespace ZALLATRA
             try
             {
                 StopExecutionThread();
-                WebSharpDMSConnector.GetInstance().CloseDMS();
+                ZTrayApplicationContext.appContext.CleanAgentPostUnregsiteration(false);
+                DBConnector.GetInstance().DeleteAgentDataBase();
+                if (agentStartMode.Equals("uninstall"))
+                {
+                    RPAUtils.DeleteConfFile();
+                    DBConnector.GetInstance().DeleteZALLATRASettingsDataBase();
+                }
                 KeyStrokeListener.Listener.UnHookKeyStrokeApi();
                 WebDriverManager.QuitAllWebdriversOpened();
                 ZALLATRAClientController.Default.Close();

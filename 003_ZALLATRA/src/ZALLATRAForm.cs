@@ -491,6 +491,9 @@ namespace ZALLATRA
                 ZALLATRAAutomation.GetInstance().showExecutionPauseStatus = true;
             }
             ZALLATRAAutomation.GetInstance().UpdateCommandExeStatusInDB();
+            // The stored desktop triggers start watching again now that the agent DB and its key
+            // are open.
+            DesktopTriggerController.Controller.Configure();
             {
                 logger.Info(loggerMethodName, "Trying to connect DMS...");
                 // Server start and the DMS connection run off the UI thread, so Load returns and

@@ -92,6 +92,9 @@ namespace ZALLATRA {
             // Assigning the iconForm and context list to NotifyIcon
             NotifyIcon notifyIcon = new NotifyIcon(new System.ComponentModel.Container()) { Icon = Resources.SystemTrayApp, ContextMenu = zContextMenu, Text = "Evdeza RPA Agent", Visible = true };
             notifyIcon.DoubleClick += new EventHandler(NotifyIconDoubleClick);
+            // The process ends with Environment.Exit; on Mono the icon's finalizer then removes the
+            // icon through the UI thread and waits for it, which hangs an exit made on that thread.
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => GC.SuppressFinalize(notifyIcon);
 
 
 

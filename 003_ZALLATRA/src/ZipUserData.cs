@@ -13,11 +13,10 @@ namespace ZALLATRA
         {
             get
             {
-                // "none" maps to the default level, the same as "normal", so it does not turn
-                // compression off.
+                // "none" stores the data uncompressed (level 0).
                 switch (comp)
                 {
-                    case FilesAndFolderConstants.none: return Deflater.CompressionLevel.DEFAULT_COMPRESSION;
+                    case FilesAndFolderConstants.none: return Deflater.CompressionLevel.NO_COMPRESSION;
                     case FilesAndFolderConstants.low: return Deflater.CompressionLevel.BEST_SPEED;
                     case FilesAndFolderConstants.normal: return Deflater.CompressionLevel.DEFAULT_COMPRESSION;
                     case FilesAndFolderConstants.high: return Deflater.CompressionLevel.BEST_COMPRESSION;

@@ -21,6 +21,8 @@
 //   SERVER_UNINSTALL_CODE   code in the uninstall answer (default 0)
 //   SERVER_OUTBOX           folder polled for *.json messages, each sent once to every WebSocket
 //                           session, then renamed *.sent; a file *.close closes every session
+// Set as the agent's proxy, it logs the requests it gets in absolute form ("GET http://...") and
+// answers them, and logs and refuses CONNECT (it tunnels nothing).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -63,6 +65,11 @@ namespace ZALLATRA.Stubs.Server
             server.OnGet += (s, e) => Handle(e);
             server.OnPost += (s, e) => Handle(e);
             server.OnPut += (s, e) => Handle(e);
+            server.OnConnect += (s, e) =>
+            {
+                Log("HTTP CONNECT " + e.Request.RawUrl + " -> 501 (no tunnel)");
+                Reply(e, 501, "text/plain", new byte[0]);
+            };
             server.Start();
             Log("listening on http://127.0.0.1:" + port + " (WebSocket ws://127.0.0.1:" + port + "/dms)");
             Log("installation key: " + key);

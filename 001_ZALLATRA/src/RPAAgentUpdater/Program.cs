@@ -162,9 +162,16 @@ namespace RPAAgentUpdater
             Process[] process = Process.GetProcesses();
             foreach (Process p in process)
             {
-                if (p.Id == pid && p.ProcessName.Contains("EvdezaRPAAgent"))
+                try
                 {
-                    return true;
+                    if (p.Id == pid && p.ProcessName.Contains("EvdezaRPAAgent"))
+                    {
+                        return true;
+                    }
+                }
+                catch (InvalidOperationException)
+                {
+                    // The process ended after the list was taken.
                 }
             }
             return false;
@@ -175,9 +182,16 @@ namespace RPAAgentUpdater
             Process[] process = Process.GetProcesses();
             foreach (Process p in process)
             {
-                if (p.ProcessName.Contains("EvdezaRPAAgent"))
+                try
                 {
-                    p.Kill();
+                    if (p.ProcessName.Contains("EvdezaRPAAgent"))
+                    {
+                        p.Kill();
+                    }
+                }
+                catch (InvalidOperationException)
+                {
+                    // The process ended after the list was taken.
                 }
             }
         }

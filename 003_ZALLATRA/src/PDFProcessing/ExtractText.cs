@@ -6,6 +6,7 @@ using System.Linq;
 using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.Geometry;
 using UglyToad.PdfPig.Core;
+using UglyToad.PdfPig.Exceptions;
 using System.Windows.Forms;
 
 namespace ZALLATRA.PDFProcessing
@@ -528,6 +529,11 @@ namespace ZALLATRA.PDFProcessing
             } catch(ArgumentOutOfRangeException e)
             {
                 throw new PDFPageNotFoundException(e.Message);
+            }
+            catch(PdfDocumentEncryptedException e)
+            {
+                // No password, or a wrong one, for a protected file.
+                throw new IncorrectPDFPasswordException(e.Message);
             }
             catch(Exception e)
             {

@@ -2,6 +2,7 @@ using System;
 using UglyToad.PdfPig;
 using System.Collections.Generic;
 using UglyToad.PdfPig.Content;
+using UglyToad.PdfPig.Exceptions;
 using System.Linq;
 using ZALLATRA.PDFProcessing;
 
@@ -49,7 +50,17 @@ namespace ZALLATRA.PDFProcessing
                 options = new ParsingOptions();
                 options.Password = browsePath.password;
             }
-            using (var document = PdfDocument.Open(browsePath.value, options))
+            PdfDocument document;
+            try
+            {
+                document = PdfDocument.Open(browsePath.value, options);
+            }
+            catch (PdfDocumentEncryptedException e)
+            {
+                // No password, or a wrong one, for a protected file.
+                throw new IncorrectPDFPasswordException(e.Message);
+            }
+            using (document)
             {
                 bool isExist = false;
                 // Pages are 1-based in PdfPig; the loop stops at the first page holding the

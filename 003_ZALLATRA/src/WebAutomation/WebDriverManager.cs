@@ -25,9 +25,9 @@ namespace ZALLATRA.WebAutomation
         private static readonly object instanceLock = new object();
         private static readonly object downloadLock = new object();
         private static readonly object driversLock = new object();
-        // Every driver this manager has started, so that the crash handlers and the exit path can
-        // quit them.
-        private static readonly List<OpenQA.Selenium.WebDriver> openedDrivers = new List<OpenQA.Selenium.WebDriver>();
+        // Every driver this manager has started, with its browser, so that the crash handlers and
+        // the exit path can quit them.
+        private static readonly Dictionary<OpenQA.Selenium.WebDriver, string> openedDrivers = new Dictionary<OpenQA.Selenium.WebDriver, string>();
 
         private const string ProfileFolderName = "zohorpa";
         private const string GeckoDriverVersion = "0.34.0";
@@ -71,7 +71,7 @@ namespace ZALLATRA.WebAutomation
                 List<OpenQA.Selenium.WebDriver> drivers;
                 lock (driversLock)
                 {
-                    drivers = new List<OpenQA.Selenium.WebDriver>(openedDrivers);
+                    drivers = new List<OpenQA.Selenium.WebDriver>(openedDrivers.Keys);
                     openedDrivers.Clear();
                 }
                 logger.Info(loggername, "Drivers to quit:" + drivers.Count);
@@ -320,8 +320,24 @@ namespace ZALLATRA.WebAutomation
                     return existing;
                 }
                 logger.Info(loggername, "Driver of " + browserToUse + " is not usable, starting a new one");
-                QuitDriver(existing.driver);
                 SetDriverSlot(browserToUse, null);
+            }
+            // The browser profile takes one browser at a time, so a driver of this browser that was
+            // let go (the slot cleared for a restart) is quit before the new one starts.
+            List<OpenQA.Selenium.WebDriver> previousDrivers = new List<OpenQA.Selenium.WebDriver>();
+            lock (driversLock)
+            {
+                foreach (KeyValuePair<OpenQA.Selenium.WebDriver, string> opened in openedDrivers)
+                {
+                    if (opened.Value == browserToUse)
+                    {
+                        previousDrivers.Add(opened.Key);
+                    }
+                }
+            }
+            foreach (OpenQA.Selenium.WebDriver previousDriver in previousDrivers)
+            {
+                QuitDriver(previousDriver);
             }
 
             WebDriverInfo driverInfo = new WebDriverInfo(browser);
@@ -413,7 +429,7 @@ namespace ZALLATRA.WebAutomation
             }
             lock (driversLock)
             {
-                openedDrivers.Add(driver);
+                openedDrivers[driver] = browserToUse;
             }
             driverInfo.driver = driver;
             SetDriverSlot(browserToUse, driverInfo);
