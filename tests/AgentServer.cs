@@ -182,7 +182,7 @@ namespace Tests
 
         public static string Xdo(string args) => Run(new ProcessStartInfo("xdotool", args));
 
-        static string Run(ProcessStartInfo info)
+        public static string Run(ProcessStartInfo info)
         {
             info.UseShellExecute = false;
             info.RedirectStandardOutput = true;
