@@ -113,6 +113,12 @@ namespace Tests
             string popup = null;
             Wait(() => popup = Tree().Split('\n').Where(l => l.Contains("\"Menu PopUp\""))
                 .FirstOrDefault(l => Run(new ProcessStartInfo("xwininfo", "-id " + l.Trim().Split(' ')[0])).Contains("IsViewable")) ?? "", "Menu PopUp", 1, 30);
+            // Under load the menu may still be laid out: read its geometry once it stays the same.
+            for (string last = null; popup != last; Thread.Sleep(300))
+            {
+                last = popup;
+                popup = Tree().Split('\n').FirstOrDefault(l => l.StartsWith(last.Split('"')[0])) ?? last;
+            }
             m = Geometry(popup);
             int i = index < 0 ? (Num(m, 2) - 6) / 19 + index : index;
             Xdo("mousemove " + (Num(m, 3) + 30) + " " + (Num(m, 4) + 12 + 19 * i));
