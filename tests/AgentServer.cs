@@ -214,18 +214,17 @@ namespace Tests
         /// <summary>Ends the stand-in, the tray host and every process with the sandbox HOME (agents restarted by 002 too).</summary>
         public void Dispose()
         {
-            foreach (string dir in Directory.GetDirectories("/proc"))
+            // grep, not File.ReadAllText: Mono prints an error line for each /proc entry it may not read.
+            string ours = Run(new ProcessStartInfo("sh", "-c \"grep -lsxzF 'HOME=" + S.P("home") + "' /proc/[0-9]*/environ\""));
+            foreach (string environ in ours.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 try
                 {
-                    if (File.ReadAllText(dir + "/environ").Contains("HOME=" + S.P("home") + "\0"))
-                    {
-                        Kill(Process.GetProcessById(int.Parse(Path.GetFileName(dir))));
-                    }
+                    Kill(Process.GetProcessById(int.Parse(environ.Split('/')[2])));
                 }
                 catch (Exception)
                 {
-                    // Gone, or not ours to read.
+                    // Gone meanwhile.
                 }
             }
             Kill(server);
