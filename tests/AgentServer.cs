@@ -22,35 +22,55 @@ namespace Tests
         public readonly int Port;
         public readonly string Key;
         public Process Agent;
-        readonly Process server, tray;
+        readonly Process server;
+        Process tray;
         int sent;
 
         public AgentServer(string args = "", params string[] env)
         {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            Port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            Directory.CreateDirectory(S.P("outbox"));
-            string exe = Path.Combine(Sandbox.Root, "stubs", "server", "bin", "Server.exe");
-            var info = new ProcessStartInfo("mono", exe + " " + Port) { UseShellExecute = false, RedirectStandardOutput = true };
-            info.EnvironmentVariables["SERVER_LOG"] = S.P("server.log");
-            info.EnvironmentVariables["SERVER_OUTBOX"] = S.P("outbox");
-            foreach (string e in env)
+            // A start that fails still ends what it started.
+            try
             {
-                info.EnvironmentVariables[e.Substring(0, e.IndexOf('='))] = e.Substring(e.IndexOf('=') + 1);
+                var l = new TcpListener(IPAddress.Loopback, 0);
+                l.Start();
+                Port = ((IPEndPoint)l.LocalEndpoint).Port;
+                l.Stop();
+                Directory.CreateDirectory(S.P("outbox"));
+                string exe = Path.Combine(Sandbox.Root, "stubs", "server", "bin", "Server.exe");
+                var info = new ProcessStartInfo("mono", exe + " " + Port) { UseShellExecute = false, RedirectStandardOutput = true };
+                info.EnvironmentVariables["SERVER_LOG"] = S.P("server.log");
+                info.EnvironmentVariables["SERVER_OUTBOX"] = S.P("outbox");
+                foreach (string e in env)
+                {
+                    info.EnvironmentVariables[e.Substring(0, e.IndexOf('='))] = e.Substring(e.IndexOf('=') + 1);
+                }
+                server = Process.Start(info);
+                server.BeginOutputReadLine();
+                WaitServerLog("listening on");
+                info.Arguments = exe + " mintkey " + Port;
+                Key = Run(info).Trim();
+                // A tray host (Debian's trayer) on the X display, so the agent's tray icon and menu can be clicked.
+                // Under load it may fail to open the display: it is started again then.
+                for (int tries = 0; tries < 3 && (tray == null || tray.HasExited); tries++)
+                {
+                    tray = Process.Start(new ProcessStartInfo("trayer", "--edge top --align left --widthtype pixel --width 100 --heighttype pixel --height 24") { UseShellExecute = false, RedirectStandardError = true });
+                    tray.ErrorDataReceived += (o, e) => Console.Error.Write(e.Data == null ? "" : "trayer: " + e.Data + "\n");
+                    tray.BeginErrorReadLine();
+                    for (int i = 0; i < 600 && !tray.HasExited && !Tree().Contains("\"panel\""); i++)
+                    {
+                        Thread.Sleep(100);
+                    }
+                }
+                WaitWindow("panel");
+                if (args != null)
+                {
+                    StartAgent(args);
+                }
             }
-            server = Process.Start(info);
-            server.BeginOutputReadLine();
-            WaitServerLog("listening on");
-            info.Arguments = exe + " mintkey " + Port;
-            Key = Run(info).Trim();
-            // A tray host (Debian's trayer) on the X display, so the agent's tray icon and menu can be clicked.
-            tray = Process.Start(new ProcessStartInfo("trayer", "--edge top --align left --widthtype pixel --width 100 --heighttype pixel --height 24") { UseShellExecute = false, RedirectStandardError = true });
-            WaitWindow("panel");
-            if (args != null)
+            catch (Exception)
             {
-                StartAgent(args);
+                Dispose();
+                throw;
             }
         }
 

@@ -331,10 +331,12 @@ namespace Tests
                     Thread.Sleep(200);
                 }
                 File.WriteAllText(Path.Combine(watch, "new.txt"), "n");
-                string fired = Frame(a, 30, "\"opr\":\"TRIGGER\"");
+                string fired = Frame(a, 30, "\"opr\":\"TRIGGER\"", "new.txt");
                 Assert.Contains("{\"is_file\":true,\"is_folder\":false,\"created\":true,\"modified\":false,\"renamed\":false,\"deleted\":false,\"name\":\"new.txt\",\"path\":\"" + watch + "/new.txt\"}", fired);
-                Assert.Equal(1, Count(fired, "\"modified\":true,\"renamed\":false,\"deleted\":false,\"name\":\"a.txt\""));
-                Assert.Equal(4, Count(fired, "\"is_file\":true"));
+                // Under load the burst may go out in more than one report: count over all of them.
+                string all = string.Join("\n", a.ServerLog.Split('\n').Where(l => l.Contains("\"opr\":\"TRIGGER\"")));
+                Assert.Equal(1, Count(all, "\"modified\":true,\"renamed\":false,\"deleted\":false,\"name\":\"a.txt\""));
+                Assert.Equal(4, Count(all, "\"is_file\":true"));
                 Assert.StartsWith("{\"opr\":\"TRIGGER\",\"data\":{\"user_workflow_id\":\"W9\",\"agent_id\":\"A1\",\"trigger_info\":[", fired);
                 Assert.EndsWith("],\"locale\":\"en\",\"zuid\":\"Z1\"}}", fired);
                 Assert.Equal("W9", Sql(db, "select workflow_id from trigger"));

@@ -63,19 +63,19 @@ namespace ZALLATRA
                     webSocket = new WebSocket(uri);
                     Configure(webSocket);
                 }
+                // The rest works on this reference: Close may clear the field meanwhile.
+                WebSocket socket = webSocket;
                 
                 if (ZALLATRAAutomation.cluster.Length > 0)
                 {
                     Logger.Info(loggername, "Cluster info is available");
-                    webSocket.SetCookie(new Cookie("x-cluster", ZALLATRAAutomation.cluster));
+                    socket.SetCookie(new Cookie("x-cluster", ZALLATRAAutomation.cluster));
                 }
                 
-                ProxyDetails.GetInstance().SetProxyInWebsocket(this.webSocket);
+                ProxyDetails.GetInstance().SetProxyInWebsocket(socket);
                 // Sets the library's wait time to 60 s, matching the join timeout below.
-                webSocket.WaitTime = TimeSpan.FromSeconds(60);
+                socket.WaitTime = TimeSpan.FromSeconds(60);
                 var ip = RPAUtils.GetLocalIPv4And6();
-                // The thread keeps its own reference: Close may clear the field meanwhile.
-                WebSocket socket = webSocket;
                 Thread connectionThread = new Thread(() =>
                 {
                     socket.Connect();
