@@ -368,6 +368,10 @@ namespace Tests
                 Assert.Contains("\"name\":\"debug.txt\"", Frame(a, 30, "\"opr\":\"TRIGGER\"", "\"is_debug\":true"));
                 a.WaitAgentLog("TRIGGER completed with error code 0.");
                 Assert.Equal("", Sql(db, "select workflow_id from trigger"));
+
+                // A debug trigger on a folder that is not there goes back as the trigger's error.
+                a.Send(Trigger("CREATE", watch + "/missing", true));
+                Assert.Contains("\"dms_unique_id\":\"D4\",\"result\":{\"status\":\"error\"", Frame(a, 30, "\"opr\":\"TRIGGER\"", "\"result\""));
             }
         }
 

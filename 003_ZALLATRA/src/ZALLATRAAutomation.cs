@@ -428,6 +428,12 @@ namespace ZALLATRA
                     data = recordError;
                     break;
             }
+            if (dmsMessage.msg.triggerData is TriggerData triggerData)
+            {
+                TriggerErrorData triggerError = RPAUtils.Deserialize<TriggerErrorData>(RPAUtils.Serialize(triggerData));
+                triggerError.result = result;
+                data = triggerError;
+            }
             RPAError error = new RPAError() { opr = dmsMessage.msg.opr, data = data };
             SendJsonDataToServer(RPAUtils.Serialize(error, NullValueHandling.Ignore, DefaultValueHandling.Ignore));
         }
