@@ -263,6 +263,8 @@ namespace Tests
                 Thread.Sleep(1000);
                 AgentServer.Xdo("windowfocus --sync " + dialog.Trim().Split(' ')[0]);
                 AgentServer.Xdo("type --delay 5 locked.pdf");
+                // The box takes the last typed letter a moment later (its completion list): Return waits.
+                Thread.Sleep(1000);
                 AgentServer.Xdo("key Return");
                 Assert.Equal(Q("{'opr':'CONFIG','data':{'type':'browse','user_workflow_id':'W1','zuid':'Z1','uid':'U1','ret_obj':{'k':'v'},'path':[{'value':'" + locked + "','type':1}],'is_protected':true}}"),
                     Frame(a, 30, "\"type\":\"browse\""));
