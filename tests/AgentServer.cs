@@ -182,6 +182,9 @@ namespace Tests
             return s;
         }
 
+        /// <summary>The trimmed output of sqlite3 for this query.</summary>
+        public static string Sql(string db, string query) => Run(new ProcessStartInfo("sqlite3", db + " \"" + query + "\"")).Trim();
+
         public static int Count(string s, string text) => Regex.Matches(s, Regex.Escape(text)).Count;
 
         static Match Geometry(string line) => Regex.Match(line, @"(\d+)x(\d+)\+-?\d+\+-?\d+\s+\+(-?\d+)\+(-?\d+)");

@@ -13,7 +13,7 @@ namespace Tests
             {
                 AgentServer.WaitWindow("Evdeza RPA Agent - Register");
                 AgentServer.WaitWindow("Agent key");
-                string settings = AgentServer.Run(new System.Diagnostics.ProcessStartInfo("sqlite3", Path.Combine(a.ConfigDir, "ZALLATRASettings.db") + " \"select settings_key || '=' || value from rpa_settings\""));
+                string settings = AgentServer.Sql(Path.Combine(a.ConfigDir, "ZALLATRASettings.db"), "select settings_key || '=' || value from rpa_settings");
                 Assert.Contains("minimumSupportVersion=2.0.0", settings);
                 Assert.Equal(9, settings.Trim().Split('\n').Length);
                 Assert.Contains("[ZTrayApplicationContext.RedefineMenus] :: Entry", a.AgentLog);

@@ -14,14 +14,6 @@ namespace Tests
     /// </summary>
     public class ServerTests
     {
-        static string Sql(string db, string query)
-        {
-            var p = Process.Start(new ProcessStartInfo("sqlite3", db + " \"" + query + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
-            string output = p.StandardOutput.ReadToEnd();
-            p.WaitForExit();
-            return output.Trim();
-        }
-
         [Fact]
         public void RegisterPostsFormCreatesAgentDbAndConfigAndConnects()
         {
@@ -33,8 +25,8 @@ namespace Tests
                 Assert.Contains("user_zuid=Z1&platform=", log);
                 Assert.Contains("&type=RPA&display_name=bot1", log);
                 string db = Path.Combine(a.ConfigDir, "A1.db");
-                Assert.Equal("general_map run task trigger", Sql(db, "select group_concat(name, ' ') from (select name from sqlite_master where type='table' order by name)"));
-                Assert.Contains("dynamic", Sql(db, "select settings_key from general_map"));
+                Assert.Equal("general_map run task trigger", AgentServer.Sql(db, "select group_concat(name, ' ') from (select name from sqlite_master where type='table' order by name)"));
+                Assert.Contains("dynamic", AgentServer.Sql(db, "select settings_key from general_map"));
                 Assert.Contains("akey=", File.ReadAllText(Path.Combine(a.ConfigDir, "agent.properties")));
                 AgentServer.WaitWindow("The Agent 'bot1' is registered and connected to the server.");
             }

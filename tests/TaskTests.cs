@@ -300,16 +300,6 @@ namespace Tests
         static string Trigger(string action, string folder, bool debug) => Q("{'msg':{'opr':'TRIGGER','data':{'action':'" + action + "','type':'files','dms_unique_id':'D4','user_workflow_id':'W9','is_debug':"
             + (debug ? "true" : "false") + ",'locale':'en','zuid':'Z1','files':{'folder_path':'" + folder + "','inc_sub_fol':false,'file':{'event':['created','modified','renamed','deleted'],'name':'*.txt'}}}}}");
 
-        static int Count(string text, string part) => (text.Length - text.Replace(part, "").Length) / part.Length;
-
-        static void WaitCount(AgentServer a, string text, int count)
-        {
-            for (int i = 0; i < 300 && Count(a.AgentLog, text) < count; i++)
-            {
-                Thread.Sleep(100);
-            }
-            Assert.True(Count(a.AgentLog, text) >= count, "waited for " + count + " x " + text);
-        }
 
         [Fact]
         public void FileTriggerStoredReportsEventsStartsAgainAfterRestartStopsOnDeleteAndDebugRunsOnce()
@@ -337,29 +327,29 @@ namespace Tests
                 Assert.Contains("{\"is_file\":true,\"is_folder\":false,\"created\":true,\"modified\":false,\"renamed\":false,\"deleted\":false,\"name\":\"new.txt\",\"path\":\"" + watch + "/new.txt\"}", fired);
                 // Under load the burst may go out in more than one report: count over all of them.
                 string all = string.Join("\n", a.ServerLog.Split('\n').Where(l => l.Contains("\"opr\":\"TRIGGER\"")));
-                Assert.Equal(1, Count(all, "\"modified\":true,\"renamed\":false,\"deleted\":false,\"name\":\"a.txt\""));
-                Assert.Equal(4, Count(all, "\"is_file\":true"));
+                Assert.Equal(1, AgentServer.Count(all, "\"modified\":true,\"renamed\":false,\"deleted\":false,\"name\":\"a.txt\""));
+                Assert.Equal(4, AgentServer.Count(all, "\"is_file\":true"));
                 Assert.StartsWith("{\"opr\":\"TRIGGER\",\"data\":{\"user_workflow_id\":\"W9\",\"agent_id\":\"A1\",\"trigger_info\":[", fired);
                 Assert.EndsWith("],\"locale\":\"en\",\"zuid\":\"Z1\"}}", fired);
-                Assert.Equal("W9", Sql(db, "select workflow_id from trigger"));
+                Assert.Equal("W9", AgentServer.Sql(db, "select workflow_id from trigger"));
 
                 // The stored trigger watches again after a restart.
                 a.Restart();
-                WaitCount(a, "[FileSystemObserver.StartObserving] :: Entry", 2);
+                AgentServer.Wait(() => a.AgentLog, "[FileSystemObserver.StartObserving] :: Entry", 2, 30);
                 Thread.Sleep(1000);
                 File.WriteAllText(Path.Combine(watch, "after.txt"), "n");
                 Assert.Contains("\"created\":true,\"modified\":false,\"renamed\":false,\"deleted\":false,\"name\":\"after.txt\"", Frame(a, 30, "\"opr\":\"TRIGGER\"", "after.txt"));
 
                 // A CREATE again (the trigger edited) replaces the watch; after DELETE none is left.
                 a.Send(Trigger("CREATE", watch, false));
-                WaitCount(a, "[FileSystemObserver.StartObserving] :: Entry", 3);
+                AgentServer.Wait(() => a.AgentLog, "[FileSystemObserver.StartObserving] :: Entry", 3, 30);
                 a.Send(Trigger("DELETE", watch, false));
-                WaitCount(a, "[TriggerTable.Delete] :: Entry", 1);
+                a.WaitAgentLog("[TriggerTable.Delete] :: Entry");
                 Thread.Sleep(500);
                 File.Delete(Path.Combine(watch, "b.txt"));
                 Thread.Sleep(5000);
                 Assert.DoesNotContain("b.txt\"", a.ServerLog.Substring(a.ServerLog.IndexOf("after.txt")));
-                Assert.Equal("", Sql(db, "select workflow_id from trigger"));
+                Assert.Equal("", AgentServer.Sql(db, "select workflow_id from trigger"));
 
                 // A debug trigger runs as a command: it watches (0.5 s quiet time) until the first
                 // report, which carries is_debug, then ends the command.
@@ -369,7 +359,7 @@ namespace Tests
                 File.WriteAllText(Path.Combine(watch, "debug.txt"), "d");
                 Assert.Contains("\"name\":\"debug.txt\"", Frame(a, 30, "\"opr\":\"TRIGGER\"", "\"is_debug\":true"));
                 a.WaitAgentLog("TRIGGER completed with error code 0.");
-                Assert.Equal("", Sql(db, "select workflow_id from trigger"));
+                Assert.Equal("", AgentServer.Sql(db, "select workflow_id from trigger"));
 
                 // A debug trigger on a folder that is not there goes back as the trigger's error.
                 a.Send(Trigger("CREATE", watch + "/missing", true));
@@ -377,12 +367,5 @@ namespace Tests
             }
         }
 
-        static string Sql(string db, string query)
-        {
-            var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("sqlite3", db + " \"" + query + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
-            string output = p.StandardOutput.ReadToEnd();
-            p.WaitForExit();
-            return output.Trim();
-        }
     }
 }

@@ -91,9 +91,7 @@ namespace Tests
             Match m = Match.Empty;
             for (int i = 0; i < 300 && !m.Success; i++)
             {
-                var p = Process.Start(new ProcessStartInfo("xwininfo", "-root -tree") { UseShellExecute = false, RedirectStandardOutput = true });
-                m = Regex.Match(p.StandardOutput.ReadToEnd(), "\"Update\": \\(\\)  " + size + "\\+-?\\d+\\+-?\\d+\\s+\\+(-?\\d+)\\+(-?\\d+)");
-                p.WaitForExit();
+                m = Regex.Match(AgentServer.Tree(), "\"Update\": \\(\\)  " + size + "\\+-?\\d+\\+-?\\d+\\s+\\+(-?\\d+)\\+(-?\\d+)");
                 Thread.Sleep(100);
             }
             Assert.True(m.Success, "no Update button " + size);
