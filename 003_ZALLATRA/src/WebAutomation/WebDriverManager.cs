@@ -219,8 +219,7 @@ namespace ZALLATRA.WebAutomation
             string browserVersion = GetBrowserVersion(browser);
             if (browserVersion == null)
             {
-                // Nothing to match the driver to; starting the driver reports the missing browser.
-                return;
+                throw new BrowserNotInstalledException("Unable to get Browser version or Browser not installed");
             }
             string driverFolder = ToLocalPath(RPAUtils.GetDriverFolderBasePath(browser) + "\\" + browserVersion);
             string driverFile = Path.Combine(driverFolder, DriverFileName(browser));
