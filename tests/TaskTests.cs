@@ -333,6 +333,23 @@ namespace Tests
                 Assert.EndsWith("],\"locale\":\"en\",\"zuid\":\"Z1\"}}", fired);
                 Assert.Equal("W9", AgentServer.Sql(db, "select workflow_id from trigger"));
 
+                // Four bursts of eight files created and written at once (the watcher raises their events on
+                // several threads): every file is reported, once, as created.
+                for (int round = 1; round <= 4; round++)
+                {
+                    var go = new ManualResetEventSlim();
+                    var writers = Enumerable.Range(0, 8).Select(i => new Thread(() => { go.Wait(); for (int n = 0; n < 2; n++) File.AppendAllText(Path.Combine(watch, "b" + round + i + ".txt"), "b"); })).ToList();
+                    writers.ForEach(t => t.Start());
+                    go.Set();
+                    writers.ForEach(t => t.Join());
+                    AgentServer.Wait(() => string.Join("\n", a.ServerLog.Split('\n').Where(l => l.Contains("\"opr\":\"TRIGGER\""))), "\"deleted\":false,\"name\":\"b" + round, 8, 30);
+                }
+                all = string.Join("\n", a.ServerLog.Split('\n').Where(l => l.Contains("\"opr\":\"TRIGGER\"")));
+                for (int i = 0; i < 32; i++)
+                {
+                    Assert.Equal(1, AgentServer.Count(all, "\"created\":true,\"modified\":false,\"renamed\":false,\"deleted\":false,\"name\":\"b" + (1 + i / 8) + (i % 8) + ".txt\""));
+                }
+
                 // The stored trigger watches again after a restart.
                 a.Restart();
                 AgentServer.Wait(() => a.AgentLog, "[FileSystemObserver.StartObserving] :: Entry", 2, 30);

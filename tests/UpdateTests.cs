@@ -31,7 +31,11 @@ namespace Tests
 
                     Assert.True(a.Agent.WaitForExit(30000));
                     string log = a.WaitServerLog("executedtasks/AGENT_UPGRADED", 60);
-                    Assert.True(log.IndexOf("{\"success\":true,\"meta\":{\"requestId\":\"q2\"") < log.IndexOf("GET /update/EvdezaRPAAgent.msi"));
+                    Assert.Contains("GET /update/EvdezaRPAAgent.msi", log);
+                    // Acknowledged before the download: the agent's log orders the two (the stand-in logs them on two threads).
+                    string agentLog = a.AgentLog;
+                    int ack = agentLog.IndexOf("DMS Message:{\"success\":true,\"meta\":{\"requestId\":\"q2\"");
+                    Assert.InRange(ack, 0, agentLog.IndexOf("Update download started :"));
                     string upd = Path.Combine(a.S.P("home"), ".config", "Evdeza", "RPAAgent", "update");
                     Assert.True(File.Exists(Path.Combine(upd, "RPAAgentUpdater.exe")));
                     Assert.Equal("/i " + upd + "/\\EvdezaRPAAgent.msi /passive /log " + upd + "/\\install.log", File.ReadAllLines(a.S.P("msi"))[0]);

@@ -170,7 +170,8 @@ namespace ZALLATRA
         }
 
         /// <summary>
-        /// The lock only guards reading the reference. Callers then use the set outside the lock.
+        /// The set; callers read and change it while they hold lockObject, since the watchers raise
+        /// events on several threads at once.
         /// </summary>
         private SortedSet<TriggerOutput> lockedOutput()
         {
@@ -181,15 +182,18 @@ namespace ZALLATRA
         }
 
         /// <summary>
-        /// Does nothing when no events were gathered. The set is cleared only after the controller
-        /// call returns, so events added during that call are dropped.
+        /// Does nothing when no events were gathered. The report and the clear happen under the lock,
+        /// so an event that comes meanwhile waits for the next report.
         /// </summary>
         private void SendOutputData()
         {
             timer.Stop();
-            if(lockedOutput().Count() == 0) { return; }
-            DesktopTriggerController.Controller.TriggerInitiated(this);
-            lockedOutput().Clear();
+            lock (lockObject)
+            {
+                if(lockedOutput().Count() == 0) { return; }
+                DesktopTriggerController.Controller.TriggerInitiated(this);
+                lockedOutput().Clear();
+            }
         }
 
         /// <summary>
@@ -197,10 +201,13 @@ namespace ZALLATRA
         /// </summary>
         private bool outputHasPreviousCreatedEvent(string path)
         {
-            var filtered = lockedOutput().Where((item) => {
-                return item.path == path && item.created;
-            });
-            return filtered.ToList().Count() > 0;
+            lock (lockObject)
+            {
+                var filtered = lockedOutput().Where((item) => {
+                    return item.path == path && item.created;
+                });
+                return filtered.ToList().Count() > 0;
+            }
         }
 
         /// <summary>
@@ -289,9 +296,12 @@ namespace ZALLATRA
                         // removed.
                         if (isTempFile(renamedArgs.OldName) || extn.IsNullOrEmpty())
                         {
-                            lockedOutput().RemoveWhere((iteration) => {
-                                return iteration.path == renamedArgs.OldFullPath;
-                            });
+                            lock (lockObject)
+                            {
+                                lockedOutput().RemoveWhere((iteration) => {
+                                    return iteration.path == renamedArgs.OldFullPath;
+                                });
+                            }
                             output.modified = true;
                             // Dropped unless a "modified" event was requested.
                             if (!needsModifyResponse) { return; }
@@ -309,16 +319,19 @@ namespace ZALLATRA
                 default:
                     output.path = eventArgs.FullPath;
                     output.name = fileName;
-                    var set = lockedOutput();
-                    // A Created event replaces any earlier entries for the same path, so a new
-                    // file reports only as created.
-                    if (output.created)
+                    lock (lockObject)
                     {
-                        set.RemoveWhere((iteration) => {
-                            return iteration.path == output.path;
-                        });
+                        var set = lockedOutput();
+                        // A Created event replaces any earlier entries for the same path, so a new
+                        // file reports only as created.
+                        if (output.created)
+                        {
+                            set.RemoveWhere((iteration) => {
+                                return iteration.path == output.path;
+                            });
+                        }
+                        set.Add(output);
                     }
-                    set.Add(output);
                     break;
             }
         }
