@@ -219,6 +219,21 @@ namespace ZALLATRA
                 }
                 return (int)processId;
             }
+            catch (DllNotFoundException ex)
+            {
+                // No COM here (ole32, as under Mono), so no MSIX activation: the package's
+                // executable, named as the package, is started from PATH with the same argument.
+                logger.Info(methodName, ex.Message + "; starting the package's executable from PATH");
+                try
+                {
+                    string exe = RemoveAppIdPrefix(appDetails.appIdOrAppPath).Split('_')[0];
+                    return Process.Start(new ProcessStartInfo(exe, appDetails.args) { UseShellExecute = false }).Id;
+                }
+                catch (Exception startEx)
+                {
+                    logger.Exception(methodName, startEx);
+                }
+            }
             catch (Exception ex)
             {
                 logger.Exception(methodName, ex);

@@ -29,6 +29,7 @@ using System.IO;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
 using WebSocketSharp.Server;
@@ -167,6 +168,7 @@ namespace ZALLATRA.Stubs.Server
             if (body.Length > 0)
             {
                 Log("  body: " + Printable(body, 4000));
+                LogParts(req.ContentType, body);
             }
 
             int status = 200;
@@ -277,6 +279,33 @@ namespace ZALLATRA.Stubs.Server
                 }
             }
             return form;
+        }
+
+        /// <summary>
+        /// Each part of a multipart upload on a line of its own: a field's text whole, a file by its
+        /// size.
+        /// </summary>
+        static void LogParts(string contentType, byte[] body)
+        {
+            Match boundary = Regex.Match(contentType ?? "", "^multipart/.*boundary=\"?([^\";]+)");
+            if (!boundary.Success)
+            {
+                return;
+            }
+            Encoding bytes = Encoding.GetEncoding("ISO-8859-1");
+            foreach (string part in bytes.GetString(body).Split(new[] { "--" + boundary.Groups[1].Value }, StringSplitOptions.None))
+            {
+                int split = part.IndexOf("\r\n\r\n");
+                if (split < 0)
+                {
+                    continue;
+                }
+                string headers = part.Substring(0, split), data = part.Substring(split + 4);
+                data = data.EndsWith("\r\n") ? data.Substring(0, data.Length - 2) : data;
+                string name = Regex.Match(headers, "(?<!file)name=\"?([^\";\r\n]+)").Groups[1].Value;
+                Match file = Regex.Match(headers, "filename=\"?([^\";\r\n]+)");
+                Log("  part " + name + (file.Success ? " (" + file.Groups[1].Value + "): " + data.Length + " bytes" : ": " + Encoding.UTF8.GetString(bytes.GetBytes(data))));
+            }
         }
 
         internal static string Printable(byte[] data, int max)
