@@ -1,8 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 using static Tests.TaskTests;
 
@@ -120,6 +122,22 @@ namespace Tests
                 Assert.Contains("\"ocr_extract_text\":{\"total\":\"42.50\"}", Result(reply, 1));
                 Assert.Contains("\"ocr_extract_text\":{\"num\":\"12345\"}", Result(reply, 2));
 
+                // field_indicate marks again the stored entry at index 1 (sent with y from the top) and
+                // answers in ret_obj.ret_value.
+                string stored(string name, int y) => "{'name':'" + name + "','text':'Number','key_ocur':1,'k_rect':{'x':15,'y':105,'width':185,'height':55},"
+                    + "'b_rect':{'x':25,'y':114,'width':167,'height':36},'v_rect':{'x':198,'y':" + y + ",'width':160,'height':65}}";
+                a.Send(Q("{'msg':{'opr':'CONFIG','uid':'U1','data':{'dms_unique_id':'D84','action_id':'AD84','type':'extractTextOCR','user_workflow_id':'W1','zuid':'Z1','uid':'U1',"
+                    + "'sub_type':'field_indicate','is_multiple':false,'ret_obj':{'arr_info':[{'index':1}]},'adtnl_info':{'task_config':{'ocr_user_data':{'path':[" + Browse(png) + "],'exec_path':["
+                    + Browse(png) + "],'get_text':{'r_mode':2,'scale':'1','k_value':[" + stored("first", 250) + "," + stored("second", 210) + "]}}}}}}}"));
+                string indicated = Upload(a, "D84");
+                Assert.Contains("\"name\":\"second\",\"valueRect\":{\"x\":198,\"y\":90,", File.ReadAllText(a.S.P("client.log")));
+                Assert.StartsWith("{\"ocr_user_data\":{", Member(indicated, "ret_value"));
+                Assert.Contains("\"name\":\"num\",\"v_rect\":{\"x\":198,\"y\":200,", Member(indicated, "ret_value"));
+
+                // A client that exits is started again, and the new one takes the next marking.
+                int pid = int.Parse(Regex.Match(a.AgentLog, @"ZALLATRAClient PID:(\d+)").Groups[1].Value);
+                Process.GetProcessById(pid).Kill();
+                AgentServer.Wait(() => File.ReadAllText(a.S.P("client.log")), "recv type=0 sub=0 header {}", 2, 60);
                 File.WriteAllText(marks, Q("{'result':1}"));
                 a.Send(Config("D83", "checkExistsOCR", png));
                 Assert.Contains("\"error_code\":1006", Frame(a, 60, "\"opr\":\"CONFIG\"", "\"dms_unique_id\":\"D83\""));
