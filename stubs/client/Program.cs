@@ -193,6 +193,10 @@ namespace ZALLATRA.Stubs.Client
                     crop.Save(target, ImageFormat.Png);
                 }
             }
+            if (pdf)
+            {
+                File.Delete(source);
+            }
             return target;
         }
 
