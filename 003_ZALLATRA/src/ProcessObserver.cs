@@ -71,6 +71,12 @@ namespace ZALLATRA
                 "WITHIN 1 " + 
                 "WHERE TargetInstance ISA 'Win32_Process' AND (TargetInstance.Name = '" +
                 escapedName + "' OR TargetInstance.Name LIKE '" + escapedName + "[%]')";
+            // WMI events exist on Windows only; elsewhere the watcher is not built at all, so no
+            // half-built one is left for the finalizer.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                throw new PlatformNotSupportedException("Process triggers need WMI, which is available on Windows only");
+            }
             _watcher = new ManagementEventWatcher(query);
             _watcher.EventArrived += ProcessEventArrived;
             this.timer.Elapsed += (object timer, ElapsedEventArgs ev) =>
