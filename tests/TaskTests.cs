@@ -16,21 +16,21 @@ namespace Tests
     public class TaskTests
     {
         /// <summary>JSON written with ' for ".</summary>
-        static string Q(string s) => s.Replace('\'', '"');
+        internal static string Q(string s) => s.Replace('\'', '"');
 
-        static string RunMessage(long session, params string[] tasks) => Q("{'mtype':'1','msg':{'opr':'RUN','uid':'U1','data':{'dms_unique_id':'D" + session
+        internal static string RunMessage(long session, params string[] tasks) => Q("{'mtype':'1','msg':{'opr':'RUN','uid':'U1','data':{'dms_unique_id':'D" + session
             + "','session_id':" + session + ",'user_zuid':'Z1','trans_id':'T" + session + "','trans_time':1700000000000,'locale':'en','fl_name':'Flow','op_threshold':500,'tasks':["
             + string.Join(",", tasks) + "]}}}");
 
         /// <summary>Task id goes on to id+1 (last: nowhere); its output variable is o&lt;id&gt;.</summary>
-        static string Step(int id, int last, string type, string config, bool contOnError = false) => Q("{'task_id':" + id + ",'type':'" + type + "','is_starting_task':"
+        internal static string Step(int id, int last, string type, string config, bool contOnError = false) => Q("{'task_id':" + id + ",'type':'" + type + "','is_starting_task':"
             + (id == 1 ? "true" : "false") + ",'next_task_id':[" + (id < last ? (id + 1).ToString() : "") + "],'outputVariableName':'o" + id + "','cont_on_error':"
             + (contOnError ? "true" : "false") + ",'rpa_config':{'c_user_data':{'wait_for_el':'5000','d_before':'0','d_after':'0'}," + config + "}}");
 
         static string Browse(string path, int type = 1, string password = null) => Q("{'value':'" + path + "','type':" + type + (password != null ? ",'password':'" + password + "'" : "") + "}");
 
         /// <summary>The first frame the agent sent with all these parts.</summary>
-        static string Frame(AgentServer a, int seconds, params string[] parts)
+        internal static string Frame(AgentServer a, int seconds, params string[] parts)
         {
             for (int i = 0; i < seconds * 10; i++)
             {
@@ -45,7 +45,7 @@ namespace Tests
         }
 
         /// <summary>The result of one task in a RUN reply.</summary>
-        static string Result(string reply, int id)
+        internal static string Result(string reply, int id)
         {
             int start = reply.IndexOf("{\"task_id\":" + id + ",");
             Assert.True(start >= 0, "no result of task " + id + " in " + reply);

@@ -1,4 +1,4 @@
-using System;
+using Microsoft.Office.Interop.Excel;
 
 namespace ZALLATRA
 {
@@ -9,11 +9,26 @@ namespace ZALLATRA
     {
         private static string classname = "CloseExcel";
 
+        public override void ValidateRunServerContract()
+        {
+            string methodName = classname + ".ValidateRunServerContract";
+            logger.Entry(methodName);
+            base.ValidateRunServerContract();
+            if (runTaskData.rpa_config.excel_user_data.close == null)
+                throw new InvalidServerContractException("Invalid contract received");
+        }
+
+        /// <summary>
+        /// The instance's holder is dropped, so later steps of the command find no workbook.
+        /// </summary>
         public override void Run()
         {
             string methodName = classname + ".Run";
             logger.Entry(methodName);
-            throw new NotImplementedException("[excel]");
+            Application excel = application;
+            workbook.Close(runTaskData.rpa_config.excel_user_data.close.save_b_close);
+            excel.Quit();
+            RemoveRunHolder();
         }
     }
 }

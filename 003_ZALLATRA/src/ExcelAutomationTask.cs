@@ -179,6 +179,23 @@ namespace ZALLATRA
             rpaCommand.excelInstances.Remove(runTaskData.rpa_config.excel_config.instance);
         }
 
+        /// <summary>
+        /// Excel's errors for a bad range and a missing sheet as the step's errors, as the other
+        /// steps map them; any other error is kept.
+        /// </summary>
+        protected Exception RangeOrSheetError(Exception e)
+        {
+            if (e.HResult == -2146827284 || e.HResult == -2147352571)
+            {
+                return new ExcelInvalidRangeException("Invalid cell address or range provided.");
+            }
+            if (e.HResult == -2147352565)
+            {
+                return new ExcelSheetNotFoundException("Sheet does not exist.");
+            }
+            return e;
+        }
+
         protected void BringBrowserForeground()
         {
             string me = className + ".BringBrowserForeground";
@@ -623,7 +640,7 @@ namespace ZALLATRA
 
             // The handler is attached last, after every form callback is wired, so no selection
             // event arrives before the form is ready.
-            new ComAwareEventInfo(typeof(AppEvents_Event), "SheetSelectionChange").AddEventHandler(application, sheetSelectionHandler);
+            application.SheetSelectionChange += sheetSelectionHandler;
 
             return true;
         }
@@ -634,7 +651,7 @@ namespace ZALLATRA
             {
                 // The same handler instance must be passed to detach, which is why it is kept in a
                 // field.
-                new ComAwareEventInfo(typeof(AppEvents_Event), "SheetSelectionChange").RemoveEventHandler(application, sheetSelectionHandler);
+                application.SheetSelectionChange -= sheetSelectionHandler;
             }
             BringBrowserForeground();
             rpaCommand.CompleteCommand(errorCode, errorMessage);
@@ -644,7 +661,18 @@ namespace ZALLATRA
         {
             string me = className + ".ShowConfigTip";
             logger.Entry(me);
-            throw new NotImplementedException("[excel]");
+            // As SwitchSheet does; Header forms start on the header row, the others on the range
+            // (a table is read under Range).
+            excelConfigForm.Text = configPopupTitle;
+            excelConfigForm.ShowInTaskbar = false;
+            excelConfigForm.TopMost = true;
+            excelConfigForm.CurrentSelectionType = excelConfigForm.FormType == ExcelConfigFormType.Header ? ExcelConfigSelectionType.Header : ExcelConfigSelectionType.Range;
+            if (confData.sub_type == "filter_indicate_sheet" || confData.sub_type == "filter_indicate_table")
+            {
+                excelConfigForm.action = ScreenAction.filter;
+            }
+            excelConfigForm.Location = excelConfigForm.topLocation;
+            excelConfigForm.Show();
         }
 
         private void UpdateConfigTip(ExcelConfigForm excelConfigForm, Range range, Worksheet worksheet, bool fromIndication = true)

@@ -1,3 +1,4 @@
+using Microsoft.Office.Interop.Excel;
 using System;
 
 namespace ZALLATRA
@@ -134,12 +135,37 @@ namespace ZALLATRA
         }
 
         /// <summary>
-        /// Logs entry only; it adds no rows or columns in this class.
+        /// Inserts number rows (or columns) at index, shifting the rest down (or right), as
+        /// WriteExcel does.
         /// </summary>
         public override void Run()
         {
             string methodName = classname + ".Run";
             logger.Entry(methodName);
+            ExcelUserData userData = runTaskData.rpa_config.excel_user_data;
+            AddRowColumnUserData add = userData.addRowColumn;
+            try
+            {
+                Worksheet worksheet = workbook.Worksheets[rpaCommand.ReplaceText(userData.sheet_name, 1)];
+                worksheet.Activate();
+                string index = rpaCommand.ReplaceText(add.index, 1);
+                if (add.type == ExcelAddType.row)
+                {
+                    Range first = worksheet.Rows[index];
+                    worksheet.Range[first, worksheet.Rows[first.Row + add.number - 1]].Insert(XlInsertShiftDirection.xlShiftDown,
+                        XlInsertFormatOrigin.xlFormatFromRightOrBelow);
+                }
+                else
+                {
+                    Range first = ColumnForAlphanumericIndex(worksheet, index);
+                    worksheet.Range[first, worksheet.Columns[first.Column + add.number - 1]].Insert(XlInsertShiftDirection.xlShiftToRight,
+                        XlInsertFormatOrigin.xlFormatFromRightOrBelow);
+                }
+            }
+            catch (Exception e)
+            {
+                throw RangeOrSheetError(e);
+            }
         }
     }
 }

@@ -35,11 +35,11 @@ namespace ZALLATRA
         [DllImport("kernel32.dll", EntryPoint = "SetThreadExecutionState", SetLastError = true)]
         private static extern EXECUTION_STATE SetThreadExecutionStateNative(EXECUTION_STATE esFlags);
 
-        [DllImport("user32.dll")]
-        public static extern bool SetForegroundWindow(IntPtr hWnd);
+        [DllImport("user32.dll", EntryPoint = "SetForegroundWindow")]
+        private static extern bool SetForegroundWindowNative(IntPtr hWnd);
 
-        [DllImport("user32.dll")]
-        public static extern IntPtr GetForegroundWindow();
+        [DllImport("user32.dll", EntryPoint = "GetForegroundWindow")]
+        private static extern IntPtr GetForegroundWindowNative();
 
         [DllImport("user32.dll")]
         public static extern bool SetCursorPos(int X, int Y);
@@ -77,6 +77,42 @@ namespace ZALLATRA
             try
             {
                 return SendMessageNative(hWnd, msg, wParam, lParam);
+            }
+            catch (DllNotFoundException ex)
+            {
+                logger.Error(methodName, ex.Message);
+            }
+            catch (EntryPointNotFoundException ex)
+            {
+                logger.Error(methodName, ex.Message);
+            }
+            return IntPtr.Zero;
+        }
+
+        public static bool SetForegroundWindow(IntPtr hWnd)
+        {
+            string methodName = className + ".SetForegroundWindow";
+            try
+            {
+                return SetForegroundWindowNative(hWnd);
+            }
+            catch (DllNotFoundException ex)
+            {
+                logger.Error(methodName, ex.Message);
+            }
+            catch (EntryPointNotFoundException ex)
+            {
+                logger.Error(methodName, ex.Message);
+            }
+            return false;
+        }
+
+        public static IntPtr GetForegroundWindow()
+        {
+            string methodName = className + ".GetForegroundWindow";
+            try
+            {
+                return GetForegroundWindowNative();
             }
             catch (DllNotFoundException ex)
             {

@@ -80,7 +80,7 @@ namespace ZALLATRA
                 // The CLSID is the Excel.Application COM class; creating it fails with HResult
                 // -2147221164 when Excel is not registered, which the catch below turns into
                 // ExcelNotInstalled.
-                Excel.Application excel = (Excel.Application)Activator.CreateInstance(Type.GetTypeFromCLSID(Guid.Parse("00024500-0000-0000-C000-000000000046"))); // CLSID for Microsoft Excel application
+                Excel.Application excel = new Excel.Application();
 
                 // Alerts and link-update prompts are turned off so a modal dialog cannot stall the
                 // robot while the workbook opens.

@@ -1,4 +1,3 @@
-using System;
 
 namespace ZALLATRA
 {
@@ -9,11 +8,31 @@ namespace ZALLATRA
     {
         private static string classname = "RunMacro";
 
+        private RunMacroOutput outputData;
+
+        public override IOutputUserData outputUserData
+        {
+            get
+            {
+                return outputData;
+            }
+        }
+
+        /// <summary>
+        /// A non-empty macro_arg is passed as the macro's one argument; the macro's return value is
+        /// the output.
+        /// </summary>
         public override void Run()
         {
             string methodName = classname + ".Run";
             logger.Entry(methodName);
-            throw new NotImplementedException("[excel]");
+            MacroUserData macro = runTaskData.rpa_config.excel_user_data.macro;
+            string argument = rpaCommand.ReplaceText(macro.macro_arg);
+            object result = ExtensionClass.IsNullOrEmpty(argument)
+                ? application.Run(rpaCommand.ReplaceText(macro.macro_name))
+                : application.Run(rpaCommand.ReplaceText(macro.macro_name), argument);
+            outputData = new RunMacroOutput { macro_output = result };
+            AddOutputVariable(runTaskData);
         }
     }
 }

@@ -87,7 +87,10 @@ namespace ZALLATRA
         {
             string methodName = classname + ".ChildComplete";
             logger.Entry(methodName);
-            throw new NotImplementedException("[excel]");
+            // The form is shown and laid out: its answers now reach this task.
+            excelConfigForm.completionHandler += OnConfigDone;
+            excelConfigForm.closeCallHandler += OnConfigClosed;
+            excelConfigForm.timeoutHandler += OnConfigTimedOut;
         }
 
         private void ConfigCompleted(ErrorCode errorCode = ErrorCode.none, string errorMessage = null)

@@ -891,14 +891,47 @@ namespace ZALLATRA
             }
         }
 
+        /// <summary>
+        /// Closes a config instance's workbook unsaved, quits its Excel and forgets it.
+        /// </summary>
         public void CloseConfigHolder(ExcelHolder holder)
         {
-            throw new NotImplementedException("[excel]");
+            string methodName = className + ".CloseConfigHolder";
+            logger.Entry(methodName);
+            if (holder == null)
+            {
+                return;
+            }
+            try
+            {
+                holder.workbook?.Close(false);
+                holder.application?.Quit();
+            }
+            catch (Exception e)
+            {
+                logger.Error(methodName, e);
+            }
+            foreach (string key in configExcelInstances.Where(pair => pair.Value == holder).Select(pair => pair.Key).ToList())
+            {
+                configExcelInstances.Remove(key);
+            }
         }
 
+        /// <summary>
+        /// A config instance idle for five minutes is released (on the idle timer's thread).
+        /// </summary>
         public void ExcelInstanceIdleNotification(ExcelHolder holder)
         {
-            throw new NotImplementedException("[excel]");
+            string methodName = className + ".ExcelInstanceIdleNotification";
+            logger.Entry(methodName);
+            try
+            {
+                CloseConfigHolder(holder);
+            }
+            catch (Exception e)
+            {
+                logger.Error(methodName, e);
+            }
         }
 
         public ZALLATRAAutomationBase GetElementFromMultiRootWindow(ZALLATRAAutomationBase root, UIElementDetails elementDetails, uint timeout, uint interval)

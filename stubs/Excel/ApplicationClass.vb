@@ -1,8 +1,8 @@
 ' Stand-in for Microsoft Excel's interop assembly: ApplicationClass, the managed class that
 ' `new Application()` creates (Application's CoClass) in place of Excel's COM server. It has no window
 ' and no process: it holds its workbooks in memory (Workbooks.vb) and opens and saves them with
-' ClosedXML. Cell ranges (Range and what returns one) are not yet served: they throw
-' NotImplementedException("[excel]").
+' ClosedXML. It runs no VBA: Run fails for every macro as Excel does for one it cannot find or run
+' ("Cannot run the macro '<name>'...", 0x800A03EC).
 Imports System.Runtime.InteropServices
 
 Namespace Global.Microsoft.Office.Interop.Excel
@@ -48,7 +48,16 @@ Namespace Global.Microsoft.Office.Interop.Excel
 
         Public ReadOnly Property ActiveCell As Range Implements Application.ActiveCell
             Get
-                Throw New NotImplementedException("[excel]")
+                Dim sheet As WorksheetClass = ActiveWorkbook?.Sheets.Active
+                If sheet Is Nothing Then
+                    Return Nothing
+                End If
+                Dim cell = sheet.XL.ActiveCell
+                If cell Is Nothing Then
+                    Return New RangeClass(sheet, 1, 1, 1, 1)
+                End If
+                Return New RangeClass(sheet, cell.Address.RowNumber, cell.Address.ColumnNumber,
+                                      cell.Address.RowNumber, cell.Address.ColumnNumber)
             End Get
         End Property
 
@@ -119,7 +128,22 @@ Namespace Global.Microsoft.Office.Interop.Excel
                                   <[Optional]> Arg24 As Object, <[Optional]> Arg25 As Object, <[Optional]> Arg26 As Object,
                                   <[Optional]> Arg27 As Object, <[Optional]> Arg28 As Object, <[Optional]> Arg29 As Object,
                                   <[Optional]> Arg30 As Object) As Range Implements Application.Intersect
-            Throw New NotImplementedException("[excel]")
+            Return DirectCast(Arg1, RangeClass).Overlap(DirectCast(Arg2, RangeClass))
+        End Function
+
+        ' The stand-in runs no VBA, so every macro fails as one Excel cannot find or run.
+        Public Function Run(<[Optional]> Macro As Object,
+                            <[Optional]> Arg1 As Object, <[Optional]> Arg2 As Object, <[Optional]> Arg3 As Object,
+                            <[Optional]> Arg4 As Object, <[Optional]> Arg5 As Object, <[Optional]> Arg6 As Object,
+                            <[Optional]> Arg7 As Object, <[Optional]> Arg8 As Object, <[Optional]> Arg9 As Object,
+                            <[Optional]> Arg10 As Object, <[Optional]> Arg11 As Object, <[Optional]> Arg12 As Object,
+                            <[Optional]> Arg13 As Object, <[Optional]> Arg14 As Object, <[Optional]> Arg15 As Object,
+                            <[Optional]> Arg16 As Object, <[Optional]> Arg17 As Object, <[Optional]> Arg18 As Object,
+                            <[Optional]> Arg19 As Object, <[Optional]> Arg20 As Object, <[Optional]> Arg21 As Object,
+                            <[Optional]> Arg22 As Object, <[Optional]> Arg23 As Object, <[Optional]> Arg24 As Object,
+                            <[Optional]> Arg25 As Object, <[Optional]> Arg26 As Object, <[Optional]> Arg27 As Object,
+                            <[Optional]> Arg28 As Object, <[Optional]> Arg29 As Object, <[Optional]> Arg30 As Object) As Object Implements Application.Run
+            Throw MethodFailed("Cannot run the macro '" & Convert.ToString(Macro) & "'. The macro may not be available in this workbook or all macros may be disabled.")
         End Function
 
         ' Closes every workbook without saving, as Excel does when alerts are off.

@@ -42,12 +42,23 @@ Namespace Global.Microsoft.Office.Interop.Excel
                            <[Optional]> Arg24 As Object, <[Optional]> Arg25 As Object, <[Optional]> Arg26 As Object,
                            <[Optional]> Arg27 As Object, <[Optional]> Arg28 As Object, <[Optional]> Arg29 As Object,
                            <[Optional]> Arg30 As Object) As Range
+        Function Run(<[Optional]> Macro As Object,
+                      <[Optional]> Arg1 As Object, <[Optional]> Arg2 As Object, <[Optional]> Arg3 As Object,
+                      <[Optional]> Arg4 As Object, <[Optional]> Arg5 As Object, <[Optional]> Arg6 As Object,
+                      <[Optional]> Arg7 As Object, <[Optional]> Arg8 As Object, <[Optional]> Arg9 As Object,
+                      <[Optional]> Arg10 As Object, <[Optional]> Arg11 As Object, <[Optional]> Arg12 As Object,
+                      <[Optional]> Arg13 As Object, <[Optional]> Arg14 As Object, <[Optional]> Arg15 As Object,
+                      <[Optional]> Arg16 As Object, <[Optional]> Arg17 As Object, <[Optional]> Arg18 As Object,
+                      <[Optional]> Arg19 As Object, <[Optional]> Arg20 As Object, <[Optional]> Arg21 As Object,
+                      <[Optional]> Arg22 As Object, <[Optional]> Arg23 As Object, <[Optional]> Arg24 As Object,
+                      <[Optional]> Arg25 As Object, <[Optional]> Arg26 As Object, <[Optional]> Arg27 As Object,
+                      <[Optional]> Arg28 As Object, <[Optional]> Arg29 As Object, <[Optional]> Arg30 As Object) As <Dynamic> Object
         Sub Quit()
     End Interface
 
     <ComImport, Guid("000208DB-0000-0000-C000-000000000046")>
     Public Interface Workbooks
-        Function Add(<[Optional]> Template As Object) As Workbook
+        Function Add() As Workbook
         Function Open(Filename As String, <[Optional]> UpdateLinks As Object, <[Optional]> [ReadOnly] As Object,
                       <[Optional]> Format As Object, <[Optional]> Password As Object,
                       <[Optional]> WriteResPassword As Object, <[Optional]> IgnoreReadOnlyRecommended As Object,
@@ -84,8 +95,7 @@ Namespace Global.Microsoft.Office.Interop.Excel
         <Dynamic> Default ReadOnly Property _Default(Index As Object) As <Dynamic> Object
         ReadOnly Property Count As Integer
 
-        Function Add(<[Optional]> Before As Object, <[Optional]> After As Object, <[Optional]> Count As Object,
-                     <[Optional]> Type As Object) As <Dynamic> Object
+        Function Add(<[Optional]> Before As Object, <[Optional]> After As Object, <[Optional]> Count As Object) As <Dynamic> Object
     End Interface
 
     <ComImport, Guid("000208D8-0000-0000-C000-000000000046")>
@@ -137,6 +147,7 @@ Namespace Global.Microsoft.Office.Interop.Excel
         Function AutoFilter(<[Optional]> Field As Object, <[Optional]> Criteria1 As Object,
                             Optional [Operator] As XlAutoFilterOperator = XlAutoFilterOperator.xlAnd,
                             Optional Criteria2 As Object = Nothing, Optional VisibleDropDown As Object = Nothing) As <Dynamic> Object
+        Function AutoFill(Destination As Range, Optional Type As XlAutoFillType = XlAutoFillType.xlFillDefault) As <Dynamic> Object
         Function AutoFit() As <Dynamic> Object
         Function Delete(<[Optional]> Shift As Object) As <Dynamic> Object
         Function Insert(<[Optional]> Shift As Object, <[Optional]> CopyOrigin As Object) As <Dynamic> Object

@@ -40,10 +40,7 @@ Namespace Global.Microsoft.Office.Interop.Excel
         End Sub
 
         ' A new workbook is named Book1, Book2, ... and has one sheet, Sheet1.
-        Public Function Add(<[Optional]> Template As Object) As Workbook Implements Workbooks.Add
-            If Not IsMissing(Template) Then
-                Throw New NotImplementedException("[excel]")
-            End If
+        Public Function Add() As Workbook Implements Workbooks.Add
             Dim xl As New XLWorkbook()
             xl.Worksheets.Add("Sheet1")
             _newBookCount += 1
