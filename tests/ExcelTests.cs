@@ -12,8 +12,13 @@ namespace Tests
     public class ExcelTests
     {
         /// <summary>An Excel step on instance "x" with this excel_user_data.</summary>
-        static string Xl(int id, int last, string type, string userData, bool contOnError = false) =>
-            Step(id, last, type, "'excel_config':{'instance':'x'},'excel_user_data':{" + userData + "}", contOnError);
+        static string Xl(int id, int last, string type, string userData, bool contOnError = false, string config = "") =>
+            Step(id, last, type, "'excel_config':{'instance':'x'" + config + "},'excel_user_data':{" + userData + "}", contOnError);
+
+        static string Cell(string address) => "'selector':{'data_select':'0','cell_addr':'" + address + "'}";
+
+        static string Block(string from, string to) => "'selector':{'data_select':'3','col_from':'" + from.Substring(0, 1) + "','row_from':'" + from.Substring(1)
+            + "','col_to':'" + to.Substring(0, 1) + "','row_to':'" + to.Substring(1) + "'}";
 
         static string Open(string path, string show = "hidden", string extra = "") =>
             "'open':{'f_type':1,'f_path':'" + path + "','ro':'rw','show_instance':'" + show + "'" + extra + "}";
@@ -77,6 +82,79 @@ namespace Tests
                 Assert.Contains("\"status\":true", Result(reply, 4));
                 // Closed: its instance is gone.
                 Assert.Contains("\"message\":\"Excel workbook is not found\"", Result(reply, 5));
+            }
+        }
+
+        [Fact]
+        public void WriteDeleteAddFormatAutoFillFindReplaceSaveClose()
+        {
+            using (var a = new AgentServer())
+            {
+                string path = Book(a), dir = Path.GetDirectoryName(path);
+                a.Register("bot");
+                string reply = Session(a, 7101,
+                    Xl(1, 8, "openExcel", Open(path)),
+                    Xl(2, 8, "writeExcel", "'sheet_name':'Data'," + Cell("D1") + ",'write':{'data_exists':'replace','write_value':'Stock'}"),
+                    Xl(3, 8, "writeExcel", "'sheet_name':'Data'," + Cell("A2") + ",'write':{'data_exists':'down','write_value':'Fig'}"),
+                    Xl(4, 8, "deleteExcel", "'sheet_name':'Data'," + Cell("A2") + ",'delete':{'shift_cell':'up'}"),
+                    Xl(5, 8, "addRowColumn", "'sheet_name':'Data','addRowColumn':{'type':0,'number':2,'index':'2'}"),
+                    Xl(6, 8, "deleteExcel", "'sheet_name':'Data','selector':{'data_select':'1','row_op':'specific','row_no':'3'},'delete':{'d_mode':'all'}"),
+                    Xl(7, 8, "addRowColumn", "'sheet_name':'Data','addRowColumn':{'type':1,'number':1,'index':'B'}"),
+                    Xl(8, 8, "closeExcel", "'close':{'save_b_close':true}"));
+                for (int i = 1; i <= 8; i++)
+                {
+                    Assert.Contains("\"status\":true", Result(reply, i));
+                }
+                // Row 1 Name, -, Qty, Price, Stock; row 2 empty; Apple, Pear, Plum below.
+                using (var wb = new XLWorkbook(path))
+                {
+                    var ws = wb.Worksheet("Data");
+                    Assert.Equal("Stock", ws.Cell("E1").GetString());
+                    Assert.True(ws.Cell("A2").IsEmpty() && ws.Cell("B1").IsEmpty());
+                    Assert.Equal("Apple", ws.Cell("A3").GetString());
+                    Assert.Equal(3, ws.Cell("C3").GetDouble());
+                    Assert.Equal("Plum", ws.Cell("A5").GetString());
+                    Assert.True(ws.Cell("A6").IsEmpty());
+                }
+                reply = Session(a, 7102,
+                    Xl(1, 6, "openExcel", Open(path)),
+                    Xl(2, 6, "formatExcel", "'sheet_name':'Data'," + Block("A1", "E1"), false, ",'format':{'font_style':'bold','fill_colr':'#FF0000','h_allign':'center'}"),
+                    Xl(3, 6, "autoFill", "'sheet_name':'Data'," + Block("C6", "C7") + ",'auto_fill':{'source':'range','src_range':" + Block("C3", "C4").Substring(11) + "}"),
+                    Xl(4, 6, "findReplaceExcel", "'sheet_name':'Data','fr':{'search':1,'find':'P*','match_all':true,'search_by':'rows'}"),
+                    Xl(5, 6, "findReplaceExcel", "'sheet_name':'Data','fr':{'search':3,'find':'Pear','replace':'Quince','match_all':true,'search_by':'rows'}"),
+                    Xl(6, 6, "closeExcel", "'close':{'save_b_close':true}"));
+                for (int i = 1; i <= 6; i++)
+                {
+                    Assert.Contains("\"status\":true", Result(reply, i));
+                }
+                // Find by rows starts after A1: D1 (Price), then A4 and A5.
+                Assert.Contains("\"find_result\":[{\"cell_address\":\"D1\",\"row_number\":\"1\",\"column_letter\":\"D\"},{\"cell_address\":\"A4\"", Result(reply, 4));
+                Assert.Contains("{\"cell_address\":\"A5\",\"row_number\":\"5\",\"column_letter\":\"A\"}]", Result(reply, 4));
+                reply = Session(a, 7103,
+                    Xl(1, 5, "openExcel", Open(path)),
+                    Xl(2, 5, "saveExcel", "'save':{'mode':1}"),
+                    Xl(3, 5, "saveExcel", "'save':{'mode':0,'fol_path':'" + dir + "','f_name':'copy','format':'csv','f_exists':'replace'}"),
+                    Xl(4, 5, "saveExcel", "'save':{'mode':0,'fol_path':'" + dir + "','f_name':'copy','format':'xls','f_exists':'replace'}"),
+                    Xl(5, 5, "closeExcel", "'close':{'save_b_close':false}"));
+                for (int i = 1; i <= 5; i++)
+                {
+                    Assert.Contains("\"status\":true", Result(reply, i));
+                }
+                using (var wb = new XLWorkbook(path))
+                {
+                    var ws = wb.Worksheet("Data");
+                    Assert.True(ws.Cell("A1").Style.Font.Bold && ws.Cell("E1").Style.Font.Bold && !ws.Cell("A3").Style.Font.Bold);
+                    Assert.Equal(XLColor.FromArgb(255, 0, 0), ws.Cell("B1").Style.Fill.BackgroundColor);
+                    Assert.Equal(XLAlignmentHorizontalValues.Center, ws.Cell("C1").Style.Alignment.Horizontal);
+                    Assert.Equal(new[] { 7.0, 9, 11 }, new[] { ws.Cell("C5").GetDouble(), ws.Cell("C6").GetDouble(), ws.Cell("C7").GetDouble() });
+                    Assert.Equal("Quince", ws.Cell("A4").GetString());
+                }
+                Assert.Equal("Name,,Qty,Price,Stock", File.ReadAllLines(Path.Combine(dir, "copy.csv"))[0]);
+                // The .xls reads back through the stand-in.
+                reply = Session(a, 7104,
+                    Xl(1, 2, "openExcel", Open(Path.Combine(dir, "copy.xls"))),
+                    Xl(2, 2, "readExcel", "'sheet_name':'Data'," + Cell("C7") + ",'read':{'r_mode':'visible'}"));
+                Assert.Contains("\"excel_read_data\":\"11\"", Result(reply, 2));
             }
         }
     }

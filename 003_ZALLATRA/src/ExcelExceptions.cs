@@ -152,13 +152,15 @@ namespace ZALLATRA
                 if (add.type == ExcelAddType.row)
                 {
                     Range first = worksheet.Rows[index];
-                    worksheet.Range[first, worksheet.Rows[first.Row + add.number - 1]].Insert(XlInsertShiftDirection.xlShiftDown,
+                    Range last = worksheet.Rows[first.Row + add.number - 1];
+                    worksheet.Range[first, last].Insert(XlInsertShiftDirection.xlShiftDown,
                         XlInsertFormatOrigin.xlFormatFromRightOrBelow);
                 }
                 else
                 {
                     Range first = ColumnForAlphanumericIndex(worksheet, index);
-                    worksheet.Range[first, worksheet.Columns[first.Column + add.number - 1]].Insert(XlInsertShiftDirection.xlShiftToRight,
+                    Range last = worksheet.Columns[first.Column + add.number - 1];
+                    worksheet.Range[first, last].Insert(XlInsertShiftDirection.xlShiftToRight,
                         XlInsertFormatOrigin.xlFormatFromRightOrBelow);
                 }
             }

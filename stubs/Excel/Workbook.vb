@@ -1,6 +1,6 @@
 ' Stand-in for Microsoft Excel's interop assembly: one open workbook, a ClosedXML workbook in memory.
-' Save and SaveAs write .xlsx/.xlsm through ClosedXML and xlCSV as comma-separated text of the active
-' sheet; the legacy .xls format and password-protected saving are not yet served.
+' Save and SaveAs write .xlsx/.xlsm through ClosedXML (encrypted when SaveAs has a password to open),
+' xlCSV as comma-separated text of the active sheet and xlExcel8 (.xls) through NPOI (Files.vb).
 Imports System.IO
 Imports System.Runtime.InteropServices
 Imports System.Text
@@ -117,13 +117,10 @@ Namespace Global.Microsoft.Office.Interop.Excel
                           Optional ConflictResolution As Object = Nothing, Optional AddToMru As Object = Nothing,
                           Optional TextCodepage As Object = Nothing, Optional TextVisualLayout As Object = Nothing,
                           Optional Local As Object = Nothing) Implements Workbook.SaveAs
-            If Not IsMissing(Password) AndAlso Convert.ToString(Password) <> "" Then
-                Throw New NotImplementedException("[excel]")
-            End If
-            SaveTo(Filename, FileFormat)
+            SaveTo(Filename, FileFormat, If(IsMissing(Password), "", Convert.ToString(Password)))
         End Sub
 
-        Private Sub SaveTo(Filename As Object, FileFormat As Object)
+        Private Sub SaveTo(Filename As Object, FileFormat As Object, Optional password As String = "")
             Dim target As String = If(IsMissing(Filename), System.IO.Path.Combine(_path, _name), Convert.ToString(Filename))
             target = System.IO.Path.GetFullPath(target)
             Dim format As XlFileFormat
@@ -138,7 +135,12 @@ Namespace Global.Microsoft.Office.Interop.Excel
             Select Case format
                 Case XlFileFormat.xlOpenXMLWorkbook, XlFileFormat.xlOpenXMLWorkbookMacroEnabled
                     Try
-                        If ClosedXmlExtensions.Contains(System.IO.Path.GetExtension(target).ToLowerInvariant()) Then
+                        If password <> "" Then
+                            Using package As New MemoryStream()
+                                _xl.SaveAs(package)
+                                FileFormats.Encrypt(package.ToArray(), target, password)
+                            End Using
+                        ElseIf ClosedXmlExtensions.Contains(System.IO.Path.GetExtension(target).ToLowerInvariant()) Then
                             _xl.SaveAs(target)
                         Else
                             ' Excel keeps any other extension it is given; ClosedXML names only its own.
@@ -152,7 +154,7 @@ Namespace Global.Microsoft.Office.Interop.Excel
                 Case XlFileFormat.xlCSV
                     WriteCsv(target)
                 Case Else
-                    Throw New NotImplementedException("[excel]")
+                    FileFormats.SaveXls(_xl, target)
             End Select
             _name = System.IO.Path.GetFileName(target)
             _path = System.IO.Path.GetDirectoryName(target)

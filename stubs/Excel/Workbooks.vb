@@ -1,6 +1,6 @@
 ' Stand-in for Microsoft Excel's interop assembly: the workbooks of an ApplicationClass, held in
-' memory as ClosedXML workbooks. Open reads .xlsx/.xlsm/.xltx/.xltm files; other formats and
-' encrypted (password-to-open) files are not yet served.
+' memory as ClosedXML workbooks. Open reads .xlsx/.xlsm/.xltx/.xltm files, encrypted ones with their
+' password, .xls and .csv (Files.vb).
 Imports System.IO
 Imports System.Runtime.InteropServices
 Imports ClosedXML.Excel
@@ -57,14 +57,19 @@ Namespace Global.Microsoft.Office.Interop.Excel
             If Not File.Exists(fullName) Then
                 Throw MethodFailed("Sorry, we couldn't find " & Filename & ".")
             End If
-            If Not IsMissing(Password) AndAlso Convert.ToString(Password) <> "" Then
-                Throw New NotImplementedException("[excel]")
-            End If
             Dim xl As XLWorkbook
             Try
-                xl = New XLWorkbook(fullName)
-            Catch e As ArgumentException When e.Message.StartsWith("Extension")
-                Throw New NotImplementedException("[excel]", e)
+                ' Excel ignores a password for a file that is not encrypted.
+                If FileFormats.IsCompoundFile(fullName) Then
+                    Dim package As Byte() = FileFormats.Decrypt(fullName, If(IsMissing(Password), "", Convert.ToString(Password)))
+                    xl = If(package Is Nothing, FileFormats.OpenXls(fullName), New XLWorkbook(New MemoryStream(package)))
+                ElseIf System.IO.Path.GetExtension(fullName).ToLowerInvariant() = ".csv" Then
+                    xl = FileFormats.OpenCsv(fullName)
+                Else
+                    xl = New XLWorkbook(New MemoryStream(File.ReadAllBytes(fullName)))
+                End If
+            Catch e As COMException
+                Throw
             Catch e As Exception
                 Throw MethodFailed("Excel cannot open the file '" & System.IO.Path.GetFileName(fullName) & "': " & e.Message)
             End Try
