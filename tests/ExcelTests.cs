@@ -157,5 +157,66 @@ namespace Tests
                 Assert.Contains("\"excel_read_data\":\"11\"", Result(reply, 2));
             }
         }
+
+        static string Condition(int opr, string name, string value) => "{'type':'c_opr','group':[{'opr':" + opr + ",'name':'" + name + "','value':'" + value + "'}]}";
+
+        [Fact]
+        public void FilterOnHeaderRangeAndOnTable()
+        {
+            using (var a = new AgentServer())
+            {
+                string path = Book(a);
+                using (var wb = new XLWorkbook(path))
+                {
+                    wb.Worksheet("Data").Range("A1:C4").CopyTo(wb.Worksheet("Other").Cell("B2"));
+                    wb.Worksheet("Other").Range("B2:D5").CreateTable("Fruit");
+                    wb.Save();
+                }
+                a.Register("bot");
+                // Qty > 4 and Price < 1 on the sheet; Name in (Apple, Pear) on the table.
+                string reply = Session(a, 7201,
+                    Xl(1, 4, "openExcel", Open(path)),
+                    Xl(2, 4, "filterExcel", "'sheet_name':'Data','filter':{'clear_filter':true,'filter_data':[" + Condition(9, "Qty", "4")
+                        + ",{'type':'g_opr','g_opr':'1'}," + Condition(11, "Price", "1") + "]}", false, ",'header_row':'1'"),
+                    Xl(3, 4, "filterExcel", "'sheet_name':'Other','filter':{'clear_filter':true,'table_name':'Fruit','filter_data':[" + Condition(1, "Name", "Apple, Pear") + "]}"),
+                    Xl(4, 4, "closeExcel", "'close':{'save_b_close':true}"));
+                Assert.Contains("\"filter_result\":[{\"Name\":\"Plum\",\"Qty\":\"7\",\"Price\":\"0.5\"}]", Result(reply, 2));
+                Assert.Contains("\"filter_result\":[{\"Name\":\"Apple\",\"Qty\":\"3\",\"Price\":\"1.5\"},{\"Name\":\"Pear\",", Result(reply, 3));
+                using (var wb = new XLWorkbook(path))
+                {
+                    Assert.True(wb.Worksheet("Data").Row(2).IsHidden && !wb.Worksheet("Data").Row(4).IsHidden);
+                    Assert.True(wb.Worksheet("Other").Row(5).IsHidden && !wb.Worksheet("Other").Row(4).IsHidden);
+                }
+            }
+        }
+
+        [Fact]
+        public void ErrorsMissingFileSheetWrongPasswordInvalidRangeMacro()
+        {
+            using (var a = new AgentServer())
+            {
+                string path = Book(a), locked = a.S.P("locked.xlsx");
+                a.Register("bot");
+                string reply = Session(a, 7301,
+                    Xl(1, 2, "openExcel", Open(a.S.P("none.xlsx")), true),
+                    Xl(2, 2, "openExcel", Open(locked, "hidden", ",'create_n_exist':true,'o_pass':'pw'")));
+                Assert.Contains("\"error_code\":1100", Result(reply, 1));
+                Assert.Contains("\"status\":true", Result(reply, 2));
+                reply = Session(a, 7302,
+                    Xl(1, 3, "openExcel", Open(locked, "hidden", ",'o_pass':'bad'"), true),
+                    Xl(2, 3, "openExcel", Open(locked, "hidden", ",'o_pass':'pw'")),
+                    Xl(3, 3, "getAllWorksheets", ""));
+                Assert.Contains("\"error_code\":1102", Result(reply, 1));
+                Assert.Contains("[\"Sheet1\"]", Result(reply, 3));
+                reply = Session(a, 7303,
+                    Xl(1, 4, "openExcel", Open(path)),
+                    Xl(2, 4, "readExcel", "'sheet_name':'Nope'," + Cell("A1") + ",'read':{'r_mode':'visible'}", true),
+                    Xl(3, 4, "readExcel", "'sheet_name':'Data'," + Cell("A0") + ",'read':{'r_mode':'visible'}", true),
+                    Xl(4, 4, "runMacro", "'macro':{'macro_name':'Main','macro_arg':'1'}"));
+                Assert.Contains("\"error_code\":1105", Result(reply, 2));
+                Assert.Contains("\"error_code\":1104", Result(reply, 3));
+                Assert.Contains("\"message\":\"Cannot run the macro 'Main'. The macro may not be available in this workbook or all macros may be disabled.\"", Result(reply, 4));
+            }
+        }
     }
 }
