@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using ClosedXML.Excel;
 using Xunit;
 using static Tests.TaskTests;
@@ -216,6 +217,64 @@ namespace Tests
                 Assert.Contains("\"error_code\":1105", Result(reply, 2));
                 Assert.Contains("\"error_code\":1104", Result(reply, 3));
                 Assert.Contains("\"message\":\"Cannot run the macro 'Main'. The macro may not be available in this workbook or all macros may be disabled.\"", Result(reply, 4));
+            }
+        }
+
+        /// <summary>A CONFIG of this type and sub type on the workbook at path (instance "x" of workflow W1).</summary>
+        static string Config(string id, string type, string subType, string path, string taskConfig = "") => Q("{'msg':{'opr':'CONFIG','uid':'U1','data':{'dms_unique_id':'" + id
+            + "','action_id':'" + id + "','type':'" + type + "'" + (subType == null ? "" : ",'sub_type':'" + subType + "'") + ",'user_workflow_id':'W1','zuid':'Z1','uid':'U1','excel_instance':'x',"
+            + "'adtnl_info':{'excel_open':{'f_type':1,'f_path':'" + path + "','ro':'rw'}" + taskConfig + "},'ret_obj':{}}}}");
+
+        /// <summary>Presses Return in the window with this name (its Save button).</summary>
+        static void Confirm(string window)
+        {
+            string line = AgentServer.WaitWindow(window);
+            Thread.Sleep(1000);
+            AgentServer.Xdo("windowfocus --sync " + line.Trim().Split(' ')[0]);
+            AgentServer.Xdo("key Return");
+        }
+
+        [Fact]
+        public void ConfigSheetsHeadersPickerSwitchSheetChooseFile()
+        {
+            using (var a = new AgentServer())
+            {
+                string path = Book(a);
+                using (var wb = new XLWorkbook(path))
+                {
+                    wb.Worksheet("Data").Cell("B3").SetActive();
+                    wb.Worksheet("Data").SetTabActive();
+                    wb.Save();
+                }
+                // Started in the sandbox, the agent's file dialog opens there: only the name is typed.
+                a.S.Info.WorkingDirectory = a.S.Dir;
+                a.Restart();
+                a.Register("bot");
+                for (int i = 0; i < 100 && AgentServer.Xdo("search --onlyvisible --name \"^Evdeza RPA Agent$\"").Trim().Length > 0; i++)
+                {
+                    Thread.Sleep(100);
+                }
+                a.Send(Config("C1", "readExcel", "refresh_sheets", path));
+                Assert.Contains("\"sheet_list\":[\"Data\",\"Other\"]", Frame(a, 30, "\"action_id\":\"C1\""));
+                a.Send(Config("C2", "readExcel", "get_headers", path, ",'task_config':{'excel_user_data':{'sheet_name':'Data','selector':{'data_select':'4'},'header_option':'auto','read':{'r_mode':'visible'}}}"));
+                Assert.Contains("\"col_list\":[{\"name\":\"Name\",\"data_type\":\"1\"},{\"name\":\"Qty\",\"data_type\":\"2\"},{\"name\":\"Price\",\"data_type\":\"2\"}]",
+                    Frame(a, 30, "\"action_id\":\"C2\""));
+                // The picker starts from the active cell saved in the workbook; Save confirms it.
+                a.Send(Config("C3", "readExcel", null, path));
+                Confirm("Read data from Excel");
+                Assert.Contains("\"excel_user_data\":{\"sheet_name\":\"Data\",\"header_option\":\"default\",\"selector\":{\"data_select\":\"0\",\"cell_addr\":\"B3\"}}",
+                    Frame(a, 30, "\"action_id\":\"C3\""));
+                a.Send(Config("C4", "switchSheet", null, path));
+                Confirm("Switch sheet configuration");
+                Assert.Contains("\"excel_user_data\":{\"sheet_name\":\"Data\",\"switch\":{\"active_sheet\":\"name\"}}", Frame(a, 30, "\"action_id\":\"C4\""));
+                a.Send(Config("C5", "openExcel", "open_choose", path));
+                string dialog = AgentServer.WaitWindow("Select Excel file");
+                Thread.Sleep(1000);
+                AgentServer.Xdo("windowfocus --sync " + dialog.Trim().Split(' ')[0]);
+                AgentServer.Xdo("type --delay 5 fruit.xlsx");
+                Thread.Sleep(1000);
+                AgentServer.Xdo("key Return");
+                Assert.Contains("\"f_path\":\"" + path + "\"", Frame(a, 30, "\"action_id\":\"C5\""));
             }
         }
     }

@@ -76,6 +76,8 @@ namespace ZALLATRA
             Controls.Add(layout);
             AcceptButton = saveButton;
             CancelButton = cancelButton;
+            // Return then presses Save, not the first button.
+            ActiveControl = saveButton;
             headerIndicate.Click += (sender, e) => { CurrentSelectionType = ExcelConfigSelectionType.Header; RedefineUI(); };
             rangeIndicate.Click += (sender, e) => { CurrentSelectionType = ExcelConfigSelectionType.Range; RedefineUI(); };
             headerTick.Click += (sender, e) => ConfirmHeader();
