@@ -225,12 +225,18 @@ namespace Tests
             + "','action_id':'" + id + "','type':'" + type + "'" + (subType == null ? "" : ",'sub_type':'" + subType + "'") + ",'user_workflow_id':'W1','zuid':'Z1','uid':'U1','excel_instance':'x',"
             + "'adtnl_info':{'excel_open':{'f_type':1,'f_path':'" + path + "','ro':'rw'}" + taskConfig + "},'ret_obj':{}}}}");
 
-        /// <summary>Presses Return in the window with this name (its Save button).</summary>
-        static void Confirm(string window)
+        /// <summary>Types text (if any) into the window with this name, then presses Return (the picker's Save button).</summary>
+        static void Confirm(string window, string text = null)
         {
             string line = AgentServer.WaitWindow(window);
             Thread.Sleep(1000);
             AgentServer.Xdo("windowfocus --sync " + line.Trim().Split(' ')[0]);
+            if (text != null)
+            {
+                AgentServer.Xdo("type --delay 5 " + text);
+                // A file dialog's name box takes the last letter a moment later.
+                Thread.Sleep(1000);
+            }
             AgentServer.Xdo("key Return");
         }
 
@@ -268,12 +274,7 @@ namespace Tests
                 Confirm("Switch sheet configuration");
                 Assert.Contains("\"excel_user_data\":{\"sheet_name\":\"Data\",\"switch\":{\"active_sheet\":\"name\"}}", Frame(a, 30, "\"action_id\":\"C4\""));
                 a.Send(Config("C5", "openExcel", "open_choose", path));
-                string dialog = AgentServer.WaitWindow("Select Excel file");
-                Thread.Sleep(1000);
-                AgentServer.Xdo("windowfocus --sync " + dialog.Trim().Split(' ')[0]);
-                AgentServer.Xdo("type --delay 5 fruit.xlsx");
-                Thread.Sleep(1000);
-                AgentServer.Xdo("key Return");
+                Confirm("Select Excel file", "fruit.xlsx");
                 Assert.Contains("\"f_path\":\"" + path + "\"", Frame(a, 30, "\"action_id\":\"C5\""));
             }
         }
