@@ -204,11 +204,14 @@ namespace Tests
                 Assert.Contains("\"error_code\":1100", Result(reply, 1));
                 Assert.Contains("\"status\":true", Result(reply, 2));
                 reply = Session(a, 7302,
-                    Xl(1, 3, "openExcel", Open(locked, "hidden", ",'o_pass':'bad'"), true),
-                    Xl(2, 3, "openExcel", Open(locked, "hidden", ",'o_pass':'pw'")),
-                    Xl(3, 3, "getAllWorksheets", ""));
+                    Xl(1, 4, "openExcel", Open(locked, "hidden", ",'o_pass':'bad'"), true),
+                    Xl(2, 4, "openExcel", Open(locked, "hidden", ",'o_pass':'pw'")),
+                    Xl(3, 4, "getAllWorksheets", ""),
+                    Xl(4, 4, "closeExcel", "'close':{'save_b_close':true}"));
                 Assert.Contains("\"error_code\":1102", Result(reply, 1));
                 Assert.Contains("[\"Sheet1\"]", Result(reply, 3));
+                // Saved again, it stays encrypted: a compound file, not a zip.
+                Assert.Equal(0xD0, File.ReadAllBytes(locked)[0]);
                 reply = Session(a, 7303,
                     Xl(1, 4, "openExcel", Open(path)),
                     Xl(2, 4, "readExcel", "'sheet_name':'Nope'," + Cell("A1") + ",'read':{'r_mode':'visible'}", true),

@@ -23,6 +23,9 @@ Namespace Global.Microsoft.Office.Interop.Excel
 
         Friend ReadOnly Window As New WindowClass()
 
+        ' The password to open it was read or last saved with; its .xlsx/.xlsm saves stay encrypted.
+        Friend Property Password As String = ""
+
         Friend Sub New(application As ApplicationClass, xl As XLWorkbook, name As String, path As String, isReadOnly As Boolean)
             _application = application
             _xl = xl
@@ -117,10 +120,13 @@ Namespace Global.Microsoft.Office.Interop.Excel
                           Optional ConflictResolution As Object = Nothing, Optional AddToMru As Object = Nothing,
                           Optional TextCodepage As Object = Nothing, Optional TextVisualLayout As Object = Nothing,
                           Optional Local As Object = Nothing) Implements Workbook.SaveAs
-            SaveTo(Filename, FileFormat, If(IsMissing(Password), "", Convert.ToString(Password)))
+            If Not IsMissing(Password) Then
+                Me.Password = Convert.ToString(Password)
+            End If
+            SaveTo(Filename, FileFormat)
         End Sub
 
-        Private Sub SaveTo(Filename As Object, FileFormat As Object, Optional password As String = "")
+        Private Sub SaveTo(Filename As Object, FileFormat As Object)
             Dim target As String = If(IsMissing(Filename), System.IO.Path.Combine(_path, _name), Convert.ToString(Filename))
             target = System.IO.Path.GetFullPath(target)
             Dim format As XlFileFormat
@@ -135,10 +141,10 @@ Namespace Global.Microsoft.Office.Interop.Excel
             Select Case format
                 Case XlFileFormat.xlOpenXMLWorkbook, XlFileFormat.xlOpenXMLWorkbookMacroEnabled
                     Try
-                        If password <> "" Then
+                        If Password <> "" Then
                             Using package As New MemoryStream()
                                 _xl.SaveAs(package)
-                                FileFormats.Encrypt(package.ToArray(), target, password)
+                                FileFormats.Encrypt(package.ToArray(), target, Password)
                             End Using
                         ElseIf ClosedXmlExtensions.Contains(System.IO.Path.GetExtension(target).ToLowerInvariant()) Then
                             _xl.SaveAs(target)

@@ -58,11 +58,14 @@ Namespace Global.Microsoft.Office.Interop.Excel
                 Throw MethodFailed("Sorry, we couldn't find " & Filename & ".")
             End If
             Dim xl As XLWorkbook
+            Dim openPassword As String = ""
             Try
                 ' Excel ignores a password for a file that is not encrypted.
                 If FileFormats.IsCompoundFile(fullName) Then
-                    Dim package As Byte() = FileFormats.Decrypt(fullName, If(IsMissing(Password), "", Convert.ToString(Password)))
+                    Dim given As String = If(IsMissing(Password), "", Convert.ToString(Password))
+                    Dim package As Byte() = FileFormats.Decrypt(fullName, given)
                     xl = If(package Is Nothing, FileFormats.OpenXls(fullName), New XLWorkbook(New MemoryStream(package)))
+                    openPassword = If(package Is Nothing, "", given)
                 ElseIf System.IO.Path.GetExtension(fullName).ToLowerInvariant() = ".csv" Then
                     xl = FileFormats.OpenCsv(fullName)
                 Else
@@ -74,8 +77,9 @@ Namespace Global.Microsoft.Office.Interop.Excel
                 Throw MethodFailed("Excel cannot open the file '" & System.IO.Path.GetFileName(fullName) & "': " & e.Message)
             End Try
             Dim isReadOnly As Boolean = Not IsMissing([ReadOnly]) AndAlso Convert.ToBoolean([ReadOnly])
-            Return Register(New WorkbookClass(_application, xl, System.IO.Path.GetFileName(fullName),
-                                              System.IO.Path.GetDirectoryName(fullName), isReadOnly))
+            Dim opened As New WorkbookClass(_application, xl, System.IO.Path.GetFileName(fullName),
+                                            System.IO.Path.GetDirectoryName(fullName), isReadOnly) With {.Password = openPassword}
+            Return Register(opened)
         End Function
 
         Private Function Register(workbook As WorkbookClass) As WorkbookClass
