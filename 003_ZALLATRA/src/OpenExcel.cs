@@ -77,7 +77,8 @@ namespace ZALLATRA
             try
             {
 
-                // The CLSID is the Excel.Application COM class; creating it fails with HResult
+                // Excel.Application is created through its COM class (CLSID 00024500-0000-0000-C000-
+                // 000000000046, as OpenExcelForConfig does); creating it fails with HResult
                 // -2147221164 when Excel is not registered, which the catch below turns into
                 // ExcelNotInstalled.
                 Excel.Application excel = new Excel.Application();

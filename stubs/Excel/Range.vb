@@ -858,9 +858,7 @@ Namespace Global.Microsoft.Office.Interop.Excel
                 first = values(0)
                 If values.Count > 1 Then
                     [step] = (values(values.Count - 1) - values(0)) / (values.Count - 1)
-                ElseIf type = XlAutoFillType.xlFillSeries OrElse (source(0).Value.IsDateTime AndAlso type <> XlAutoFillType.xlFillDefault) Then
-                    [step] = 1
-                ElseIf source(0).Value.IsDateTime Then
+                ElseIf type = XlAutoFillType.xlFillSeries OrElse source(0).Value.IsDateTime Then
                     [step] = 1
                 End If
             End If
@@ -874,6 +872,8 @@ Namespace Global.Microsoft.Office.Interop.Excel
                 cell.Style = model.Style
                 If model.HasFormula Then
                     cell.FormulaR1C1 = model.FormulaR1C1
+                ElseIf numbers AndAlso source.Count = 1 AndAlso model.Value.IsDateTime Then
+                    cell.Value = NextDate(model.Value.GetDateTime(), n, type)
                 ElseIf numbers Then
                     Dim v As Double = first + [step] * n
                     If model.Value.IsDateTime Then
@@ -881,7 +881,7 @@ Namespace Global.Microsoft.Office.Interop.Excel
                     Else
                         cell.Value = v
                     End If
-                ElseIf model.Value.IsText AndAlso Regex.IsMatch(model.Value.GetText(), "[0-9]+$") AndAlso type <> XlAutoFillType.xlFillDays Then
+                ElseIf model.Value.IsText AndAlso Regex.IsMatch(model.Value.GetText(), "[0-9]+$") Then
                     Dim m As Match = Regex.Match(model.Value.GetText(), "^(.*?)([0-9]+)$")
                     Dim counted As Long = Long.Parse(m.Groups(2).Value) + CLng(Math.Floor(n / CDbl(source.Count)))
                     cell.Value = m.Groups(1).Value & counted
@@ -890,6 +890,26 @@ Namespace Global.Microsoft.Office.Interop.Excel
                 End If
             Next
         End Sub
+
+        ' One date counted on n days, weekdays, months or years.
+        Private Shared Function NextDate(value As DateTime, n As Integer, type As XlAutoFillType) As DateTime
+            Select Case type
+                Case XlAutoFillType.xlFillMonths
+                    Return value.AddMonths(n)
+                Case XlAutoFillType.xlFillYears
+                    Return value.AddYears(n)
+                Case XlAutoFillType.xlFillWeekdays
+                    Dim d As DateTime = value
+                    For i As Integer = 1 To Math.Abs(n)
+                        Do
+                            d = d.AddDays(Math.Sign(n))
+                        Loop While d.DayOfWeek = DayOfWeek.Saturday OrElse d.DayOfWeek = DayOfWeek.Sunday
+                    Next
+                    Return d
+                Case Else
+                    Return value.AddDays(n)
+            End Select
+        End Function
     End Class
 
     ' Range.Font: reads the first cell, sets the whole range.
