@@ -1,6 +1,6 @@
 ' Stand-in for Microsoft Excel's interop assembly: one open workbook, a ClosedXML workbook in memory.
-' Save and SaveAs write .xlsx/.xlsm through ClosedXML and xlCSV as comma-separated text of the active
-' sheet; the legacy .xls format and password-protected saving are not yet served.
+' Save and SaveAs write .xlsx/.xlsm through ClosedXML (encrypted when SaveAs has a password to open),
+' xlCSV as comma-separated text of the active sheet and xlExcel8 (.xls) through NPOI (Files.vb).
 Imports System.IO
 Imports System.Runtime.InteropServices
 Imports System.Text
@@ -22,6 +22,9 @@ Namespace Global.Microsoft.Office.Interop.Excel
         Private _readOnly As Boolean
 
         Friend ReadOnly Window As New WindowClass()
+
+        ' The password to open it was read or last saved with; its .xlsx/.xlsm saves stay encrypted.
+        Friend Property Password As String = ""
 
         Friend Sub New(application As ApplicationClass, xl As XLWorkbook, name As String, path As String, isReadOnly As Boolean)
             _application = application
@@ -117,8 +120,8 @@ Namespace Global.Microsoft.Office.Interop.Excel
                           Optional ConflictResolution As Object = Nothing, Optional AddToMru As Object = Nothing,
                           Optional TextCodepage As Object = Nothing, Optional TextVisualLayout As Object = Nothing,
                           Optional Local As Object = Nothing) Implements Workbook.SaveAs
-            If Not IsMissing(Password) AndAlso Convert.ToString(Password) <> "" Then
-                Throw New NotImplementedException("[excel]")
+            If Not IsMissing(Password) Then
+                Me.Password = Convert.ToString(Password)
             End If
             SaveTo(Filename, FileFormat)
         End Sub
@@ -138,7 +141,12 @@ Namespace Global.Microsoft.Office.Interop.Excel
             Select Case format
                 Case XlFileFormat.xlOpenXMLWorkbook, XlFileFormat.xlOpenXMLWorkbookMacroEnabled
                     Try
-                        If ClosedXmlExtensions.Contains(System.IO.Path.GetExtension(target).ToLowerInvariant()) Then
+                        If Password <> "" Then
+                            Using package As New MemoryStream()
+                                _xl.SaveAs(package)
+                                FileFormats.Encrypt(package.ToArray(), target, Password)
+                            End Using
+                        ElseIf ClosedXmlExtensions.Contains(System.IO.Path.GetExtension(target).ToLowerInvariant()) Then
                             _xl.SaveAs(target)
                         Else
                             ' Excel keeps any other extension it is given; ClosedXML names only its own.
@@ -152,7 +160,7 @@ Namespace Global.Microsoft.Office.Interop.Excel
                 Case XlFileFormat.xlCSV
                     WriteCsv(target)
                 Case Else
-                    Throw New NotImplementedException("[excel]")
+                    FileFormats.SaveXls(_xl, target)
             End Select
             _name = System.IO.Path.GetFileName(target)
             _path = System.IO.Path.GetDirectoryName(target)

@@ -1,6 +1,6 @@
 ' Stand-in for Microsoft Excel's interop assembly: the workbooks of an ApplicationClass, held in
-' memory as ClosedXML workbooks. Open reads .xlsx/.xlsm/.xltx/.xltm files; other formats and
-' encrypted (password-to-open) files are not yet served.
+' memory as ClosedXML workbooks. Open reads .xlsx/.xlsm/.xltx/.xltm files, encrypted ones with their
+' password, .xls and .csv (Files.vb).
 Imports System.IO
 Imports System.Runtime.InteropServices
 Imports ClosedXML.Excel
@@ -40,10 +40,7 @@ Namespace Global.Microsoft.Office.Interop.Excel
         End Sub
 
         ' A new workbook is named Book1, Book2, ... and has one sheet, Sheet1.
-        Public Function Add(<[Optional]> Template As Object) As Workbook Implements Workbooks.Add
-            If Not IsMissing(Template) Then
-                Throw New NotImplementedException("[excel]")
-            End If
+        Public Function Add() As Workbook Implements Workbooks.Add
             Dim xl As New XLWorkbook()
             xl.Worksheets.Add("Sheet1")
             _newBookCount += 1
@@ -60,20 +57,29 @@ Namespace Global.Microsoft.Office.Interop.Excel
             If Not File.Exists(fullName) Then
                 Throw MethodFailed("Sorry, we couldn't find " & Filename & ".")
             End If
-            If Not IsMissing(Password) AndAlso Convert.ToString(Password) <> "" Then
-                Throw New NotImplementedException("[excel]")
-            End If
             Dim xl As XLWorkbook
+            Dim openPassword As String = ""
             Try
-                xl = New XLWorkbook(fullName)
-            Catch e As ArgumentException When e.Message.StartsWith("Extension")
-                Throw New NotImplementedException("[excel]", e)
+                ' Excel ignores a password for a file that is not encrypted.
+                If FileFormats.IsCompoundFile(fullName) Then
+                    Dim given As String = If(IsMissing(Password), "", Convert.ToString(Password))
+                    Dim package As Byte() = FileFormats.Decrypt(fullName, given)
+                    xl = If(package Is Nothing, FileFormats.OpenXls(fullName), New XLWorkbook(New MemoryStream(package)))
+                    openPassword = If(package Is Nothing, "", given)
+                ElseIf System.IO.Path.GetExtension(fullName).ToLowerInvariant() = ".csv" Then
+                    xl = FileFormats.OpenCsv(fullName)
+                Else
+                    xl = New XLWorkbook(New MemoryStream(File.ReadAllBytes(fullName)))
+                End If
+            Catch e As COMException
+                Throw
             Catch e As Exception
                 Throw MethodFailed("Excel cannot open the file '" & System.IO.Path.GetFileName(fullName) & "': " & e.Message)
             End Try
             Dim isReadOnly As Boolean = Not IsMissing([ReadOnly]) AndAlso Convert.ToBoolean([ReadOnly])
-            Return Register(New WorkbookClass(_application, xl, System.IO.Path.GetFileName(fullName),
-                                              System.IO.Path.GetDirectoryName(fullName), isReadOnly))
+            Dim opened As New WorkbookClass(_application, xl, System.IO.Path.GetFileName(fullName),
+                                            System.IO.Path.GetDirectoryName(fullName), isReadOnly) With {.Password = openPassword}
+            Return Register(opened)
         End Function
 
         Private Function Register(workbook As WorkbookClass) As WorkbookClass
