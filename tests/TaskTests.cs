@@ -16,7 +16,7 @@ namespace Tests
     public class TaskTests
     {
         /// <summary>JSON written with ' for ".</summary>
-        static string Q(string s) => s.Replace('\'', '"');
+        internal static string Q(string s) => s.Replace('\'', '"');
 
         static string RunMessage(long session, params string[] tasks) => Q("{'mtype':'1','msg':{'opr':'RUN','uid':'U1','data':{'dms_unique_id':'D" + session
             + "','session_id':" + session + ",'user_zuid':'Z1','trans_id':'T" + session + "','trans_time':1700000000000,'locale':'en','fl_name':'Flow','op_threshold':500,'tasks':["
@@ -30,7 +30,7 @@ namespace Tests
         static string Browse(string path, int type = 1, string password = null) => Q("{'value':'" + path + "','type':" + type + (password != null ? ",'password':'" + password + "'" : "") + "}");
 
         /// <summary>The first frame the agent sent with all these parts.</summary>
-        static string Frame(AgentServer a, int seconds, params string[] parts)
+        internal static string Frame(AgentServer a, int seconds, params string[] parts)
         {
             for (int i = 0; i < seconds * 10; i++)
             {
@@ -45,7 +45,7 @@ namespace Tests
         }
 
         /// <summary>The result of one task in a RUN reply.</summary>
-        static string Result(string reply, int id)
+        internal static string Result(string reply, int id)
         {
             int start = reply.IndexOf("{\"task_id\":" + id + ",");
             Assert.True(start >= 0, "no result of task " + id + " in " + reply);

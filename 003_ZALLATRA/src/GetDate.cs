@@ -5,7 +5,7 @@ namespace ZALLATRA
     /// <summary>
     /// Reads the date of a date picker control of a Windows application.
     /// </summary>
-    internal class GetDate : UIAutomationTask
+    internal class GetDate : SelectDate
     {
         readonly string className = "GetDate";
 
@@ -16,11 +16,21 @@ namespace ZALLATRA
             CommonServerContractValidation();
         }
 
+        protected override void FillUserData(UserData userData)
+        {
+            userData.get_text_value = autoBase.GetTextFromElement() ?? "";
+        }
+
+        /// <summary>
+        /// The picker's date as it shows it, in get_text_value.
+        /// </summary>
         public override void Run()
         {
             string thisMethod = className + ".Run";
             logger.Entry(thisMethod);
-            throw new NotImplementedException("[desktop]");
+            ZALLATRAAutomationBase element = FindConfiguredElement();
+            runTaskData.rpa_config.win_user_data = new UserData() { get_text_value = element.GetTextFromElement() };
+            AddOutputVariable(runTaskData);
         }
     }
 }

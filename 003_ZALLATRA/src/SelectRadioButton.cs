@@ -1,11 +1,12 @@
 using System;
+using System.Windows.Automation;
 
 namespace ZALLATRA
 {
     /// <summary>
     /// Selects a radio button of a Windows application.
     /// </summary>
-    internal class SelectRadioButton : UIAutomationTask
+    internal class SelectRadioButton : ElementStepTask
     {
         readonly string className = "SelectRadioButton";
 
@@ -16,11 +17,22 @@ namespace ZALLATRA
             CommonServerContractValidation();
         }
 
+        public override ZALLATRAAutomationBase GetRightAutomationBase(int X, int Y, ZALLATRAAutomationBase automation)
+        {
+            return LabelOwner(automation, ControlType.RadioButton);
+        }
+
+        public override bool IsHighlightAllowedInConfig(ZALLATRAAutomationBase automationBase)
+        {
+            return IsControlType(automationBase, ControlType.RadioButton);
+        }
+
         public override void Run()
         {
             string thisMethod = className + ".Run";
             logger.Entry(thisMethod);
-            throw new NotImplementedException("[desktop]");
+            ZALLATRAAutomationBase element = FindConfiguredElement();
+            element.Select();
         }
     }
 }

@@ -63,8 +63,13 @@ namespace ZALLATRA
         {
         }
 
+        /// <summary>
+        /// A step on a child app (one an earlier openApp marked is_child_app) first finds the
+        /// child's window and reports its process to that openApp's output variable.
+        /// </summary>
         public override void PreRun()
         {
+            PerformChildAppOpenProcess();
         }
 
         public void CommonServerContractValidation()
@@ -436,6 +441,102 @@ namespace ZALLATRA
             return automation;
         }
 
+        /// <summary>
+        /// The step's control (win_config) under its control root, searched every 200 ms until
+        /// wait_for_el from now (ht) (through every top-level window of a multi-root app); the root
+        /// comes to the front once it is found. Unavailable when not found in time.
+        /// </summary>
+        protected ZALLATRAAutomationBase FindConfiguredElement(bool mustExist = true)
+        {
+            var methodName = className + ".FindConfiguredElement";
+            logger.Entry(methodName);
+            ht = NativeUtils.GetTickCount();
+            WindowsConfig window = runTaskData.rpa_config.win_config;
+            FetchElementDetailsFromWindowsConfig(window);
+            ZALLATRAAutomationBase ctrlRootHolder = ctrlRootBase;
+            ZALLATRAAutomationBase element = new ZRPAUIA3Automation();
+            uint waitForEl = uint.Parse(runTaskData.rpa_config.c_user_data.wait_for_el);
+            while (!element.IsElementAvailable() && ExtensionClass.IsTimeDiffNotGreaterThan(ht, waitForEl))
+            {
+                if (window.is_multi_root_win)
+                {
+                    element = zallatraAutomation.GetElementFromMultiRootWindow(ctrlRootHolder, elementDetails, waitForEl, ht);
+                }
+                else
+                {
+                    element.GetElement(ctrlRootHolder, elementDetails, ZALLATRA_And_Condition.ID_TYPE_NAME, window.ele_idx);
+                }
+                if (!element.IsElementAvailable())
+                {
+                    Thread.Sleep(200);
+                }
+            }
+            if (element.IsElementAvailable() && ctrlRootHolder != null)
+            {
+                BringCtrlRootWindowFront(ctrlRootHolder, window.root_config);
+            }
+            if (mustExist)
+            {
+                CheckElementValidation(element, runTaskData.type);
+            }
+            return element;
+        }
+
+        /// <summary>
+        /// A clicked label stands for the control it belongs to (its parent of this type).
+        /// </summary>
+        protected ZALLATRAAutomationBase LabelOwner(ZALLATRAAutomationBase automation, ControlType ownerType)
+        {
+            if (IsControlType(automation, ControlType.Text) && IsControlType(rpaCommand.lastParentAutEle, ownerType))
+            {
+                return rpaCommand.lastParentAutEle;
+            }
+            return automation;
+        }
+
+        /// <summary>
+        /// Config and Record of a step on the clicked control (confIn or recIn, the point): the
+        /// element PreConfig took, its index among same controls, the step's own user data from
+        /// fill, then the config answer or the record step.
+        /// </summary>
+        protected bool CaptureElement(object point, Action<UserData> fill)
+        {
+            var methodName = className + ".CaptureElement";
+            logger.Entry(methodName);
+            if (point == null)
+            {
+                return false;
+            }
+            Point pt = (Point)point;
+            if (!PreConfig(pt.X, pt.Y))
+            {
+                return false;
+            }
+            CheckIsDuplicateCtrl();
+            UserData userData = new UserData();
+            fill?.Invoke(userData);
+            if (rpaCommand.operation == "CONFIG")
+            {
+                confData.win_user_data = userData;
+                PostConfig();
+            }
+            else
+            {
+                FetchRecordTaskData();
+                recordTaskData.win_user_data = userData;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Whether the element is of one of these control types (program_name holds the id).
+        /// </summary>
+        protected static bool IsControlType(ZALLATRAAutomationBase automationBase, params ControlType[] controlTypes)
+        {
+            int controlType;
+            return int.TryParse(automationBase?.elementDetails?.program_name, out controlType) && controlTypes.Any(type => type.Id == controlType);
+        }
+
         public void FetchConfData()
         {
             var methodName = className + ".FetchConfData";
@@ -764,5 +865,32 @@ namespace ZALLATRA
 
 #endregion
 
+    }
+
+    /// <summary>
+    /// A step on the control the user clicks: its config answer and its recorded step are that
+    /// control (CaptureElement) with the step's own user data (FillUserData).
+    /// </summary>
+    class ElementStepTask : UIAutomationTask
+    {
+        public override bool Config(ref object confOut, object confIn = null)
+        {
+            logger.Entry(GetType().Name + ".Config");
+            return CaptureElement(confIn, FillUserData);
+        }
+
+        public override bool Record(ref object recOut, object recIn = null)
+        {
+            logger.Entry(GetType().Name + ".Record");
+            return CaptureElement(recIn, FillUserData);
+        }
+
+        /// <summary>
+        /// What the config answer or the recorded step (rpaCommand.operation) carries besides the
+        /// control.
+        /// </summary>
+        protected virtual void FillUserData(UserData userData)
+        {
+        }
     }
 }

@@ -769,20 +769,15 @@ namespace ZALLATRA
         {
             lock (runningAppDict)
             {
-                if (runningAppDict.TryGetValue(appDetails.appIdOrAppPath, out appInfo) && !appInfo.process.HasExited)
-                {
-                    return true;
-                }
-                runningAppDict.Remove(appDetails.appIdOrAppPath);
                 appInfo = null;
-                return false;
+                return appDetails.appIdOrAppPath != null && runningAppDict.TryGetValue(appDetails.appIdOrAppPath, out appInfo);
             }
         }
 
         public void GetProcessIdFromRunningAppDict(string appIdOrAppPath, out int processId)
         {
-            processId = 0;
-            if (GetProcessInfoFromRunningAppDict(new AppDetails() { appIdOrAppPath = appIdOrAppPath }, out AppInfo appInfo))
+            processId = -1;
+            if (GetProcessInfoFromRunningAppDict(new AppDetails() { appIdOrAppPath = appIdOrAppPath }, out AppInfo appInfo) && !appInfo.process.HasExited)
             {
                 processId = appInfo.process.Id;
             }
@@ -901,44 +896,464 @@ namespace ZALLATRA
             throw new NotImplementedException("[excel]");
         }
 
-        public ZALLATRAAutomationBase GetElementFromMultiRootWindow(ZALLATRAAutomationBase root, UIElementDetails elementDetails, uint timeout, uint interval)
+        /// <summary>
+        /// The element in any top-level window of the root's app (an app with more than one main
+        /// window), searched until waitForEl milliseconds after startTick; an unavailable element
+        /// when none holds it.
+        /// </summary>
+        public ZALLATRAAutomationBase GetElementFromMultiRootWindow(ZALLATRAAutomationBase root, UIElementDetails elementDetails, uint waitForEl, uint startTick)
         {
-            throw new NotImplementedException("[desktop]");
+            string methodName = className + ".GetElementFromMultiRootWindow";
+            logger.Entry(methodName);
+            ZALLATRAAutomationBase element = new ZRPAUIA3Automation();
+            if (root == null || !root.IsElementAvailable())
+            {
+                return element;
+            }
+            int pid = root.GetPId();
+            ZALLATRAAutomationBase desktop = root.GetRootElement();
+            while (ExtensionClass.IsTimeDiffNotGreaterThan(startTick, waitForEl))
+            {
+                desktop.GetAllElements(ZALLATRA_TreeScope.Children, new UIElementDetails(), ZALLATRA_And_Condition.TRUE);
+                for (int i = 0; i < desktop.GetElementArrayLength(); i++)
+                {
+                    ZALLATRAAutomationBase window = desktop.GetElementFromArrayByIndex(i);
+                    if (window.GetPId() != pid)
+                    {
+                        continue;
+                    }
+                    element.GetElement(window, elementDetails, ZALLATRA_And_Condition.ID_TYPE_NAME, 0);
+                    if (element.IsElementAvailable())
+                    {
+                        return element;
+                    }
+                }
+                Thread.Sleep(200);
+            }
+            return element;
         }
+
+        /// <summary>
+        /// The keys of an element capture: Alt+C cancels it (as the help tip says), Alt+P pauses
+        /// and resumes the highlight under the pointer (a choice: no key for it is named).
+        /// </summary>
+        private static KeyStroke CancelHighlightKey { get { return new KeyStroke() { KeyCode = KeyCode.C, AltPressed = true }; } }
+        private static KeyStroke PauseResumeHighlightKey { get { return new KeyStroke() { KeyCode = KeyCode.P, AltPressed = true }; } }
 
         public void StartListeningHighlightPauseResumeAction()
         {
-            throw new NotImplementedException("[desktop]");
+            string methodName = className + ".StartListeningHighlightPauseResumeAction";
+            logger.Entry(methodName);
+            KeyStrokeListener.Listener.ListenToKeyStroke(CancelHighlightKey, CancelHighlightByUser, true);
+            KeyStrokeListener.Listener.ListenToKeyStroke(PauseResumeHighlightKey, PauseResumeHighlight, true);
         }
 
         public void StopListeningHighlightPauseResumeAction()
         {
-            throw new NotImplementedException("[desktop]");
+            string methodName = className + ".StopListeningHighlightPauseResumeAction";
+            logger.Entry(methodName);
+            KeyStrokeListener.Listener.RemoveListenKeyStroke(CancelHighlightKey, CancelHighlightByUser);
+            KeyStrokeListener.Listener.RemoveListenKeyStroke(PauseResumeHighlightKey, PauseResumeHighlight);
         }
 
+        private void CancelHighlightByUser()
+        {
+            string methodName = className + ".CancelHighlightByUser";
+            logger.Entry(methodName);
+            ZALLATRACommand command = commandInProgress;
+            // The abort stops the tracker and waits for it, so it leaves the keyboard hook's thread.
+            ThreadPool.QueueUserWorkItem(state => AbortConfigOrRecord(command, ErrorCode.userCancelledOperation));
+        }
+
+        private void PauseResumeHighlight()
+        {
+            string methodName = className + ".PauseResumeHighlight";
+            logger.Entry(methodName);
+            if (mouseTracker == null)
+            {
+                return;
+            }
+            mouseTracker.pauOrResGetEleFromPt = !mouseTracker.pauOrResGetEleFromPt;
+            if (mouseTracker.pauOrResGetEleFromPt && highlighter != null)
+            {
+                highlighter.Visible = false;
+            }
+        }
+
+        /// <summary>
+        /// The element under the pointer becomes the command's last element, keeps its rectangle
+        /// (the recorded step's image) and gets the highlight frame around highlightRect.
+        /// </summary>
         public void UpdateHighlightAndLastWinAutomation(ZALLATRAAutomationBase automationBase)
         {
-            throw new NotImplementedException("[desktop]");
+            string methodName = className + ".UpdateHighlightAndLastWinAutomation";
+            ZALLATRACommand command = commandInProgress;
+            if (command != null)
+            {
+                command.lastAutEle = automationBase;
+            }
+            automationBase.StoreBoundingRectangle();
+            Form frame = highlighter;
+            System.Windows.Rect rect = highlightRect;
+            if (frame != null && frame.IsHandleCreated && !frame.IsDisposed)
+            {
+                frame.BeginInvoke(new Action(() =>
+                {
+                    frame.Bounds = new System.Drawing.Rectangle((int)rect.X - HighlighterForm.BORDER, (int)rect.Y - HighlighterForm.BORDER,
+                        (int)rect.Width + 2 * HighlighterForm.BORDER, (int)rect.Height + 2 * HighlighterForm.BORDER);
+                    frame.Invalidate();
+                }));
+            }
         }
 
+        /// <summary>
+        /// The recorder's Start: every shortcut key becomes a hotKeys step, and the hook, the
+        /// highlight and the tracker start as for an element capture (each click becomes a step).
+        /// </summary>
         public void StartRecording()
         {
-            throw new NotImplementedException("[desktop]");
+            string methodName = className + ".StartRecording";
+            logger.Entry(methodName);
+            if (mouseTracker == null)
+            {
+                mouseTracker = new MouseTracker();
+            }
+            KeyStrokeListener.Listener.ListenToKeyStroke(KeyStrokeListener.Listener.anyShortCut, RecordShortCut, false);
+            ZALLATRAForm form = zallatraInst;
+            if (form.InvokeRequired)
+            {
+                form.Invoke(form.callInUIThreadDelegate);
+            }
+            else
+            {
+                form.CallInUIThreadMethod();
+            }
         }
 
+        /// <summary>
+        /// The recorder's Stop (or its timeout after steps were recorded): the steps, in their
+        /// order, and their images go to the upload endpoint as multipart ("content" holds
+        /// {"opr":"RECORD","data":{dms_unique_id, user_workflow_id, rpa_record_id, is_completed,
+        /// tasks:[steps]}}, each image a file part under its file_param). A failed upload tells the
+        /// user why and ends the record with recordBatchInternalServerError.
+        /// </summary>
         public void StopRecording()
         {
-            throw new NotImplementedException("[desktop]");
+            string methodName = className + ".StopRecording";
+            logger.Entry(methodName);
+            ZALLATRACommand command = commandInProgress;
+            StopHighlight();
+            if (command == null || command.operation != Operation.Record)
+            {
+                return;
+            }
+            RecordData recordData = command.recordData;
+            List<RecordTaskData> steps = command.tasks.Select(task => task.recordTaskData).Where(step => step != null).OrderBy(step => step.order).ToList();
+            string batchFolder = Path.Combine(Application.UserAppDataPath, command.batchFolderName ?? string.Empty);
+            Dictionary<string, object> data = new Dictionary<string, object>()
+            {
+                { "dms_unique_id", recordData.dms_unique_id },
+                { "user_workflow_id", recordData.user_workflow_id },
+                { "rpa_record_id", recordData.rpa_record_id },
+                { "is_completed", true },
+                { "tasks", steps }
+            };
+            Dictionary<string, string> formData = new Dictionary<string, string>()
+            {
+                { "content", RPAUtils.Serialize(new Dictionary<string, object>() { { "opr", Operation.Record }, { AgentConstants.DATA, data } }, NullValueHandling.Ignore, DefaultValueHandling.Ignore) }
+            };
+            if (recordData.dms_unique_id != null)
+            {
+                formData[AgentConstants.DMS_UNIQUE_ID_PARAM] = recordData.dms_unique_id;
+            }
+            List<StreamData> streams = steps.Where(step => step.file_param != null && File.Exists(Path.Combine(batchFolder, step.file_param)))
+                .Select(step => new StreamData() { filePath = Path.Combine(batchFolder, step.file_param), param = step.file_param, fileName = step.file_param }).ToList();
+            ZALLATRAResponse response = UploadToServer(AgentConstants.UPLOAD_SETUP_URL, formData, streams);
+            DeleteRecordImages(batchFolder);
+            if (response?.status == AgentConstants.SUCCESS)
+            {
+                command.CompleteCommand(ErrorCode.none);
+                return;
+            }
+            logger.Error(methodName, "Record upload failed: " + (response?.status ?? "no response"));
+            RPAUtils.ShowHelpTip(response?.status == AgentConstants.NO_NETWORK ? UITextConstants.RECORD_STOPPED_DUE_TO_NO_INTERNET : UITextConstants.RECORD_STOPPED_DUE_TO_SERVER_ERROR);
+            command.CompleteCommand(ErrorCode.recordBatchInternalServerError, ErrorConstants.GetErrorMsg(ErrorCode.recordBatchInternalServerError));
         }
 
+        /// <summary>
+        /// Drops the recording: the highlight stops, the steps' images go, the recorder closes and
+        /// the command ends without a further error (each caller sends its own, so sendError only
+        /// says that one was sent).
+        /// </summary>
         public void CancelRecording(bool sendError)
         {
-            throw new NotImplementedException("[desktop]");
+            string methodName = className + ".CancelRecording";
+            logger.Entry(methodName);
+            logger.Info(methodName, "Error sent by the caller: " + sendError);
+            ZALLATRACommand command = commandInProgress;
+            StopHighlight();
+            if (command == null || command.operation != Operation.Record)
+            {
+                return;
+            }
+            DeleteRecordImages(Path.Combine(Application.UserAppDataPath, command.batchFolderName ?? string.Empty));
+            RecordingViewForm view = recorderView;
+            recorderView = null;
+            recLayoutShown = false;
+            try
+            {
+                if (view != null && view.IsHandleCreated && !view.IsDisposed)
+                {
+                    view.controller.recordingTimer.Stop();
+                    view.BeginInvoke(new Action(() =>
+                    {
+                        if (!view.IsDisposed && view.Visible)
+                        {
+                            view.CloseForm();
+                        }
+                    }));
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+            }
+            command.CompleteCommand(ErrorCode.none);
         }
 
+        private void DeleteRecordImages(string batchFolder)
+        {
+            string methodName = className + ".DeleteRecordImages";
+            try
+            {
+                if (Directory.Exists(batchFolder))
+                {
+                    Directory.Delete(batchFolder, true);
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+            }
+        }
+
+        /// <summary>
+        /// Ends the highlight of a config or record: the tracker and the mouse hook stop on their
+        /// own thread (the tracker's loop may be waiting on this one), the config and record keys
+        /// are no longer listened to, and the frame hides.
+        /// </summary>
         public void StopHighlight()
         {
-            throw new NotImplementedException("[desktop]");
+            string methodName = className + ".StopHighlight";
+            logger.Entry(methodName);
+            isHighlightStarted = false;
+            MouseTracker tracker = mouseTracker;
+            Thread stopThread = new Thread(() =>
+            {
+                try
+                {
+                    tracker?.StopTracker();
+                    ZALLATRANativeDLL.CallUnHook();
+                }
+                catch (Exception ex)
+                {
+                    logger.Exception(methodName, ex);
+                }
+            });
+            stopThread.Start();
+            StopListeningHighlightPauseResumeAction();
+            KeyStrokeListener.Listener.RemoveListenKeyStroke(KeyStrokeListener.Listener.anyShortCut, RecordShortCut);
+            if (highlighter != null && !highlighter.IsDisposed)
+            {
+                highlighter.Visible = false;
+            }
+        }
+
+        /// <summary>
+        /// The native mouse hook's callback (ZALLATRANativeDLL.callbackDelegate). The hook DLL's
+        /// event codes are not in the tree: they are taken as the WM_ mouse messages, and Ctrl and
+        /// Shift are read here. A move feeds the tracker; during a config Ctrl+Click or Shift+Click
+        /// captures the highlighted element (the Ctrl click is kept from the app); during a record
+        /// each click becomes a step. Non-zero keeps the click from the app.
+        /// </summary>
+        public int MouseHookCallback(int type, int x, int y)
+        {
+            string methodName = className + ".MouseHookCallback";
+            try
+            {
+                ZALLATRACommand command = commandInProgress;
+                if (command == null || !isHighlightStarted)
+                {
+                    return 0;
+                }
+                if (type == WM_MOUSEMOVE)
+                {
+                    mouseTracker?.AddMousePoint(x, y);
+                    return 0;
+                }
+                if (type != WM_LBUTTONDOWN)
+                {
+                    return 0;
+                }
+                Keys modifiers = Control.ModifierKeys;
+                System.Drawing.Point point = new System.Drawing.Point(x, y);
+                if (command.operation == Operation.Config && (modifiers & (Keys.Control | Keys.Shift)) != 0)
+                {
+                    ThreadPool.QueueUserWorkItem(state => ConfigureElementAt(command, point));
+                    return (modifiers & Keys.Control) != 0 ? 1 : 0;
+                }
+                if (command.operation == Operation.Record && (recorderView == null || !recorderView.Bounds.Contains(point)))
+                {
+                    ThreadPool.QueueUserWorkItem(state => RecordStepAt(command, point));
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+            }
+            return 0;
+        }
+
+        private const int WM_MOUSEMOVE = 0x0200;
+        private const int WM_LBUTTONDOWN = 0x0201;
+
+        private void ConfigureElementAt(ZALLATRACommand command, System.Drawing.Point point)
+        {
+            string methodName = className + ".ConfigureElementAt";
+            logger.Entry(methodName);
+            try
+            {
+                lock (mouseMoveLock)
+                {
+                    ZALLATRATask task = command.tasks.FirstOrDefault();
+                    object confOut = null;
+                    if (task != null && commandInProgress == command && isHighlightStarted && !task.Config(ref confOut, point))
+                    {
+                        logger.Info(methodName, "The element at the click is not taken by this config.");
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+            }
+        }
+
+        /// <summary>
+        /// A recorded click: the step for the control under the pointer (check box, radio button,
+        /// list or combo item, edit, file dialog, else a click), numbered in the recording's order
+        /// with its image as file_param.
+        /// </summary>
+        private void RecordStepAt(ZALLATRACommand command, System.Drawing.Point point)
+        {
+            string methodName = className + ".RecordStepAt";
+            logger.Entry(methodName);
+            try
+            {
+                lock (mouseMoveLock)
+                {
+                    ZALLATRAAutomationBase element = command.lastAutEle;
+                    if (element == null || !element.IsElementAvailable() || commandInProgress != command)
+                    {
+                        return;
+                    }
+                    string type = RecordStepTypeFor(command, element);
+                    ZALLATRATask task = command.CreateClassInstance(command.recordData, type, command.dmsMessage);
+                    object recOut = null;
+                    if (task != null && task.Record(ref recOut, point))
+                    {
+                        AddRecordedStep(command, task, type);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.Exception(methodName, ex);
+            }
+        }
+
+        private static void AddRecordedStep(ZALLATRACommand command, ZALLATRATask task, string type)
+        {
+            task.recordTaskData.order = command.order++;
+            task.recordTaskData.type = type;
+            task.recordTaskData.file_param = task.strFile;
+            command.tasks.Add(task);
+            ZALLATRAAutomation.GetInstance().recorderView?.controller.ResetRecordingTimer();
+        }
+
+        private static string RecordStepTypeFor(ZALLATRACommand command, ZALLATRAAutomationBase element)
+        {
+            if (command.lastRootCtrlWin != null && command.lastRootCtrlWin.IsOpenFileDialog())
+            {
+                return "openFile";
+            }
+            if (command.lastRootCtrlWin != null && command.lastRootCtrlWin.IsSaveFileDialog())
+            {
+                return "saveFile";
+            }
+            int controlType;
+            int.TryParse(element.elementDetails?.program_name, out controlType);
+            if (controlType == System.Windows.Automation.ControlType.Text.Id && command.lastParentAutEle?.elementDetails != null)
+            {
+                int.TryParse(command.lastParentAutEle.elementDetails.program_name, out controlType);
+            }
+            if (controlType == System.Windows.Automation.ControlType.CheckBox.Id)
+            {
+                return "setCheckbox";
+            }
+            if (controlType == System.Windows.Automation.ControlType.RadioButton.Id)
+            {
+                return "selectRadioButton";
+            }
+            if (controlType == System.Windows.Automation.ControlType.Edit.Id || controlType == System.Windows.Automation.ControlType.Document.Id)
+            {
+                return "setText";
+            }
+            if (element.IsEligibleForSelectItem())
+            {
+                return "selectItem";
+            }
+            return "onClick";
+        }
+
+        /// <summary>
+        /// The anyShortCut listener while recording: a key with a modifier becomes a hotKeys step
+        /// for the app in front.
+        /// </summary>
+        private void RecordShortCut()
+        {
+            string methodName = className + ".RecordShortCut";
+            logger.Entry(methodName);
+            PressedKey pressedKey = KeyStrokeListener.Listener.LastPressedKey;
+            ZALLATRACommand command = commandInProgress;
+            if (pressedKey == null || command == null || command.operation != Operation.Record || !isHighlightStarted)
+            {
+                return;
+            }
+            KeyStroke keyStroke = KeyStroke.From(pressedKey);
+            if (!keyStroke.IsShortCutKey())
+            {
+                return;
+            }
+            ThreadPool.QueueUserWorkItem(state =>
+            {
+                try
+                {
+                    lock (mouseMoveLock)
+                    {
+                        ZALLATRATask task = command.CreateClassInstance(command.recordData, "hotKeys", command.dmsMessage);
+                        object recOut = null;
+                        if (task != null && task.Record(ref recOut, keyStroke))
+                        {
+                            AddRecordedStep(command, task, "hotKeys");
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    logger.Exception(methodName, ex);
+                }
+            });
         }
 
         public void StopHighlightAndRestoreBrowserClient()

@@ -688,6 +688,7 @@ namespace ZALLATRA
                 return;
             }
             tasks.Add(configTask);
+            SetAppIdOrAppPath(configData.app_list);
             try
             {
                 configTask.ValidateConfigServerContract();
@@ -786,11 +787,24 @@ namespace ZALLATRA
                 CompleteCommand(ErrorCode.invalidServerContract, ErrorConstants.GetErrorMsg(ErrorCode.invalidServerContract));
                 return;
             }
+            SetAppIdOrAppPath(recordData.app_list);
             order = 1;
             batchFolderName = recordData.rpa_record_id;
             ZALLATRAAutomation automation = ZALLATRAAutomation.GetInstance();
             automation.MinimizeActiveBrowser();
             automation.zallatraInst.Invoke(automation.zallatraInst.invokeInUIThreadDelegeteObj);
+        }
+
+        /// <summary>
+        /// The key an app of a CONFIG or RECORD app list is compared under (IsAppInConfiguredAppList):
+        /// its app id without the shell prefix, else its path, as the tracker sets appIdOrAppPath.
+        /// </summary>
+        private static void SetAppIdOrAppPath(List<AppDetails> appList)
+        {
+            foreach (AppDetails app in appList ?? new List<AppDetails>())
+            {
+                app.appIdOrAppPath = ExtensionClass.IsNullOrEmpty(app.app_id) ? app.app_path : RPAUtils.RemoveAppIdPrefix(app.app_id);
+            }
         }
 
         /// <summary>
@@ -852,6 +866,7 @@ namespace ZALLATRA
                 case OutputVariableNotFoundException _: return ErrorCode.outputVariableNotFound;
                 case ApplicationClosedException _: return ErrorCode.applicationClosed;
                 case OpenAppNotFoundException _: return ErrorCode.openAppNotFound;
+                case System.ComponentModel.Win32Exception _: return ErrorCode.applicationNotFound;
                 case ManualUpdateInitiatedException _: return ErrorCode.userInitiatedManualUpdate;
                 case InternalErrorException _: return ErrorCode.internalError;
                 case OutputDataLimitReachedException _: return ErrorCode.outputReachedMaxSize;
@@ -1020,34 +1035,99 @@ namespace ZALLATRA
 
         #endregion
 
+        /// <summary>
+        /// The element under the pointer and its parent, which the config tasks' highlight filters
+        /// and GetRightAutomationBase read (lastParentAutEle).
+        /// </summary>
         public void UpdateElementSpec(ZALLATRAAutomationBase automationBase)
         {
-            throw new NotImplementedException("[desktop]");
+            lastAutEle = automationBase;
+            lastParentAutEle = automationBase.GetParent();
         }
 
+        /// <summary>
+        /// Whether the config task would take this element: the task may first swap it for the one
+        /// it works on (a label's check box, a dialog's window); the element must be in a system
+        /// file dialog or an app of the config's app list, and of a kind the task accepts.
+        /// </summary>
         public bool IsAutobaseHighlightAllowedForCurrentConfig(int x, int y, ref ZALLATRAAutomationBase automationBase)
         {
-            throw new NotImplementedException("[desktop]");
+            UIAutomationTask task = configTask as UIAutomationTask;
+            if (task == null || automationBase == null)
+            {
+                return false;
+            }
+            automationBase = task.GetRightAutomationBase(x, y, automationBase);
+            return (task.IsAutoBaseFromSystemDialog(automationBase) || task.IsAppInConfiguredAppList(appIdOrAppPath))
+                && task.IsHighlightAllowedInConfig(automationBase);
         }
 
         public bool IsAutobaseHighlightAllowedForCurrentConfig(ref ZALLATRAAutomationBase automationBase)
         {
-            throw new NotImplementedException("[desktop]");
+            string methodName = className + ".IsAutobaseHighlightAllowedForCurrentConfig";
+            logger.Entry(methodName);
+            System.Drawing.Point point = Cursor.Position;
+            return IsAutobaseHighlightAllowedForCurrentConfig(point.X, point.Y, ref automationBase);
         }
 
+        /// <summary>
+        /// Whether the recording already holds an openApp step for this app (app id, else path).
+        /// </summary>
         public bool IsAppInRecordedAppList(string appIdOrPath)
         {
-            throw new NotImplementedException("[desktop]");
+            string methodName = className + ".IsAppInRecordedAppList";
+            logger.Entry(methodName);
+            return tasks.Any(task => task.recordTaskData?.type == "openApp" && task.recordTaskData.win_config != null &&
+                (ExtensionClass.IsNullOrEmpty(task.recordTaskData.win_config.app_id) ? task.recordTaskData.win_config.app_path : task.recordTaskData.win_config.app_id) == appIdOrPath);
         }
 
         public void SetAppToForeGroundApp(Process process)
         {
-            throw new NotImplementedException("[desktop]");
+            string methodName = className + ".SetAppToForeGroundApp";
+            logger.Entry(methodName);
+            process.Refresh();
+            IntPtr hwnd = process.MainWindowHandle;
+            if (hwnd == IntPtr.Zero)
+            {
+                // A packaged app's window belongs to its frame host process.
+                hwnd = Process.GetProcessesByName("ApplicationFrameHost").Select(host => host.MainWindowHandle).FirstOrDefault(handle => handle != IntPtr.Zero);
+            }
+            if (hwnd == IntPtr.Zero || !BringProcessFront(hwnd))
+            {
+                logger.Info(methodName, "Unable to bring the app of process " + process.Id + " to the front.");
+            }
         }
 
+        /// <summary>
+        /// Restores the window if it is minimised and makes it the foreground window, attaching to
+        /// the input of the window now in front so that Windows allows the switch; true when it is
+        /// in front. False where user32 is missing.
+        /// </summary>
         public bool BringProcessFront(IntPtr hwnd)
         {
-            throw new NotImplementedException("[desktop]");
+            string methodName = className + ".BringProcessFront";
+            logger.Entry(methodName);
+            try
+            {
+                if (NativeUtils.IsIconic(hwnd))
+                {
+                    NativeUtils.ShowWindow(hwnd, NativeUtils.SW_RESTORE);
+                }
+                uint foregroundThread = NativeUtils.GetWindowThreadProcessId(NativeUtils.GetForegroundWindow(), out uint foregroundPid);
+                uint currentThread = NativeUtils.GetCurrentThreadId();
+                bool attached = foregroundThread != currentThread && NativeUtils.AttachThreadInput(currentThread, foregroundThread, true);
+                NativeUtils.SetForegroundWindow(hwnd);
+                if (attached)
+                {
+                    NativeUtils.AttachThreadInput(currentThread, foregroundThread, false);
+                }
+                return NativeUtils.GetForegroundWindow() == hwnd;
+            }
+            catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException)
+            {
+                logger.Error(methodName, ex.Message);
+                return false;
+            }
         }
     }
 }

@@ -128,6 +128,16 @@ namespace ZALLATRA
                 // the command in progress as a user cancel.
                 ZALLATRAAutomation.GetInstance().isHighlightStarted = true;
                 ZALLATRAAutomation.GetInstance().commandInProgress.trayRec = RPAUtils.ReadTaskBarRect();
+                // The frame the tracker shows and hides, made on this thread; the hook's events go
+                // to the controller.
+                if (ZALLATRAAutomation.GetInstance().highlighter == null)
+                {
+                    ZALLATRAAutomation.GetInstance().highlighter = new HighlighterForm();
+                }
+                if (callbackDelegate == null)
+                {
+                    callbackDelegate = ZALLATRAAutomation.GetInstance().MouseHookCallback;
+                }
                 CallInstallHook();
                 ZALLATRAAutomation.GetInstance().mouseTracker.StartTracker();
             }
