@@ -58,18 +58,21 @@ namespace Tests
             {
                 a.Register("bot");
                 a.Send(TaskTests.Q("{'msg':{'opr':'CONFIG','uid':'U1','data':{'dms_unique_id':'D7','action_id':'A1','type':'onClick','user_workflow_id':'W1','zuid':'Z1','app_list':[{'app_path':'/opt/app.exe'}]}}}"));
-                // "Don't show again" closes the help tip, which starts the highlight.
+                // "Don't show again" closes the help tip, which starts the highlight; off Windows after
+                // the tip that the mouse hook's library is missing.
                 a.Click("Don't show again");
+                a.Click("Ok");
                 a.WaitAgentLog("[MouseTracker.MouseTrackerThread] :: Entry");
                 a.Send(TaskTests.Q("{'msg':{'opr':'CONFIG_ABORT','data':{'dms_unique_id':'D7','action_id':'A1','user_workflow_id':'W1'}}}"));
                 a.WaitAgentLog("CONFIG completed with error code 0.");
                 a.WaitAgentLog("Exited while loop");
                 a.Send(Run(2001, Step("checkExists", "/opt/app.exe")));
                 TaskTests.Frame(a, 60, "\"session_id\":2001", "\"is_completed\":true");
-                Assert.DoesNotContain("\"dms_unique_id\":\"D7\",", a.ServerLog);
+                Assert.DoesNotContain(a.ServerLog.Split('\n'), l => (l.Contains(" WS frame ") || l.Contains(" WS binary ")) && l.Contains("\"D7\""));
 
                 a.Send(TaskTests.Q("{'msg':{'opr':'RECORD','data':{'dms_unique_id':'D8','user_workflow_id':'W1','rpa_record_id':'R1','app_list':[{'app_path':'/opt/app.exe'}]}}}"));
                 a.Click("Start");
+                a.Click("Ok");
                 a.WaitAgentLog("[ZALLATRAAutomation.StartRecording] :: Entry");
                 a.Click("Stop");
                 Assert.Contains("\"error_code\":1006", TaskTests.Frame(a, 60, "\"opr\":\"RECORD\"", "\"rpa_record_id\":\"R1\""));
@@ -84,7 +87,8 @@ namespace Tests
             + "','dms_unique_id':'D4','user_workflow_id':'W" + type + "','is_debug':false,'locale':'en','zuid':'Z1','" + type + "':{" + data + "}}}}");
 
         /// <summary>
-        /// The process trigger needs ProcessObserver not to build WMI's watcher off Windows.
+        /// The process trigger, which cannot start off Windows, needs ProcessObserver not to build
+        /// WMI's watcher there: a half-built one ends the agent when it is finalized.
         /// </summary>
         [Fact]
         public void HotkeyTriggerIsStoredAndRemovedAndAProcessTriggerLeavesTheAgentAlive()
@@ -100,14 +104,13 @@ namespace Tests
                 AgentServer.Wait(() => AgentServer.Sql(db, "select count(*) from trigger"), "0", 1, 30);
 
                 a.Send(Trigger("CREATE", "process", "'process_key':'sleep','process_init':{'start':true,'stop':true}"));
-                AgentServer.Wait(() => AgentServer.Sql(db, "select workflow_id from trigger"), "Wprocess", 1, 30);
-                // Runs that allocate, so the garbage collector runs its finalizers meanwhile.
-                for (int i = 0; i < 3; i++)
-                {
-                    a.Send(Run(3001 + i, Step("checkExists", "/opt/app.exe")));
-                    TaskTests.Frame(a, 60, "\"session_id\":" + (3001 + i), "\"is_completed\":true");
-                    Thread.Sleep(3000);
-                }
+                AgentServer.Wait(() => a.AgentLog, "[DesktopTriggerController.GetObserverAndStartObserving] :: Entry", 2, 30);
+                // A big message, whose reading makes the garbage collector run and then its finalizers.
+                a.Send(Run(3001, Step("checkExists", "/opt/app.exe", "'set_text_value':'" + new string('x', 4000000) + "'")));
+                TaskTests.Frame(a, 60, "\"session_id\":3001", "\"is_completed\":true");
+                Thread.Sleep(3000);
+                a.Send(Run(3002, Step("checkExists", "/opt/app.exe")));
+                TaskTests.Frame(a, 60, "\"session_id\":3002", "\"is_completed\":true");
                 Assert.False(a.Agent.HasExited);
             }
         }
