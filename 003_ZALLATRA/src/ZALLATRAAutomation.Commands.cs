@@ -1240,9 +1240,9 @@ namespace ZALLATRA
         }
 
         /// <summary>
-        /// A recorded click: the step for the control under the pointer (check box, radio button,
-        /// list or combo item, edit, file dialog, else a click), numbered in the recording's order
-        /// with its image as file_param.
+        /// A recorded click on an app of the app list: the step for the control under the pointer
+        /// (check box, radio button, list or combo item, edit, file dialog, else a click),
+        /// numbered in the recording's order with its image as file_param.
         /// </summary>
         private void RecordStepAt(ZALLATRACommand command, System.Drawing.Point point)
         {
@@ -1252,8 +1252,10 @@ namespace ZALLATRA
             {
                 lock (mouseMoveLock)
                 {
+                    // Only clicks on the apps of the record's app list become steps.
                     ZALLATRAAutomationBase element = command.lastAutEle;
-                    if (element == null || !element.IsElementAvailable() || commandInProgress != command)
+                    if (element == null || !element.IsElementAvailable() || commandInProgress != command ||
+                        command.recordData?.app_list?.Any(app => app.appIdOrAppPath == command.appIdOrAppPath) != true)
                     {
                         return;
                     }
