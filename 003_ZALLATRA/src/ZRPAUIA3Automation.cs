@@ -37,8 +37,6 @@ namespace ZALLATRA
         /// </summary>
         private const string OPEN_FILE_NAME_ID = "1148";
         private const string SAVE_FILE_NAME_ID = "FileNameControlHost";
-        private const int MOUSEEVENTF_LEFTDOWN = 0x0002;
-        private const int MOUSEEVENTF_LEFTUP = 0x0004;
 
         private static IUIAutomation uiAutomation;
         private static readonly object automationLock = new object();
@@ -271,7 +269,7 @@ namespace ZALLATRA
                 point = new tagPOINT() { x = (rect.left + rect.right) / 2, y = (rect.top + rect.bottom) / 2 };
             }
             NativeUtils.SetCursorPos(point.x, point.y);
-            NativeUtils.mouse_event(MOUSEEVENTF_LEFTDOWN | MOUSEEVENTF_LEFTUP, 0, 0, 0, 0);
+            NativeUtils.mouse_event(NativeUtils.MOUSEEVENTF_LEFTDOWN | NativeUtils.MOUSEEVENTF_LEFTUP, 0, 0, 0, 0);
         }
 
         /// <summary>
