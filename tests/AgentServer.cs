@@ -238,7 +238,9 @@ namespace Tests
         public void Dispose()
         {
             // grep, not File.ReadAllText: Mono prints an error line for each /proc entry it may not read.
-            string ours = Run(new ProcessStartInfo("sh", "-c \"grep -lsxzF 'HOME=" + S.P("home") + "' /proc/[0-9]*/environ\""));
+            // Again while any is left: a browser may start a child meanwhile.
+            string ours;
+            for (int round = 0; round < 10 && (ours = Run(new ProcessStartInfo("sh", "-c \"grep -lsxzF 'HOME=" + S.P("home") + "' /proc/[0-9]*/environ\""))) != ""; round++)
             foreach (string environ in ours.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 try

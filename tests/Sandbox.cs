@@ -72,7 +72,19 @@ namespace Tests
 
         public void Dispose()
         {
-            Directory.Delete(Dir, true);
+            // A process ended just before (a browser) may still be writing: try again.
+            for (int i = 0; ; i++)
+            {
+                try
+                {
+                    Directory.Delete(Dir, true);
+                    return;
+                }
+                catch (IOException) when (i < 10)
+                {
+                    Thread.Sleep(500);
+                }
+            }
         }
     }
 }
