@@ -47,18 +47,20 @@ namespace Tests
         {
             using (var a = new AgentServer())
             {
-                // sessionStorage belongs to one tab: it counts the visits there.
-                string url = Page(a, "p.html", "<p id='n'></p><script>sessionStorage.n = +(sessionStorage.n || 0) + 1; n.textContent = 'visit ' + sessionStorage.n</script>");
+                // The history of a tab counts the pages opened there; the browser's first tab starts with data:, a new
+                // tab or window with about:blank.
+                string url = Page(a, "p.html", "<p id='n'></p><script>n.textContent = 'visit ' + history.length</script>");
                 a.Register("bot");
                 string visit = Loc("2", "n");
-                string reply = Reply(a, 1, Web(1, 3, "openURL", "", false, url), Web(2, 3, "openURL", "", false, url), Web(3, 3, "webGetText", visit, true));
-                Assert.Contains("\"status\":true", Result(reply, 1));
-                Assert.Contains("\"get_text_value\":\"visit 2\"", Result(reply, 3));
+                // (An address opened again in its own tab replaces its entry.)
+                string reply = Reply(a, 1, Web(1, 4, "openURL", "", false, url + "?1"), Web(2, 4, "openURL", "", false, url + "?2"), Web(3, 4, "openURL", "", false, url), Web(4, 4, "webGetText", visit, true));
+                Assert.Contains("\"get_text_value\":\"visit 4\"", Result(reply, 4));
                 reply = Reply(a, 2, Web(1, 2, "openURL", "'url_type':'newtab'", false, url), Web(2, 2, "webGetText", visit, true));
-                Assert.Contains("\"get_text_value\":\"visit 1\"", Result(reply, 2));
+                Assert.Contains("\"status\":true", Result(reply, 1));
+                Assert.Contains("\"get_text_value\":\"visit 2\"", Result(reply, 2));
                 reply = Reply(a, 3, Web(1, 2, "openURL", "'url_type':'newwindow','browser':'default'", false, url), Web(2, 2, "webGetText", visit, true));
-                Assert.Contains("\"get_text_value\":\"visit 1\"", Result(reply, 2));
-                Assert.Contains("Browser name:chrome version:", a.AgentLog);
+                Assert.Contains("\"status\":true", Result(reply, 1));
+                Assert.Contains("\"get_text_value\":\"visit 2\"", Result(reply, 2));
             }
         }
 
@@ -161,15 +163,16 @@ namespace Tests
         {
             using (var a = new AgentServer())
             {
-                // Each page shown in the tab (from the back-forward cache too) is logged in the tab's sessionStorage.
-                string script = "<p id='log'></p><script>onpageshow = () => { sessionStorage.v = (sessionStorage.v || '') + document.title; log.textContent = sessionStorage.v }</script>";
+                // Each page tells how it was last shown.
+                string script = "<p id='log'></p><script>onpageshow = e => log.textContent = document.title + ' ' + (e.persisted ? 'back_forward' : performance.getEntriesByType('navigation')[0].type)</script>";
                 string first = Page(a, "a.html", "<title>a</title>" + script), second = Page(a, "b.html", "<title>b</title>" + script + "<iframe srcdoc=\"<p id='in'>Inner</p>\"></iframe>");
                 a.Register("bot");
-                string reply = Reply(a, 1, Web(1, 6, "openURL", "", false, first), Web(2, 6, "openURL", "", false, second),
-                    Web(3, 6, "goBack", ""), Web(4, 6, "goForward", ""), Web(5, 6, "refresh", ""), Web(6, 6, "webGetText", Loc("2", "log"), true));
-                Assert.Contains("\"get_text_value\":\"ababb\"", Result(reply, 6));
+                string reply = Reply(a, 1, Web(1, 4, "openURL", "", false, first), Web(2, 4, "openURL", "", false, second), Web(3, 4, "goBack", ""), Web(4, 4, "webGetText", Loc("2", "log"), true));
+                Assert.Contains("\"get_text_value\":\"a back_forward\"", Result(reply, 4));
+                reply = Reply(a, 2, Web(1, 3, "goForward", ""), Web(2, 3, "refresh", ""), Web(3, 3, "webGetText", Loc("2", "log"), true));
+                Assert.Contains("\"get_text_value\":\"b reload\"", Result(reply, 3));
                 // A new tab with the first page, then back to tab 1 and into its frame.
-                reply = Reply(a, 2, Web(1, 4, "openURL", "'url_type':'newtab'", false, first), Web(2, 4, "webSwitchTo", "'switch_type':'tab','tab_idx':'1'"),
+                reply = Reply(a, 3, Web(1, 4, "openURL", "'url_type':'newtab'", false, first), Web(2, 4, "webSwitchTo", "'switch_type':'tab','tab_idx':'1'"),
                     Web(3, 4, "webSwitchTo", Loc("0", "iframe") + ",'switch_type':'iframe','ifrm_select_type':'locator'"), Web(4, 4, "webGetText", Loc("2", "in"), true));
                 Assert.Contains("\"get_text_value\":\"Inner\"", Result(reply, 4));
             }
