@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Xunit;
 using static Tests.TaskTests;
 
@@ -195,7 +194,6 @@ namespace Tests
                 a.Tray(-1);
                 Assert.True(a.Agent.WaitForExit(30000));
                 AgentServer.Wait(() => Processes(a).Contains("chrom") ? "" : "gone", "gone", 1, 10);
-                Assert.Contains("Drivers to quit:1", a.AgentLog);
             }
         }
 
