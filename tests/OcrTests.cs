@@ -138,9 +138,18 @@ namespace Tests
                 int pid = int.Parse(Regex.Match(a.AgentLog, @"ZALLATRAClient PID:(\d+)").Groups[1].Value);
                 Process.GetProcessById(pid).Kill();
                 AgentServer.Wait(() => File.ReadAllText(a.S.P("client.log")), "recv type=0 sub=0 header {}", 2, 60);
-                File.WriteAllText(marks, Q("{'result':1}"));
+                // The client's open-file request is answered by the agent's dialog (Escape: no file).
+                File.WriteAllText(marks, Q("{'result':1,'openFile':{'filter':'PNG|*.png'}}"));
                 a.Send(Config("D83", "checkExistsOCR", png));
+                AgentServer.Xdo("windowfocus --sync " + AgentServer.WaitWindow("Open").Trim().Split(' ')[0] + " key Escape");
                 Assert.Contains("\"error_code\":1006", Frame(a, 60, "\"opr\":\"CONFIG\"", "\"dms_unique_id\":\"D83\""));
+
+                // CONFIG_ABORT of a marking in progress hides the client.
+                File.Delete(marks);
+                a.Send(Config("D85", "checkExistsOCR", png));
+                AgentServer.Wait(() => File.ReadAllText(a.S.P("client.log")), "no marks file", 1, 30);
+                a.Send(Q("{'msg':{'opr':'CONFIG_ABORT','data':{'dms_unique_id':'D85','action_id':'AD85','user_workflow_id':'W1'}}}"));
+                AgentServer.Wait(() => File.ReadAllText(a.S.P("client.log")), "recv type=7", 1, 30);
             }
         }
 

@@ -34,6 +34,8 @@ namespace ZALLATRA.Ocr.Tasks
             base.ValidateConfigServerContract();
         }
 
+        private SocketIDPUserData idpConfigData;
+
         /// <summary>
         /// Returns before the user finishes; the command is completed later from the client
         /// delegate, either cancelled, timed out or successful.
@@ -47,7 +49,7 @@ namespace ZALLATRA.Ocr.Tasks
 
             var filePathItems = new List<SocketIDPFilesUserData>();
 
-            var idpConfigData = new SocketIDPUserData
+            idpConfigData = new SocketIDPUserData
             {
                 screenshotSaveFolderPath = Application.UserAppDataPath,
                 documentType = SocketDocumentType.image,
@@ -359,10 +361,27 @@ namespace ZALLATRA.Ocr.Tasks
                                 break;
                         }
                         break;
+                    case SocketDataSubType.OpenFileDialog:
+                        if (socketData is OpenFileSocketData openFileData)
+                        {
+                            openFileData.path = RPAUtils.OpenFileDialogAndGetPath(openFileData.filter, openFileData.windowHandle);
+                            clientController.SendDataToClient(SocketDataType.OCRConfiguration, openFileData, SocketDataSubType.OpenFileDialog);
+                        }
+                        break;
                 }
             });
             clientController.SendDataToClient(SocketDataType.OCRConfiguration, idpConfigData, SocketDataSubType.None);
             return returnstatus;
+        }
+
+        public override void AbortConfigOperation()
+        {
+            var logName = classname + ".AbortConfigOperation";
+            logger.Entry(logName);
+            var clientController = ZALLATRAClientController.Default;
+            clientController.SendDataToClient(SocketDataType.Hide, null, SocketDataSubType.None);
+            clientController.RemoveClientDataDelegate(idpConfigData.delegateId);
+            rpaCommand.CompleteCommand(ErrorCode.agentExited, ErrorConstants.GetErrorMsg(ErrorCode.agentExited));
         }
 
         /// <summary>
