@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Threading;
 using ClosedXML.Excel;
 using Xunit;
@@ -156,6 +157,23 @@ namespace Tests
                     Xl(1, 2, "openExcel", Open(Path.Combine(dir, "copy.xls"))),
                     Xl(2, 2, "readExcel", "'sheet_name':'Data'," + Cell("C7") + ",'read':{'r_mode':'visible'}"));
                 Assert.Contains("\"excel_read_data\":\"11\"", Result(reply, 2));
+                // A row and a range written by their headers (the range's end column from them, one header added), a range deleted.
+                path = Book(a, "rows.xlsx");
+                reply = Session(a, 7105,
+                    Xl(1, 5, "openExcel", Open(path)),
+                    Xl(2, 5, "writeExcel", "'sheet_name':'Data','header_option':'auto','selector':{'data_select':'1','row_op':'specific','row_no':'2'},'write':{'data_exists':'down','write_value':{'Name':'Fig','Price':'9'}}"),
+                    Xl(3, 5, "writeExcel", "'sheet_name':'Data','header_option':'auto','selector':{'data_select':'3','col_from':'B','row_from':'7','col_to':'','row_to':''},'write':{'write_value':[{'Qty':'q1','Size':'s1'}]}"),
+                    Xl(4, 5, "deleteExcel", "'sheet_name':'Data'," + Block("A2", "B2") + ",'delete':{'shift_cell':'left'}"),
+                    Xl(5, 5, "closeExcel", "'close':{'save_b_close':true}"));
+                for (int i = 1; i <= 5; i++)
+                {
+                    Assert.Contains("\"status\":true", Result(reply, i));
+                }
+                using (var wb = new XLWorkbook(path))
+                {
+                    var ws = wb.Worksheet("Data");
+                    Assert.Equal(new[] { "9", "", "Apple", "Size", "q1", "", "s1" }, new[] { "A2", "B2", "A3", "D1", "B7", "C7", "D7" }.Select(c => ws.Cell(c).GetString()));
+                }
             }
         }
 

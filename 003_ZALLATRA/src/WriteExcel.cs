@@ -218,7 +218,7 @@ namespace ZALLATRA
                 }
                 // The target is rebuilt as exactly 1 x maxColumn cells from the row's first cell,
                 // so its size matches valueArray in one Value2 assignment.
-                string range = worksheet.Range[writeRange.Cells[1, 1].Address + ":" + writeRange.Cells[1, maxColumn].Address].Address;
+                string range = worksheet.Range[(string)(writeRange.Cells[1, 1].Address + ":" + writeRange.Cells[1, maxColumn].Address)].Address;
                 writeRange = worksheet.Range[range];
                 writeRange.Value2 = valueArray;
             }
@@ -459,7 +459,7 @@ namespace ZALLATRA
             logger.Entry(funcname);
 
             //write into the range
-            Range range = worksheet.Range[fromCell[1, 1].Address, toCell[1, 1].Address];
+            Range range = worksheet.Range[(string)fromCell[1, 1].Address, (string)toCell[1, 1].Address];
             //Now, fill in the values
             int totalRows = toCell.Row + 1 - fromCell.Row;
             // Inclusive width. Example: B..D gives 4 + 1 - 2 = 3 columns.
@@ -681,6 +681,7 @@ namespace ZALLATRA
                     indexPair = GetHeaderIndexPairAndWriteAdditionalHeadersIfNeeded(headerRow, writeValueList[0], (int)Math.Pow(2, 14));
                     //Get the newly updated headerRow as the remaining row are not needed.
                     lastColumn = UsedRangeInRow(headerRow).Item2.EntireColumn;
+                    columnTo = Convert.ToString(lastColumn.Column);
                     //Update the lastCell here.
                     lastCell = lastColumn.Cells[rowTo];
                 }
@@ -698,7 +699,7 @@ namespace ZALLATRA
                 }
             }
             //Create the range to be written
-            Range actualRowRange = worksheet.Range[firstCell[1, 1].Address, lastCell[1, 1].Address];
+            Range actualRowRange = worksheet.Range[(string)firstCell[1, 1].Address, (string)lastCell[1, 1].Address];
             // Shifting happens after header mapping, so shifted columns are not seen by indexPair.
             // The ShiftRight option can move cells away from the header columns already mapped.
             switch (userData.write.writeOption)
@@ -715,8 +716,7 @@ namespace ZALLATRA
             //Refresh the values so we know the created columns as well
             firstColumn = ColumnForAlphanumericIndex(worksheet, rpaCommand.ReplaceText(selector.col_from));
             firstCell = firstColumn.Cells[startingRow];
-            // columnTo was re-read from the selector above. When it is empty here, the end column
-            // is taken from that empty value, not from the computed width.
+            // columnTo is the selector's end column, or else the computed one.
             lastColumn = ColumnForAlphanumericIndex(worksheet, columnTo);
             lastCell = lastColumn.Cells[rowTo];
 

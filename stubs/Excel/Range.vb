@@ -175,10 +175,11 @@ Namespace Global.Microsoft.Office.Interop.Excel
         End Property
 
         ' Positions are 1-based and relative to the first cell, and may lie outside the range. One
-        ' number counts cells row by row (rows or columns for a range from Rows or Columns).
+        ' number (a numeric string too) counts cells row by row (rows or columns for a range from Rows
+        ' or Columns).
         Public Property Item(RowIndex As Object, <[Optional]> ColumnIndex As Object) As Object Implements Range.Item
             Get
-                If TypeOf RowIndex Is String AndAlso IsMissing(ColumnIndex) Then
+                If TypeOf RowIndex Is String AndAlso IsMissing(ColumnIndex) AndAlso Not IsNumeric(RowIndex) Then
                     Dim text As String = CStr(RowIndex)
                     Select Case _kind
                         Case RangeKind.Rows
