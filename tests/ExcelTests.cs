@@ -230,14 +230,24 @@ namespace Tests
                 Assert.Contains("[\"Sheet1\"]", Result(reply, 3));
                 // Saved again, it stays encrypted: a compound file, not a zip.
                 Assert.Equal(0xD0, File.ReadAllBytes(locked)[0]);
+                // A workbook whose structure is protected, opened without its modify password, takes no sheet.
+                string guarded = Book(a, "guarded.xlsx");
+                using (var wb = new XLWorkbook(guarded))
+                {
+                    wb.Protect("mp");
+                    wb.Save();
+                }
                 reply = Session(a, 7303,
-                    Xl(1, 4, "openExcel", Open(path)),
-                    Xl(2, 4, "readExcel", "'sheet_name':'Nope'," + Cell("A1") + ",'read':{'r_mode':'visible'}", true),
-                    Xl(3, 4, "readExcel", "'sheet_name':'Data'," + Cell("A0") + ",'read':{'r_mode':'visible'}", true),
-                    Xl(4, 4, "runMacro", "'macro':{'macro_name':'Main','macro_arg':'1'}"));
+                    Xl(1, 6, "openExcel", Open(path)),
+                    Xl(2, 6, "readExcel", "'sheet_name':'Nope'," + Cell("A1") + ",'read':{'r_mode':'visible'}", true),
+                    Xl(3, 6, "readExcel", "'sheet_name':'Data'," + Cell("A0") + ",'read':{'r_mode':'visible'}", true),
+                    Xl(4, 6, "openExcel", Open(guarded)),
+                    Xl(5, 6, "addWorksheet", "'sheet_name':'Added'", true),
+                    Xl(6, 6, "runMacro", "'macro':{'macro_name':'Main','macro_arg':'1'}"));
                 Assert.Contains("\"error_code\":1105", Result(reply, 2));
                 Assert.Contains("\"error_code\":1104", Result(reply, 3));
-                Assert.Contains("\"message\":\"Cannot run the macro 'Main'. The macro may not be available in this workbook or all macros may be disabled.\"", Result(reply, 4));
+                Assert.Contains("\"error_code\":1103", Result(reply, 5));
+                Assert.Contains("\"message\":\"Cannot run the macro 'Main'. The macro may not be available in this workbook or all macros may be disabled.\"", Result(reply, 6));
             }
         }
 

@@ -61,8 +61,11 @@ Namespace Global.Microsoft.Office.Interop.Excel
         End Function
 
         ' New sheets go before Before, after After, or else before the active sheet, and the last one
-        ' added becomes the active sheet.
+        ' added becomes the active sheet; a workbook whose structure is protected takes none.
         Public Function Add(<[Optional]> Before As Object, <[Optional]> After As Object, <[Optional]> Count As Object) As Object Implements Sheets.Add
+            If _xl.IsProtected AndAlso _xl.LockStructure Then
+                Throw MethodFailed("Unable to get the Add property of the Sheets class")
+            End If
             Dim number As Integer = If(IsMissing(Count), 1, Convert.ToInt32(Count))
             Dim index As Integer
             If Not IsMissing(Before) Then
