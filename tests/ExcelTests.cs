@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Threading;
 using ClosedXML.Excel;
 using Xunit;
@@ -156,6 +157,23 @@ namespace Tests
                     Xl(1, 2, "openExcel", Open(Path.Combine(dir, "copy.xls"))),
                     Xl(2, 2, "readExcel", "'sheet_name':'Data'," + Cell("C7") + ",'read':{'r_mode':'visible'}"));
                 Assert.Contains("\"excel_read_data\":\"11\"", Result(reply, 2));
+                // A row and a range written by their headers (the range's end column from them, one header added), a range deleted.
+                path = Book(a, "rows.xlsx");
+                reply = Session(a, 7105,
+                    Xl(1, 5, "openExcel", Open(path)),
+                    Xl(2, 5, "writeExcel", "'sheet_name':'Data','header_option':'auto','selector':{'data_select':'1','row_op':'specific','row_no':'2'},'write':{'data_exists':'down','write_value':{'Name':'Fig','Price':'9'}}"),
+                    Xl(3, 5, "writeExcel", "'sheet_name':'Data','header_option':'auto','selector':{'data_select':'3','col_from':'B','row_from':'7','col_to':'','row_to':''},'write':{'write_value':[{'Qty':'q1','Size':'s1'}]}"),
+                    Xl(4, 5, "deleteExcel", "'sheet_name':'Data'," + Block("A2", "B2") + ",'delete':{'shift_cell':'left'}"),
+                    Xl(5, 5, "closeExcel", "'close':{'save_b_close':true}"));
+                for (int i = 1; i <= 5; i++)
+                {
+                    Assert.Contains("\"status\":true", Result(reply, i));
+                }
+                using (var wb = new XLWorkbook(path))
+                {
+                    var ws = wb.Worksheet("Data");
+                    Assert.Equal(new[] { "9", "", "Apple", "Size", "q1", "", "s1" }, new[] { "A2", "B2", "A3", "D1", "B7", "C7", "D7" }.Select(c => ws.Cell(c).GetString()));
+                }
             }
         }
 
@@ -212,14 +230,24 @@ namespace Tests
                 Assert.Contains("[\"Sheet1\"]", Result(reply, 3));
                 // Saved again, it stays encrypted: a compound file, not a zip.
                 Assert.Equal(0xD0, File.ReadAllBytes(locked)[0]);
+                // A workbook whose structure is protected, opened without its modify password, takes no sheet.
+                string guarded = Book(a, "guarded.xlsx");
+                using (var wb = new XLWorkbook(guarded))
+                {
+                    wb.Protect("mp");
+                    wb.Save();
+                }
                 reply = Session(a, 7303,
-                    Xl(1, 4, "openExcel", Open(path)),
-                    Xl(2, 4, "readExcel", "'sheet_name':'Nope'," + Cell("A1") + ",'read':{'r_mode':'visible'}", true),
-                    Xl(3, 4, "readExcel", "'sheet_name':'Data'," + Cell("A0") + ",'read':{'r_mode':'visible'}", true),
-                    Xl(4, 4, "runMacro", "'macro':{'macro_name':'Main','macro_arg':'1'}"));
+                    Xl(1, 6, "openExcel", Open(path)),
+                    Xl(2, 6, "readExcel", "'sheet_name':'Nope'," + Cell("A1") + ",'read':{'r_mode':'visible'}", true),
+                    Xl(3, 6, "readExcel", "'sheet_name':'Data'," + Cell("A0") + ",'read':{'r_mode':'visible'}", true),
+                    Xl(4, 6, "openExcel", Open(guarded)),
+                    Xl(5, 6, "addWorksheet", "'sheet_name':'Added'", true),
+                    Xl(6, 6, "runMacro", "'macro':{'macro_name':'Main','macro_arg':'1'}"));
                 Assert.Contains("\"error_code\":1105", Result(reply, 2));
                 Assert.Contains("\"error_code\":1104", Result(reply, 3));
-                Assert.Contains("\"message\":\"Cannot run the macro 'Main'. The macro may not be available in this workbook or all macros may be disabled.\"", Result(reply, 4));
+                Assert.Contains("\"error_code\":1103", Result(reply, 5));
+                Assert.Contains("\"message\":\"Cannot run the macro 'Main'. The macro may not be available in this workbook or all macros may be disabled.\"", Result(reply, 6));
             }
         }
 
