@@ -17,14 +17,14 @@ namespace ZALLATRA
             CommonServerContractValidation();
         }
 
-        /// <summary>
-        /// A click on a date picker's button stands for the picker.
-        /// </summary>
         protected override void FillUserData(UserData userData)
         {
             userData.set_text_value = autoBase.GetTextFromElement() ?? "";
         }
 
+        /// <summary>
+        /// A click on a date picker's button stands for the picker.
+        /// </summary>
         public override ZALLATRAAutomationBase GetRightAutomationBase(int X, int Y, ZALLATRAAutomationBase automation)
         {
             return IsDatePicker(rpaCommand.lastParentAutEle) && !IsDatePicker(automation) ? rpaCommand.lastParentAutEle : automation;

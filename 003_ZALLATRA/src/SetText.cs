@@ -18,14 +18,14 @@ namespace ZALLATRA
             CommonServerContractValidation();
         }
 
-        /// <summary>
-        /// Only controls that hold a text the user can change are highlighted.
-        /// </summary>
         protected override void FillUserData(UserData userData)
         {
             userData.set_text_value = autoBase.GetTextFromElement() ?? "";
         }
 
+        /// <summary>
+        /// Only controls that hold a text the user can change are highlighted.
+        /// </summary>
         public override bool IsHighlightAllowedInConfig(ZALLATRAAutomationBase automationBase)
         {
             return IsControlType(automationBase, ControlType.Edit, ControlType.Document, ControlType.ComboBox) ||
