@@ -82,8 +82,9 @@ namespace Tests
                 Assert.Contains("[\"Data\",\"Other\"]", Result(reply, 2));
                 Assert.Contains("\"free_row\":5,\"free_column\":\"D\"", Result(reply, 3));
                 Assert.Contains("\"status\":true", Result(reply, 4));
-                // Closed: its instance is gone.
+                // Closed: its instance is gone, and the contract check's own code reaches the server.
                 Assert.Contains("\"message\":\"Excel workbook is not found\"", Result(reply, 5));
+                Assert.Contains("\"error_code\":1100", Result(reply, 5));
             }
         }
 

@@ -308,7 +308,8 @@ namespace ZALLATRA
         }
 
         /// <summary>
-        /// One task: its task row, the contract checks, the waits before and after (d_before,
+        /// One task: its task row, the contract checks (an error with no code of its own answers
+        /// invalidServerContract), the waits before and after (d_before,
         /// d_after, in milliseconds like wait_for_el), PreRun and Run, then its result with the
         /// output under outputVariableName. An error becomes the task's error_code and message.
         /// </summary>
@@ -335,7 +336,7 @@ namespace ZALLATRA
                 {
                     task.ValidateServerContract();
                 }
-                catch (Exception ex) when (!(ex is OutputVariableNotFoundException) && !(ex is InvalidServerContractException))
+                catch (Exception ex) when (ErrorCodeFor(ex) == ErrorCode.unknownError)
                 {
                     throw new InvalidServerContractException(ex.Message);
                 }
