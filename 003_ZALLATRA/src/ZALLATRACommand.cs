@@ -1037,19 +1037,22 @@ namespace ZALLATRA
         #endregion
 
         /// <summary>
-        /// The element under the pointer and its parent, which the config tasks' highlight filters
-        /// and GetRightAutomationBase read (lastParentAutEle).
+        /// The element under the pointer with its rectangle (a recorded step's image), and its
+        /// parent, which the config tasks' highlight filters and GetRightAutomationBase read
+        /// (lastParentAutEle).
         /// </summary>
         public void UpdateElementSpec(ZALLATRAAutomationBase automationBase)
         {
             lastAutEle = automationBase;
+            automationBase.StoreBoundingRectangle();
             lastParentAutEle = automationBase.GetParent();
         }
 
         /// <summary>
         /// Whether the config task would take this element: the task may first swap it for the one
         /// it works on (a label's check box, a dialog's window); the element must be in a system
-        /// file dialog or an app of the config's app list, and of a kind the task accepts.
+        /// file dialog or an app of the config's app list (the app of the element's own process, as
+        /// MouseTracker.UpdateAppSpec finds it), and of a kind the task accepts.
         /// </summary>
         public bool IsAutobaseHighlightAllowedForCurrentConfig(int x, int y, ref ZALLATRAAutomationBase automationBase)
         {
@@ -1059,7 +1062,8 @@ namespace ZALLATRA
                 return false;
             }
             automationBase = task.GetRightAutomationBase(x, y, automationBase);
-            return (task.IsAutoBaseFromSystemDialog(automationBase) || task.IsAppInConfiguredAppList(appIdOrAppPath))
+            string appOfElement = RPAUtils.RemoveAppIdPrefix(RPAUtils.GetAppIdOrPathByPid(automationBase.GetPId(), out string appPath));
+            return (task.IsAutoBaseFromSystemDialog(automationBase) || task.IsAppInConfiguredAppList(ExtensionClass.IsNullOrEmpty(appOfElement) ? appPath : appOfElement))
                 && task.IsHighlightAllowedInConfig(automationBase);
         }
 
