@@ -166,6 +166,14 @@ namespace Tests
             return line;
         }
 
+        /// <summary>Gives the window with this name the focus a second after it shows (Mono's dialogs take keys a moment later).</summary>
+        public static void Focus(string name)
+        {
+            string line = WaitWindow(name);
+            Thread.Sleep(1000);
+            Xdo("windowfocus --sync " + line.Trim().Split(' ')[0]);
+        }
+
         /// <summary>`xwininfo -root -tree`: every window with its name (names may run over lines).</summary>
         public static string Tree() => Run(new ProcessStartInfo("xwininfo", "-root -tree"));
 

@@ -260,9 +260,7 @@ namespace Tests
         /// <summary>Types text (if any) into the window with this name, then presses Return (the picker's Save button).</summary>
         static void Confirm(string window, string text = null)
         {
-            string line = AgentServer.WaitWindow(window);
-            Thread.Sleep(1000);
-            AgentServer.Xdo("windowfocus --sync " + line.Trim().Split(' ')[0]);
+            AgentServer.Focus(window);
             if (text != null)
             {
                 AgentServer.Xdo("type --delay 5 " + text);

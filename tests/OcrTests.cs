@@ -5,7 +5,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Xunit;
 using static Tests.TaskTests;
 
@@ -142,10 +141,8 @@ namespace Tests
                 // The client's open-file request is answered by the agent's dialog (Escape: no file).
                 File.WriteAllText(marks, Q("{'result':1,'openFile':{'filter':'PNG|*.png'}}"));
                 a.Send(Config("D83", "checkExistsOCR", png));
-                string open = AgentServer.WaitWindow("Open");
-                // Mono's dialog takes keys a moment after its window shows.
-                Thread.Sleep(1000);
-                AgentServer.Xdo("windowfocus --sync " + open.Trim().Split(' ')[0] + " key Escape");
+                AgentServer.Focus("Open");
+                AgentServer.Xdo("key Escape");
                 Assert.Contains("\"error_code\":1006", Frame(a, 60, "\"opr\":\"CONFIG\"", "\"dms_unique_id\":\"D83\""));
 
                 // CONFIG_ABORT of a marking in progress hides the client.

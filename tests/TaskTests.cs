@@ -259,9 +259,7 @@ namespace Tests
                 a.Send(Q("{'msg':{'opr':'CONFIG','uid':'U1','data':{'dms_unique_id':'D2','action_id':'A1','type':'browse','user_workflow_id':'W1','zuid':'Z1','uid':'U1',"
                     + "'agent_browse':{'multiple':false,'browse_type':1,'check_protected':true,'ret_obj':{'k':'v'}}}}}"));
                 // Mono's file dialog, titled as Browse asks: its file name box has the focus.
-                string dialog = AgentServer.WaitWindow("Browse for File");
-                Thread.Sleep(1000);
-                AgentServer.Xdo("windowfocus --sync " + dialog.Trim().Split(' ')[0]);
+                AgentServer.Focus("Browse for File");
                 AgentServer.Xdo("type --delay 5 locked.pdf");
                 // The box takes the last typed letter a moment later (its completion list): Return waits.
                 Thread.Sleep(1000);
