@@ -70,7 +70,7 @@ namespace ZALLATRA
             var resultCopyMoveData = new System.Collections.Generic.List<string>();
             foreach (var browsePath in userData.path)
             {
-                switch (browsePath.type)
+                switch (ResolveBrowseType(browsePath.type, browsePath.value))
                 {
                     case BrowseType.File:
                         // Every source goes to the same folder, because only the first dest_path
@@ -154,7 +154,7 @@ namespace ZALLATRA
             var resultCopyMoveData = new System.Collections.Generic.List<string>();
             foreach (var browsePath in userData.path)
             {
-                switch (browsePath.type)
+                switch (ResolveBrowseType(browsePath.type, browsePath.value))
                 {
                     case BrowseType.File:
                         var destRootDir = rpaCommand.ReplaceText(userData.dest_path[0].value, 1);

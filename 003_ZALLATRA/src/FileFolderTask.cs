@@ -173,6 +173,16 @@ namespace ZALLATRA {
             }
         }
 
+        /// <summary>
+        /// Maps a type that allows files or folders to File or Folder by what exists at the path.
+        /// </summary>
+        protected BrowseType ResolveBrowseType(BrowseType type, string value) {
+            if(type == BrowseType.File || type == BrowseType.Folder) {
+                return type;
+            }
+            return System.IO.Directory.Exists(rpaCommand.ReplaceText(value, 1)) ? BrowseType.Folder : BrowseType.File;
+        }
+
         protected void MoveDirectory(string sourceDirName, string destDirName) {
             try {
                 System.IO.Directory.Move(sourceDirName, destDirName);
