@@ -66,8 +66,9 @@ namespace ZALLATRA
             rightButton.Visible = !ExtensionClass.IsNullOrEmpty(customHelpTipConfig.rightButtonText);
 
             linkLabel.Enabled = true;
-            linkLabel.Visible = !ExtensionClass.IsNullOrEmpty(customHelpTipConfig.linkUrl);
-            if (linkLabel.Visible)
+            bool hasLink = !ExtensionClass.IsNullOrEmpty(customHelpTipConfig.linkUrl);
+            linkLabel.Visible = hasLink;
+            if (hasLink)
             { 
                 // In link mode the form keeps no extra title-bar height.
                 this.Height -= 45;
