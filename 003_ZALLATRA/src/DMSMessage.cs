@@ -267,7 +267,7 @@ namespace ZALLATRA
                 object? propValue = property.GetValue(value);
                 if (propValue != null)
                 {
-                    writer.WritePropertyName(property.Name);
+                    writer.WritePropertyName(property.GetCustomAttribute<JsonPropertyAttribute>()?.PropertyName ?? property.Name);
                     if (propValue is JObject)
                     {
                         JObject? filteredJObject = RemoveNullProperties((JObject)propValue);
