@@ -55,8 +55,8 @@ namespace ZALLATRA
         }
         /// <summary>
         /// Upserts without a native UPSERT: an existing row is updated only when its text differs,
-        /// and a missing row is inserted. A stored empty string reads back as null, so it leads to
-        /// an INSERT that fails on the primary key and is only logged by ExecuteSettingsQuery.
+        /// and a missing row is inserted. A stored empty string reads back as null, so that case
+        /// writes with INSERT OR REPLACE, which overwrites the empty row.
         /// </summary>
         public static void UpdateSettingsValue(string key, string currentValue, bool printLog = true)
         {
@@ -74,7 +74,7 @@ namespace ZALLATRA
             }
             else if(valueInDb == null)
             {
-                InsertKey(key, currentValue, printLog);
+                dataSource.ExecuteSettingsQuery("INSERT OR REPLACE INTO " + TABLE_NAME + " ( " + SETTINGS_KEY + ", " + VALUE + " ) VALUES (@key, @value);", new Dictionary<string, object>() { { "@key", key }, { "@value", currentValue } }, printLog);
             }
         }
 
