@@ -422,6 +422,7 @@ namespace ZALLATRA
                 excel_config = excelConfig
             };
             confData.adtnl_info = null;
+            var configInstance = confData.excel_instance;
             confData.excel_instance = null;
             ConfigResponse resp = new ConfigResponse
             {
@@ -429,6 +430,7 @@ namespace ZALLATRA
                 data = confData
             };
             zallatraAutomation.SendJsonDataToServer(RPAUtils.Serialize(resp, NullValueHandling.Ignore, DefaultValueHandling.Ignore));
+            confData.excel_instance = configInstance;
             CloseConfigExcelInstance();
             rpaCommand.CompleteCommand(ErrorCode.none);
             return true;
