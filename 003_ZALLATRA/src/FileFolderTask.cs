@@ -221,6 +221,10 @@ namespace ZALLATRA {
             // The destination is resolved first. Replace leaves an empty folder at the same path,
             // AutoRename leaves a new one, and DoNothing on an existing folder copies nothing and
             // returns null.
+            // Replace empties the destination, so it must not be the source, inside it, or above it.
+            if(userData.exist == AlreadyExistBehaviour.Replace && (IsParentFolder(sourceFolder, destinationFolder) || IsParentFolder(destinationFolder, sourceFolder))) {
+                throw new DestinationSubfolderException("Operation is aborted, since the destination folder overlaps the source folder");
+            }
             var destTuple = CreateFolderIfNeeded(destinationFolder, userData.exist, false);
             if(destTuple.Item1 == false) {
                 // don't need to do any further opearations
