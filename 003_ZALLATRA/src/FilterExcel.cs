@@ -86,12 +86,12 @@ namespace ZALLATRA
 
                 // Duplicate or empty headers are only checked for a plain sheet range. A named
                 // table is found by its own header row.
-                if (filterUserData.table_name == null)
+                if (filterUserData?.table_name == null)
                 {
                     this.ValidateDuplicateOrEmptyHeader(excelUserData.sheet_name, excelConfig.header_row);
                 }
 
-                List<ExcelColumn> headerCols = ConfigHeaderColumns(excelUserData.sheet_name, excelConfig.header_row, filterUserData.table_name);
+                List<ExcelColumn> headerCols = ConfigHeaderColumns(excelUserData.sheet_name, excelConfig.header_row, filterUserData?.table_name);
 
                 if (headerCols == null)
                 {
