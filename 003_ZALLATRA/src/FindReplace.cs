@@ -140,9 +140,8 @@ namespace ZALLATRA
                     if (findReplace.search == ExcelSearchMode.findAndReplace)
                     {
                         // Only the first match is replaced here, and only the searched text within
-                        // the cell, using the displayed Text rather than the underlying value.
-                        string currentText = find.Text;
-                        find.Value = currentText.Replace(find_what, replace_what);
+                        // the cell, using the same matching options as the search.
+                        find.Replace(find_what, replace_what, xlLookAt, xlSearch, findReplace.match_case);
                     }
                 }
                 else
