@@ -162,8 +162,8 @@ namespace ZALLATRA
                     range.NumberFormat = rpaCommand.ReplaceText(format.dt.custom, 1);
                     break;
             }
-            // Copying the format into NumberFormatLocal reapplies it as a locale format string.
-            range.NumberFormatLocal = range.NumberFormat;
+            // The format is reapplied in its locale form, as read back from NumberFormatLocal.
+            range.NumberFormatLocal = range.NumberFormatLocal;
         }
 
         private void Alignment(Excel.Range range, FormatConfig format)
