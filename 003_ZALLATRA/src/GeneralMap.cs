@@ -68,18 +68,18 @@ namespace ZALLATRA
                                     });
         }
         /// <summary>
-        /// The key argument is ignored: every row whose value equals oldValue gets the new value,
-        /// whatever its key.
+        /// The row with the given key gets the new value, but only when its value equals oldValue.
         /// </summary>
         public static void UpdateKey(string key, string oldValue, string value)
         {
             string method = classname + ".UpdateKey";
             logger.Entry(method);
 
-            dataSource.ExecuteQuery("UPDATE " + TABLE_NAME + " SET "+ VALUE + " = @newValue WHERE " + VALUE + " = @oldValue;",
+            dataSource.ExecuteQuery("UPDATE " + TABLE_NAME + " SET "+ VALUE + " = @newValue WHERE " + SETTINGS_KEY + " = @settingKey AND " + VALUE + " = @oldValue;",
                                     new Dictionary<string, dynamic>
                                     {
                                         { "@newValue", value },
+                                        { "@settingKey", key },
                                         { "@oldValue", oldValue }
                                     });
         }
