@@ -158,7 +158,10 @@ namespace ZALLATRA.Ocr.Tasks
                                     _pix = GetProcessedImage(gtud, _pix);
                                 }
 
-                                socketGet.keyText = GetTextFromImage(_pix, GetScaledRect(socketGet.keyRect, scaleValue) as Rect);
+                                using (_pix != pix ? _pix : null)
+                                {
+                                    socketGet.keyText = GetTextFromImage(_pix, GetScaledRect(socketGet.keyRect, scaleValue) as Rect);
+                                }
                                 // The key text is made a single line before it goes back to the
                                 // client.
                                 socketGet.keyText = MakeStringSingleLine(socketGet.keyText);
@@ -385,17 +388,18 @@ namespace ZALLATRA.Ocr.Tasks
         {
             string className = GetText.className + ".GetProcessedImage";
             logger.Entry(className);
+            Pix original = image;
             try
             {
                 // The steps run in order: scale, then invert, then binarize. If one fails, the
                 // exception is logged and the image as processed so far is returned.
                 float scaleValue = float.Parse(dataReceived.scale);
                 if (scaleValue != 1)
-                    image = image.Scale(scaleValue, scaleValue);
+                    image = ReplaceImage(image, image.Scale(scaleValue, scaleValue), original);
                 if (dataReceived.adv_options.invert)
-                    image = image.Invert();
+                    image = ReplaceImage(image, image.Invert(), original);
                 if (dataReceived.adv_options.pre_process)
-                    image = GetBinarizedImage(image);
+                    image = ReplaceImage(image, GetBinarizedImage(image), original);
             }
             catch (Exception ex)
             {
@@ -556,6 +560,7 @@ namespace ZALLATRA.Ocr.Tasks
                     Pix procImg = pix;
                     procImg = GetProcessedImage(gtud, pix);
                     float scaleValue = float.Parse(rpaCommand.ReplaceText(gtud.scale, 1));
+                    using (procImg != pix ? procImg : null)
                     using (TesseractEngine engine = GetTesseractEngine())
                     {
                         using (Page page = engine.Process(procImg))

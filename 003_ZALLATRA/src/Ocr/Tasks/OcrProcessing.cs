@@ -121,6 +121,17 @@ namespace ZALLATRA.Ocr.Tasks
         }
 
         /// <summary>
+        /// One step of the image processing: disposes the image the step replaced, unless it is
+        /// the caller's original.
+        /// </summary>
+        protected static Pix ReplaceImage(Pix current, Pix next, Pix original)
+        {
+            if (current != original && current != next)
+                current.Dispose();
+            return next;
+        }
+
+        /// <summary>
         /// Captures the given screen (the primary screen when none is given); positions in the
         /// capture plus screenX/screenY are screen coordinates.
         /// </summary>
