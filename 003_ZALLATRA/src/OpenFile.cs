@@ -276,12 +276,17 @@ namespace ZALLATRA
                     openFileDialogOkButton.GetOkButtonFromDialog(openFileDialog);
                     openFileDialogOkButton.FetchElementDetails();
                 }
-                // If the button is never found, the method returns without confirming the dialog
-                // and without raising an error.
+                // If the button is never found, the method raises an error instead of confirming
+                // the dialog.
                 if(openFileDialogOkButton.IsElementAvailable())
                 {
                     openFileDialogOkButton.SetFocus();
                     System.Windows.Forms.SendKeys.SendWait("{ENTER}");
+                }
+                else
+                {
+                    logger.Error(method, "Unable to get OK button of Open Dialog");
+                    throw new ElementNotAvailableException("OK button not Found");
                 }
             }
             catch (Exception ex)
