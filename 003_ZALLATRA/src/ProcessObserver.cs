@@ -58,6 +58,7 @@ namespace ZALLATRA
             get { return _output; }
         }
         public List<ProcessOutput> _output = new List<ProcessOutput>();
+        private readonly object _outputLock = new object();
 
         public ProcessObserver(TriggerData data)
         {
@@ -112,10 +113,13 @@ namespace ZALLATRA
         /// </summary>
         private void SendOutputData()
         {
-            timer.Stop();
-            DesktopTriggerController.Controller.TriggerInitiated(this);
-            // The list is cleared after the controller call, so the controller can read it first.
-            _output.Clear();
+            lock (_outputLock)
+            {
+                timer.Stop();
+                DesktopTriggerController.Controller.TriggerInitiated(this);
+                // The list is cleared after the controller call, so the controller can read it first.
+                _output.Clear();
+            }
         }
         
         public void StartObserving()
@@ -147,17 +151,20 @@ namespace ZALLATRA
         // Combining multiple events, if arrived at different times
         private void addAndStartTimer(bool started = false, bool stopped = false)
         {
-            var existing = _output.FindAll((item) => {
-                return item.started == started && item.stopped == stopped;
-            });
-            if (existing.Count > 0) { return; }
-            _output.Add(new ProcessOutput()
+            lock (_outputLock)
             {
-                started = started,
-                stopped = stopped,
-            });
-            timer.Stop();
-            timer.Start();
+                var existing = _output.FindAll((item) => {
+                    return item.started == started && item.stopped == stopped;
+                });
+                if (existing.Count > 0) { return; }
+                _output.Add(new ProcessOutput()
+                {
+                    started = started,
+                    stopped = stopped,
+                });
+                timer.Stop();
+                timer.Start();
+            }
         }
     }
 }
