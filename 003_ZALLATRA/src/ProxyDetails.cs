@@ -32,8 +32,10 @@ namespace ZALLATRA
             }
             else
             {
-                // With no proxy configured, the system default proxy for the service URL is used;
-                // conf is dereferenced here without a null check.
+                // With no proxy configured, the system default proxy for the service URL is used.
+                // Without a loaded configuration there is no service URL, so the proxy is left as is.
+                if (conf == null)
+                    return;
                 var url = new System.Uri(conf.https_url);
                 var pUrl = System.Net.WebRequest.DefaultWebProxy.GetProxy(url);
                 // GetProxy returns the URL itself when no proxy applies, so an unchanged address
@@ -56,9 +58,11 @@ namespace ZALLATRA
                 var proxyaddr = conf.proxyServer + ":" + conf.proxyPort;
                 HttpClientHandler handler = new HttpClientHandler()
                 {
-                    Proxy = new System.Net.WebProxy(proxyaddr),
+                    Proxy = new System.Net.WebProxy(proxyaddr)
+                    {
+                        Credentials = new System.Net.NetworkCredential(conf.proxyUsername, conf.proxyPassword),
+                    },
                     UseProxy = true,
-                    Credentials = new System.Net.NetworkCredential(conf.proxyUsername, conf.proxyPassword),
                 };
                 client = new HttpClient(handler);
             }
