@@ -377,6 +377,21 @@ namespace ZALLATRA
             AddOutputVariable(runTaskData);
         }
 
+        /// <summary>
+        /// Returns Value2 as a 1-based object[,]. A single cell's scalar is wrapped as [1, 1].
+        /// </summary>
+        private static object[,] AsArray2D(object value)
+        {
+            object[,] array = value as object[,];
+            if (array != null)
+            {
+                return array;
+            }
+            array = (object[,])Array.CreateInstance(typeof(object), new int[] { 1, 1 }, new int[] { 1, 1 });
+            array[1, 1] = value;
+            return array;
+        }
+
         void ReadFromCell(Excel.Worksheet worksheet, ExcelUserData userData)
         {
             string methodname = classname + ".ReadFromCell";
@@ -633,7 +648,7 @@ namespace ZALLATRA
                         colFinal = (lastF != null ? lastF.Column : 1).ToString(); // finds last column with data in it
                         if (!userData.read.includeHidden)
                         {
-                            for (int i = lastF.Column; i >= 1; i--)
+                            for (int i = lastF != null ? lastF.Column : 1; i >= 1; i--)
                             {
                                 var col = worksheet.Columns[i];
                                 if (col.Hidden == false)
@@ -716,12 +731,12 @@ namespace ZALLATRA
                 // bulk Value2 read of the whole block replaces a COM call per cell. Value2 of a
                 // multi-cell range is a 1-based object[,]: for rows 2 to 5 of column C, arraydata
                 // is [1..4, 1..1].
-                if (!includeFormat && userData.read.includeHidden)
+                if (!includeFormat && userData.read.includeHidden && lastRowNumber >= firstRowNumber)
                 {
                     string columnName = ColumnNameOfRange(rangeCol);
                     string rangeString = columnName + firstRowNumber.ToString() + ":" + columnName + lastRowNumber.ToString();
                     Excel.Range rangeData = worksheet.Range[rangeString];
-                    object[,] arraydata = rangeData.Value2;
+                    object[,] arraydata = AsArray2D(rangeData.Value2);
                     for (int i = 1; i <= arraydata.GetLength(0); i++) //iterate on rows
                     {
                         string data = Convert.ToString(arraydata[i, 1]); //gets first column
@@ -813,7 +828,7 @@ namespace ZALLATRA
                         string firstRowNumber = headerRange.Row.ToString(); //This row will always contain data since it should contain header
                         string Hrange = firstColumn + firstRowNumber + ":" + lastColumn + firstRowNumber;
                         Excel.Range HRangeData = worksheet.Range[Hrange];
-                        object[,] Harraydata = HRangeData.Value2;
+                        object[,] Harraydata = AsArray2D(HRangeData.Value2);
 
                         for (int i = 1; i <= Harraydata.GetLength(1); i++)
                         {
@@ -830,7 +845,7 @@ namespace ZALLATRA
                         }
                     }
 
-                    object[,] arraydata = rangeData.Value2;
+                    object[,] arraydata = AsArray2D(rangeData.Value2);
                     // Starts at array row 2 when row 1 is the header, so that the header names are
                     // not emitted as a data record.
                     for (int Row = headerPresent ? 2 : 1; Row <= arraydata.GetLength(0); Row++)
@@ -979,19 +994,17 @@ namespace ZALLATRA
                         // The header names are read in one Value2 call over exactly the used span
                         // of the header row. Their count must equal the data array width, because
                         // headerList[Col - 1] is indexed by data column.
-                        object[,] headerArray = worksheet.Range[colRangeStart + ":" + usedRange.Item2.Address[Type.Missing, Type.Missing, Excel.XlReferenceStyle.xlA1, Type.Missing, Type.Missing]].Value2;
+                        object[,] headerArray = AsArray2D(worksheet.Range[colRangeStart + ":" + usedRange.Item2.Address[Type.Missing, Type.Missing, Excel.XlReferenceStyle.xlA1, Type.Missing, Type.Missing]].Value2);
                         for (int hcol = 1; hcol <= headerArray.GetLength(1); hcol++)
                         {
                             headerList.Add(Convert.ToString(headerArray[1, hcol])); //gets first Row
                         }
 
-                        Excel.Range dataEndRange = worksheet.Cells.Find("*", System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value,
-                                        Excel.XlSearchOrder.xlByRows, Excel.XlSearchDirection.xlPrevious, false,
-                                        System.Reflection.Missing.Value, System.Reflection.Missing.Value);
-                        // The end address is built from the header's last column letter and the
-                        // last row that holds data anywhere, e.g. "D" + 57 gives "D57", so the
-                        // bulk range covers every data row under the header.
-                        colRangeEnd = ColumnNameOfRange(usedRange.Item2.EntireColumn) + dataEndRange.Row;
+                        // The end address is built from the header's last column letter and
+                        // endRowNo, the last data row with trailing hidden rows included, e.g.
+                        // "D" + 57 gives "D57", so the bulk range covers every data row under the
+                        // header.
+                        colRangeEnd = ColumnNameOfRange(usedRange.Item2.EntireColumn) + endRowNo;
                         headerPresent = true;
                     }
                     else
@@ -1007,17 +1020,14 @@ namespace ZALLATRA
                         {
                             headerList.Add(ColumnNameOfRange(worksheet.Columns[col]));
                         }
-                        Excel.Range dataEndRange = worksheet.Cells.Find("*", System.Reflection.Missing.Value, System.Reflection.Missing.Value, System.Reflection.Missing.Value,
-                                        Excel.XlSearchOrder.xlByRows, Excel.XlSearchDirection.xlPrevious, false,
-                                        System.Reflection.Missing.Value, System.Reflection.Missing.Value);
                         colRangeStart = firstF.Address[Type.Missing, Type.Missing, Excel.XlReferenceStyle.xlA1, Type.Missing, Type.Missing];
-                        colRangeEnd = ColumnNameOfRange(lastF.EntireColumn) + dataEndRange.Row;
+                        colRangeEnd = ColumnNameOfRange(lastF.EntireColumn) + endRowNo;
                     }
 
                     string range = colRangeStart + ":" + colRangeEnd;
                     Excel.Range rangeData = worksheet.Range[range]; //with hidden
 
-                    object[,] arraydata = rangeData.Value2;
+                    object[,] arraydata = AsArray2D(rangeData.Value2);
                     // Row 1 of the array is the header row when a header is used, so data starts
                     // at row 2.
                     for (int Row = headerPresent ? 2 : 1; Row <= arraydata.GetLength(0); Row++)
