@@ -79,6 +79,10 @@ namespace ZALLATRA
                 // GetFileName strips any directory from the file name, so "out\\report" in folder
                 // "C:\\data" becomes "C:\\data\\report".
                 string filePath = Path.Combine(folderPath, Path.GetFileName(fileName));
+                if (string.Equals(Path.GetExtension(filePath), "." + saveUserData.format, StringComparison.OrdinalIgnoreCase))
+                {
+                    filePath = filePath.Substring(0, filePath.Length - Path.GetExtension(filePath).Length);
+                }
                 XlFileFormat fileFormat = GetExtensionFrom(saveUserData.format);
                 // The existence check appends the format, so "C:\\data\\report" with format "xlsx"
                 // tests "C:\\data\\report.xlsx".
@@ -99,9 +103,9 @@ namespace ZALLATRA
                             return;
                     }
                 }
-                // The format is appended only when the path already has an extension; a name like
-                // "report" goes to SaveAs without one.
-                if (Path.GetExtension(filePath).Length > 0)
+                // The format is appended unless the path already ends with it; a name like
+                // "report" goes to SaveAs as "report." plus the format.
+                if (!string.Equals(Path.GetExtension(filePath), "." + saveUserData.format, StringComparison.OrdinalIgnoreCase))
                 {
                     filePath += "." + saveUserData.format;
                 }
