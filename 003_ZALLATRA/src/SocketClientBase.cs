@@ -15,8 +15,7 @@ namespace ZALLATRA
         public Action<SocketDataType, SocketData> DataReceived { get; set; }
         protected void ReceiveDataAndExecuteAction()
         {
-            byte[] headerByte = new byte[4];
-            connectedSocket.Receive(headerByte, 0, headerByte.Length, SocketFlags.None);
+            byte[] headerByte = ReceiveExactly(sizeof(int));
             int headerSize = BitConverter.ToInt32(headerByte, 0);
             if (headerSize == 0) //Remote socket is closed
                 throw new SocketException();
