@@ -59,9 +59,9 @@ namespace ZALLATRA
         {
             string method = classname + ".CreateTableIfNotExist";
             logger.Entry(method);
-            // This table has no primary key. Task rows are matched by task_id alone in the update
-            // methods below, so a task_id repeated across sessions or batches would update every
-            // matching row.
+            // This table has no primary key. Task rows are matched by session_id and task_id in the
+            // update methods below, so a task_id repeated across batches of one session would update
+            // every matching row.
             dataSource.ExecuteQuery("CREATE TABLE IF NOT EXISTS " + TABLE_NAME + " ( " +
                                 SESSSION_ID + " INTEGER  NOT NULL , " +
                                 TASK_ID + " INTEGER  NOT NULL, " +
@@ -210,11 +210,12 @@ namespace ZALLATRA
             {
                 dataSource.ExecuteQuery("UPDATE " + TABLE_NAME
                          + " SET " + STATUS + " = @taskStatus, " + DURATION + " = @duration "
-                         + " WHERE " + TASK_ID + " = @taskID;",
+                         + " WHERE " + SESSSION_ID + " = @sessionId AND " + TASK_ID + " = @taskID;",
                                  new Dictionary<string, dynamic>
                                  {
                                         { "@taskStatus", (int)taskDetails.taskStatus },
                                         { "@duration", (int)taskDetails.duration},
+                                        { "@sessionId", taskDetails.sessionId },
                                         { "@taskID", taskDetails.taskID}
                                  });
             }
@@ -223,12 +224,13 @@ namespace ZALLATRA
                 string encryptedOutputJSON = ZALLATRAAutomation.cryptUtilDynamic.encrypt(RPAUtils.Serialize(taskDetails.outputDict, NullValueHandling.Ignore, DefaultValueHandling.Ignore));
                 dataSource.ExecuteQuery("UPDATE " + TABLE_NAME
                              + " SET " + STATUS + " = @taskStatus, " + OUTPUT + " = @output, " + DURATION + " = @duration "
-                             + " WHERE " + TASK_ID + " = @taskID;",
+                             + " WHERE " + SESSSION_ID + " = @sessionId AND " + TASK_ID + " = @taskID;",
                                      new Dictionary<string, dynamic>
                                      {
                                         { "@taskStatus", (int)taskDetails.taskStatus },
                                         { "@output", encryptedOutputJSON },
                                         { "@duration", (int)taskDetails.duration},
+                                        { "@sessionId", taskDetails.sessionId },
                                         { "@taskID", taskDetails.taskID}
                                      });
             }
@@ -264,11 +266,12 @@ namespace ZALLATRA
             dataSource.ExecuteQuery("UPDATE " + TABLE_NAME
                             + " SET " + ERROR_CODE + " = @errorCode , " 
                             + ERROR_MSG + " = @errorMsg"
-                            + " WHERE " + TASK_ID + " = @taskID ;",
+                            + " WHERE " + SESSSION_ID + " = @sessionId AND " + TASK_ID + " = @taskID ;",
                                     new Dictionary<string, dynamic>
                                     {
                                         { "@errorCode", (int)taskRowDetail.errorCode },
                                         { "@errorMsg", taskRowDetail.errorMsg},
+                                        { "@sessionId", taskRowDetail.sessionId },
                                         { "@taskID",taskRowDetail.taskID}
                                     });
         }
