@@ -103,7 +103,7 @@ namespace ZALLATRA
                     Directory.Delete(finalPath, true);
                 }
                 if (exception is ICSharpCode.SharpZipLib.Zip.ZipException 
-                    && exception.Message.Contains("Invalid password") || exception.HResult == -2146233088)
+                    && exception.Message.Contains("Invalid password"))
                 {
                     throw new InvalidUnzipPassswordException("Invalid unzip password given");
                 }
