@@ -208,11 +208,19 @@ namespace ZALLATRA.WebAutomation
                     curPageTable = GetTableData();
 
                     // A click that leaves the page unchanged, such as on the last page, yields the
-                    // same rows again; this comparison stops the loop before they are added twice.
+                    // same rows again; the rows are reread until wait_for_el has passed since the
+                    // click, and if they stay the same the loop stops before they are added twice.
                     if (prevPageTable != null && prevPageTable.Count != 0)
                     {
                         if (IsTablePageDuplicate(curPageTable, prevPageTable))
+                        {
+                            if (ExtensionClass.IsTimeDiffNotGreaterThan(tableChangeTimer, uint.Parse(runTaskData.rpa_config.c_user_data.wait_for_el)))
+                            {
+                                Thread.Sleep(100);
+                                continue;
+                            }
                             break;
+                        }
                     }
 
                     if (AddRowsToTableAndCheckForRowCount(curPageTable))
@@ -252,9 +260,10 @@ namespace ZALLATRA.WebAutomation
         List<Dictionary<string, string>> GetTableData()
         {
             // Waits until the table is shown, enabled and the document is complete. The wait is
-            // measured from the task start, not per page, so later pages may skip it. A stale
+            // measured from the start of each read, so every page gets it. A stale
             // table reference is found again.
-            while (ExtensionClass.IsTimeDiffNotGreaterThan(startTime, uint.Parse(runTaskData.rpa_config.c_user_data.wait_for_el)))
+            uint pageWaitStart = NativeUtils.GetTickCount();
+            while (ExtensionClass.IsTimeDiffNotGreaterThan(pageWaitStart, uint.Parse(runTaskData.rpa_config.c_user_data.wait_for_el)))
             {
                 try
                 {
@@ -410,7 +419,7 @@ namespace ZALLATRA.WebAutomation
                     return;
                 }
                 var rowParent = rowElement.FindElement(By.XPath("parent::*")).TagName;
-                if (rowParent.Equals("TFOOT")|| rowParent.Equals("THEAD"))
+                if (rowParent.Equals("TFOOT", StringComparison.OrdinalIgnoreCase)|| rowParent.Equals("THEAD", StringComparison.OrdinalIgnoreCase))
                 {
                     return;
                 }
