@@ -123,7 +123,7 @@ namespace ZALLATRA.WebAutomation
                     else if (ex.Message.Contains("timed out after"))
                     {
                         // A start-up timeout gets up to 3 restarts that keep the profile; a
-                        // non-timeout failure on a restart ends Run without an error, and after 3
+                        // non-timeout failure on a restart is rethrown, and after 3
                         // timeouts control falls through to one more restart without the profile.
                         for (int retryCount = 0; retryCount < 3; retryCount++)
                         {
@@ -142,7 +142,7 @@ namespace ZALLATRA.WebAutomation
                                     ex = innerEx;
                                     continue; // Fail, continue looping.
                                 }
-                                return;
+                                throw;
                             }
                         }
                     }
