@@ -37,13 +37,13 @@ namespace ZALLATRA.WebAutomation
                     catch (Exception ex)
                     {
                         logger.Exception(methodName, ex);
-                        if (ex is OpenQA.Selenium.ElementNotInteractableException || ex is OpenQA.Selenium.StaleElementReferenceException || ex is OpenQA.Selenium.NoSuchWindowException)
+                        if (ex is OpenQA.Selenium.ElementNotInteractableException || ex is OpenQA.Selenium.StaleElementReferenceException || ex is OpenQA.Selenium.NoSuchWindowException || ex is ArgumentOutOfRangeException)
                         {
                             System.Threading.Thread.Sleep(100);
                             // In the tab branch, wait_for_el is not checked by the contract
-                            // validation. If it is missing, this line fails on the first retryable
-                            // error.
-                            if (ExtensionClass.IsTimeDiffNotGreaterThan(ticks, UInt32.Parse(rpaConfig.c_user_data.wait_for_el)))
+                            // validation. If it is missing, the first retryable error is rethrown
+                            // without waiting.
+                            if (rpaConfig.c_user_data?.wait_for_el != null && ExtensionClass.IsTimeDiffNotGreaterThan(ticks, UInt32.Parse(rpaConfig.c_user_data.wait_for_el)))
                             {
                                 continue;
                             }
@@ -88,7 +88,7 @@ namespace ZALLATRA.WebAutomation
                                 if (ex is OpenQA.Selenium.ElementNotInteractableException || ex is OpenQA.Selenium.StaleElementReferenceException || ex is OpenQA.Selenium.NoSuchFrameException)
                                 {
                                     System.Threading.Thread.Sleep(100);
-                                    if (ExtensionClass.IsTimeDiffNotGreaterThan(ticks, UInt32.Parse(rpaConfig.c_user_data.wait_for_el)))
+                                    if (rpaConfig.c_user_data?.wait_for_el != null && ExtensionClass.IsTimeDiffNotGreaterThan(ticks, UInt32.Parse(rpaConfig.c_user_data.wait_for_el)))
                                     {
                                         continue;
                                     }
@@ -122,7 +122,7 @@ namespace ZALLATRA.WebAutomation
                             if (ex is OpenQA.Selenium.ElementNotInteractableException || ex is OpenQA.Selenium.StaleElementReferenceException || ex is OpenQA.Selenium.NoSuchFrameException)
                             {
                                 System.Threading.Thread.Sleep(100);
-                                if (ExtensionClass.IsTimeDiffNotGreaterThan(ticks, UInt32.Parse(rpaConfig.c_user_data.wait_for_el)))
+                                if (rpaConfig.c_user_data?.wait_for_el != null && ExtensionClass.IsTimeDiffNotGreaterThan(ticks, UInt32.Parse(rpaConfig.c_user_data.wait_for_el)))
                                 {
                                     continue;
                                 }
