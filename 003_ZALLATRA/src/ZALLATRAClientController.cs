@@ -6,8 +6,8 @@ using System.Threading;
 namespace ZALLATRA
 {
     /// <summary>
-    /// Owns the companion client process and its socket link: relaunches the client whenever it
-    /// exits, queues outgoing data until an authenticated client is present, and routes incoming
+    /// Owns the companion client process and its socket link: relaunches the client when it
+    /// exits on its own, queues outgoing data until an authenticated client is present, and routes incoming
     /// data to delegates keyed by delegateId.
     /// </summary>
     class ZALLATRAClientController : ClientController
@@ -22,6 +22,7 @@ namespace ZALLATRA
         private List<PendingSocketData> socketDataPendingQueue = new List<PendingSocketData>();
         private bool connMonitoringInProgress = false;
         Object connMonitoringInProgressLock = new Object();
+        private Process clientProcess;
 
         public void Close()
         {
@@ -71,11 +72,12 @@ namespace ZALLATRA
                 logger.Info(methodname, String.Format("ZALLATRAClient PID:{0}", pid));
                 zallatraAutomation.currentConfigAppPid = pid;
 
-                // Hooking Exited makes every exit of the client, including the Kill in
-                // CloseExistingZALLATRAClientProcessIfOpenned, start a new launch.
+                // Hooking Exited relaunches the client when it exits on its own; the handler is
+                // unhooked in CloseExistingZALLATRAClientProcessIfOpenned before it closes the client.
                 Process process = Process.GetProcessById(pid);
                 process.EnableRaisingEvents = true;
                 process.Exited += ZALLATRAClient_Exited;
+                clientProcess = process;
             }
             catch (Exception ex)
             {
@@ -145,39 +147,36 @@ namespace ZALLATRA
             // Every item is queued first; only one monitoring thread runs at a time, and a later
             // call just adds to the queue that thread will drain.
             PendingSocketData pendingSocketData = new PendingSocketData(dataType, socketData);
-            socketDataPendingQueue.Add(pendingSocketData);
             lock (connMonitoringInProgressLock)
             {
+                socketDataPendingQueue.Add(pendingSocketData);
                 if (connMonitoringInProgress)
                 {
                     return;
                 }
+                connMonitoringInProgress = true;
                 new Thread(() =>
                 {
-                    // The thread takes the same lock and keeps it until the queue is emptied, so
-                    // callers entering the lock above block for as long as the wait lasts.
+                    // Polls every 200 ms with no timeout; the thread ends only once an
+                    // authenticated client shows up.
+                    while (true)
+                    {
+                        if (socketClient != null && socketClient.isAuthenticated)
+                        {
+                            break;
+                        }
+                        Thread.Sleep(200);
+                    }
+
+                    // The thread takes the same lock only while it empties the queue.
                     lock (connMonitoringInProgressLock)
                     {
-                        connMonitoringInProgress = true;
-
-                        // Polls every 200 ms with no timeout; the thread ends only once an
-                        // authenticated client shows up.
-                        while (true)
-                        {
-                            if (socketClient != null && socketClient.isAuthenticated)
-                            {
-                                break;
-                            }
-                            Thread.Sleep(200);
-                        }
-
                         // Client connected, now process the data in queue
                         for (int i = 0; i < socketDataPendingQueue.Count; i++)
                         {
                             PendingSocketData queuedData = socketDataPendingQueue[i];
-                            // Each item is sent with the dataType captured by the call that
-                            // started this thread, not the type stored in the queued item.
-                            socketClient.Send(dataType, SocketDataSubType.None, queuedData.data);
+                            // Each item is sent with the type stored in the queued item.
+                            socketClient.Send(queuedData.dataType, SocketDataSubType.None, queuedData.data);
                             // Decrementing i after RemoveAt keeps the index on the next item, so
                             // each pass takes element 0 until the list is empty.
                             socketDataPendingQueue.RemoveAt(i--);
@@ -192,6 +191,12 @@ namespace ZALLATRA
         {
             const string methodname = classname + ".CloseExistingZALLATRAClientProcessIfOpenned";
             logger.Entry(methodname);
+
+            if (clientProcess != null)
+            {
+                clientProcess.Exited -= ZALLATRAClient_Exited;
+                clientProcess = null;
+            }
 
             // 1st try to close the exiting App using socket
             if (socketClient != null)
