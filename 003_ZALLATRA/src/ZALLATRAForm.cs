@@ -650,6 +650,7 @@ namespace ZALLATRA
                     {
                         if (restrictConnectionMessage && status == ConnectivityStatus.Connected)
                         {
+                            currentStatus = status;
                             return;
                         }
                         this.Show();
