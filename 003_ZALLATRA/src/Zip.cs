@@ -15,6 +15,8 @@ namespace ZALLATRA
 
         private ZipResponse response;
 
+        private string currentZipFullPath;
+
         public override IOutputUserData outputUserData
         {
             get { return response; }
@@ -102,6 +104,7 @@ namespace ZALLATRA
         {
             try
             {
+                currentZipFullPath = Path.GetFullPath(zipFilePath);
                 using (var zipFileStream = File.Create(zipFilePath))
                 using (var stream = new ZipOutputStream(zipFileStream))
                 {
@@ -179,6 +182,10 @@ namespace ZALLATRA
             // Add files in the directory
             foreach (var fileInfo in dirInfo.GetFiles())
             {
+                if (string.Equals(fileInfo.FullName, currentZipFullPath, StringComparison.OrdinalIgnoreCase))
+                {
+                    continue;
+                }
                 AddFileToZip(zipStream, fileInfo.FullName, Path.Combine(entryName, fileInfo.Name));
             }
 
