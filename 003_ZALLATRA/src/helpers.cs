@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Globalization;
 using Newtonsoft.Json;
 using ZALLATRA;
 
@@ -82,7 +83,7 @@ namespace ZALLATRA
             }
 
             if (obj is string)
-                return "\"" + obj.ToString() + "\"";
+                return JsonConvert.ToString((string)obj);
 
             //return string
             //representation of bool in json is lowercase
@@ -97,7 +98,10 @@ namespace ZALLATRA
                 return "\"" + t.ToString("yyyy-MM-ddTHH:mm:ss.fffZ") + "\"";
             }
 
-            return obj.ToString();
+            if (obj is Enum)
+                return JsonConvert.ToString(obj.ToString());
+
+            return Convert.ToString(obj, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
