@@ -33,7 +33,7 @@ namespace ZALLATRA
                 foreach (var browsePath in userData.path)
                 {
                     var filePath = rpaCommand.ReplaceText(browsePath.value, 1);
-                    switch(browsePath.type)
+                    switch(ResolveBrowseType(browsePath.type, browsePath.value))
                     {
                         case BrowseType.File:
                             if (!File.Exists(filePath))

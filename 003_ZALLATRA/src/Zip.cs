@@ -121,11 +121,11 @@ namespace ZALLATRA
                     foreach (BrowsePath path in paths)
                     {
                         string filePath = rpaCommand.ReplaceText(path.value);
-                        if (path.type == BrowseType.File && File.Exists(filePath))
+                        if (path.type != BrowseType.Folder && File.Exists(filePath))
                         {
                             AddFileToZip(stream, filePath, Path.GetFileName(filePath));
                         }
-                        else if (path.type == BrowseType.Folder && Directory.Exists(filePath))
+                        else if (path.type != BrowseType.File && Directory.Exists(filePath))
                         {
                             AddDirectoryToZip(stream, filePath, Path.GetFileName(filePath));
                         }
