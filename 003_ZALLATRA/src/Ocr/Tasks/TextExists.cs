@@ -180,7 +180,10 @@ namespace ZALLATRA.Ocr.Tasks
                                     var dataReceived = confData.adtnl_info.task_config.ocr_user_data.get_text;
                                     img = GetProcessedImage(dataReceived, img);
                                 }
-                                socketGetKeyTextData.keyText = GetTextFromImage(img, socketGetKeyTextData.keyRect);
+                                using (img != image ? img : null)
+                                {
+                                    socketGetKeyTextData.keyText = GetTextFromImage(img, socketGetKeyTextData.keyRect);
+                                }
                                 clientController.SendDataToClient(SocketDataType.OCRConfiguration, socketGetKeyTextData,
                                     SocketDataSubType.None);
                             }
@@ -392,6 +395,7 @@ namespace ZALLATRA.Ocr.Tasks
         {
             var logName = classname + ".GetProcessedImage";
             logger.Entry(logName);
+            Pix original = image;
 
             try
             {
@@ -400,17 +404,17 @@ namespace ZALLATRA.Ocr.Tasks
                 // format.
                 if (scale != 1)
                 {
-                    image = image.Scale(scale, scale);
+                    image = ReplaceImage(image, image.Scale(scale, scale), original);
                 }
 
                 if (dataReceived.adv_options.invert)
                 {
-                    image = image.Invert();
+                    image = ReplaceImage(image, image.Invert(), original);
                 }
 
                 if (dataReceived.adv_options.pre_process)
                 {
-                    image = GetBinarizedImage(image);
+                    image = ReplaceImage(image, GetBinarizedImage(image), original);
                 }
             }
             catch (Exception e)
@@ -577,6 +581,7 @@ namespace ZALLATRA.Ocr.Tasks
                     // scaled by the same factor below before use.
                     img = GetProcessedImage(dataReceived, image);
                     var scale = float.Parse(dataReceived.scale);
+                    using (img != image ? img : null)
                     using (var engine = GetTesseractEngine())
                     {
                         using (var imagePage = engine.Process(img))
