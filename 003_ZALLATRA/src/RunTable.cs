@@ -196,9 +196,8 @@ namespace ZALLATRA
 
                     if (e is UnKnownTaskRecievedException)
                     {
-                        // runTableRowDetails is assigned only once the whole initializer has
-                        // succeeded. It therefore still refers to the row that failed, or to the
-                        // previous row, or is null if the first row failed.
+                        // Only the ZALLATRACommand constructor throws this, after the row's
+                        // initializer, so runTableRowDetails is the row that failed.
                         ZALLATRAAutomation.GetInstance().SendErrorThroughDMS(runTableRowDetails.runContract, ErrorCode.unknownTask, e.Message);
 
                         DeleteSessionBasedonSessionId(runTableRowDetails.sessionId);
