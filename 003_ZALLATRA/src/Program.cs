@@ -164,7 +164,7 @@ namespace ZALLATRA
                     if (args.Length == 6)
                     {
                         RPALogger.GetLogger().Info("Program.Main", "error");
-                        var x = new CustomHelpTipConfig()
+                        var restartHelpTipConfig = new CustomHelpTipConfig()
                         {
                             leftButtonText = "Cancel",
                             rightButtonText = "Proceed",
