@@ -85,6 +85,13 @@ namespace Tests
                 // Closed: its instance is gone, and the contract check's own code reaches the server.
                 Assert.Contains("\"message\":\"Excel workbook is not found\"", Result(reply, 5));
                 Assert.Contains("\"error_code\":1100", Result(reply, 5));
+                // Hidden cells included: Value2 of a one-cell block is the cell's value, not an array.
+                reply = Session(a, 7004,
+                    Xl(1, 3, "openExcel", Open(path)),
+                    Xl(2, 3, "readExcel", "'sheet_name':'Other','selector':{'data_select':'4'},'read':{'r_mode':'hidden'}"),
+                    Xl(3, 3, "readExcel", "'sheet_name':'Other','selector':{'data_select':'2','col_op':'specific','col_no':'A'},'read':{'r_mode':'hidden'}"));
+                Assert.Contains("\"excel_read_data\":[{\"A\":\"x\"}]", Result(reply, 2));
+                Assert.Contains("\"excel_read_data\":{\"A\":[\"x\"]}", Result(reply, 3));
             }
         }
 
@@ -120,13 +127,14 @@ namespace Tests
                     Assert.True(ws.Cell("A6").IsEmpty());
                 }
                 reply = Session(a, 7102,
-                    Xl(1, 6, "openExcel", Open(path)),
-                    Xl(2, 6, "formatExcel", "'sheet_name':'Data'," + Block("A1", "E1"), false, ",'format':{'font_style':'bold','fill_colr':'#FF0000','h_allign':'center'}"),
-                    Xl(3, 6, "autoFill", "'sheet_name':'Data'," + Block("C6", "C7") + ",'auto_fill':{'source':'range','src_range':" + Block("C3", "C4").Substring(11) + "}"),
-                    Xl(4, 6, "findReplaceExcel", "'sheet_name':'Data','fr':{'search':1,'find':'P*','match_all':true,'search_by':'rows'}"),
-                    Xl(5, 6, "findReplaceExcel", "'sheet_name':'Data','fr':{'search':3,'find':'Pear','replace':'Quince','match_all':true,'search_by':'rows'}"),
-                    Xl(6, 6, "closeExcel", "'close':{'save_b_close':true}"));
-                for (int i = 1; i <= 6; i++)
+                    Xl(1, 7, "openExcel", Open(path)),
+                    Xl(2, 7, "formatExcel", "'sheet_name':'Data'," + Block("A1", "E1"), false, ",'format':{'font_style':'bold','fill_colr':'#FF0000','h_allign':'center'}"),
+                    Xl(3, 7, "autoFill", "'sheet_name':'Data'," + Block("C6", "C7") + ",'auto_fill':{'source':'range','src_range':" + Block("C3", "C4").Substring(11) + "}"),
+                    Xl(4, 7, "findReplaceExcel", "'sheet_name':'Data','fr':{'search':1,'find':'P*','match_all':true,'search_by':'rows'}"),
+                    Xl(5, 7, "findReplaceExcel", "'sheet_name':'Data','fr':{'search':3,'find':'Pear','replace':'Quince','match_all':true,'search_by':'rows'}"),
+                    Xl(6, 7, "findReplaceExcel", "'sheet_name':'Data','fr':{'search':2,'find':'plum','replace':'Kiwi','match_all':true,'search_by':'rows'}"),
+                    Xl(7, 7, "closeExcel", "'close':{'save_b_close':true}"));
+                for (int i = 1; i <= 7; i++)
                 {
                     Assert.Contains("\"status\":true", Result(reply, i));
                 }
@@ -134,12 +142,13 @@ namespace Tests
                 Assert.Contains("\"find_result\":[{\"cell_address\":\"D1\",\"row_number\":\"1\",\"column_letter\":\"D\"},{\"cell_address\":\"A4\"", Result(reply, 4));
                 Assert.Contains("{\"cell_address\":\"A5\",\"row_number\":\"5\",\"column_letter\":\"A\"}]", Result(reply, 4));
                 reply = Session(a, 7103,
-                    Xl(1, 5, "openExcel", Open(path)),
-                    Xl(2, 5, "saveExcel", "'save':{'mode':1}"),
-                    Xl(3, 5, "saveExcel", "'save':{'mode':0,'fol_path':'" + dir + "','f_name':'copy','format':'csv','f_exists':'replace'}"),
-                    Xl(4, 5, "saveExcel", "'save':{'mode':0,'fol_path':'" + dir + "','f_name':'copy','format':'xls','f_exists':'replace'}"),
-                    Xl(5, 5, "closeExcel", "'close':{'save_b_close':false}"));
-                for (int i = 1; i <= 5; i++)
+                    Xl(1, 6, "openExcel", Open(path)),
+                    Xl(2, 6, "saveExcel", "'save':{'mode':1}"),
+                    Xl(3, 6, "saveExcel", "'save':{'mode':0,'fol_path':'" + dir + "','f_name':'copy','format':'csv','f_exists':'replace'}"),
+                    Xl(4, 6, "saveExcel", "'save':{'mode':0,'fol_path':'" + dir + "','f_name':'copy','format':'xls','f_exists':'replace'}"),
+                    Xl(5, 6, "saveExcel", "'save':{'mode':0,'fol_path':'" + dir + "','f_name':'named.xlsx','format':'xlsx','f_exists':'replace'}"),
+                    Xl(6, 6, "closeExcel", "'close':{'save_b_close':false}"));
+                for (int i = 1; i <= 6; i++)
                 {
                     Assert.Contains("\"status\":true", Result(reply, i));
                 }
@@ -151,8 +160,10 @@ namespace Tests
                     Assert.Equal(XLAlignmentHorizontalValues.Center, ws.Cell("C1").Style.Alignment.Horizontal);
                     Assert.Equal(new[] { 7.0, 9, 11 }, new[] { ws.Cell("C5").GetDouble(), ws.Cell("C6").GetDouble(), ws.Cell("C7").GetDouble() });
                     Assert.Equal("Quince", ws.Cell("A4").GetString());
+                    Assert.Equal("Kiwi", ws.Cell("A5").GetString());
                 }
                 Assert.Equal("Name,,Qty,Price,Stock", File.ReadAllLines(Path.Combine(dir, "copy.csv"))[0]);
+                Assert.True(File.Exists(Path.Combine(dir, "named.xlsx")));
                 // The .xls reads back through the stand-in.
                 reply = Session(a, 7104,
                     Xl(1, 2, "openExcel", Open(Path.Combine(dir, "copy.xls"))),

@@ -113,6 +113,22 @@ namespace Tests
                 Assert.True(arch.Length > 20000);
                 Assert.Equal(0, small[6] & 1);
                 Assert.True(BitConverter.ToInt32(small, 18) < 200);
+
+                // Paths browsed as "file or folder" (type 0) are taken as what exists there. A Replace
+                // copy whose destination is an ancestor of its source stops before anything is emptied.
+                Directory.CreateDirectory(Path.Combine(w, "keep", "keep"));
+                File.WriteAllText(Path.Combine(w, "keep", "keep", "c.txt"), "kept");
+                a.Send(RunMessage(1003,
+                    Step(1, 4, "filesCopyMove", files("'path':[" + Browse(w + "/in", 0) + "," + Browse(w + "/in/a.txt", 0) + "],'dest_path':[" + Browse(w + "/out", 2) + "],'data_exists':'auto','copymove':{'opr':'copy'}")),
+                    Step(2, 4, "filesZip", files("'path':[" + Browse(o + "in", 0) + "],'dest_path':[" + Browse(w + "/out", 2) + "],'f_name':'any','data_exists':'auto','zip':{'comp':'none'}")),
+                    Step(3, 4, "filesDelete", files("'path':[" + Browse(o + "in", 0) + "," + Browse(o + "a(1).txt", 0) + "]")),
+                    Step(4, 4, "filesCopyMove", files("'path':[" + Browse(w + "/keep/keep", 2) + "],'dest_path':[" + Browse(w, 2) + "],'data_exists':'replace','copymove':{'opr':'copy'}"), true)));
+                reply = Frame(a, 60, "\"session_id\":1003", "\"is_completed\":true");
+                Assert.Contains("\"copy_move_data\":[\"" + o + "in\",\"" + o + "a(1).txt\"]", Result(reply, 1));
+                Assert.Contains("\"zipped_file\":\"" + o + "any.zip\"", Result(reply, 2));
+                Assert.Contains("\"deleted_data\":[\"" + o + "in\",\"" + o + "a(1).txt\"]", Result(reply, 3));
+                Assert.Contains("\"error_code\":1304", Result(reply, 4));
+                Assert.Equal("kept", File.ReadAllText(Path.Combine(w, "keep", "keep", "c.txt")));
             }
         }
 

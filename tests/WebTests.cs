@@ -154,6 +154,12 @@ namespace Tests
                 Assert.Contains("\"table_data\":[{\"Name\":\"apple\",\"Qty\":\"3\"},{\"Name\":\"pear\",\"Qty\":\"5\"}]", Result(reply, 2));
                 reply = Reply(a, 2, Web(1, 1, "webGetElementSelector", "'web_get_element':{'search_type':0,'search_txt':'Footer'}", true));
                 Assert.Contains("\"selectors_list\":[{\"full_xpath\":\"/html[1]/body[1]/p[1]\"}]", Result(reply, 1));
+                // Page 2 shows a second after the click, and the footer row is no data.
+                string later = Page(a, "y.html", "<table><thead><tr><th>Name</th><th>Qty</th></tr></thead><tbody id='tb'><tr><td>apple</td><td>3</td></tr></tbody>"
+                    + "<tfoot><tr><td>Total</td><td>8</td></tr></tfoot></table><button id='next' onclick=\"setTimeout(function () { tb.innerHTML = '<tr><td>pear</td><td>5</td></tr>'; }, 1000)\">Next</button>");
+                reply = Reply(a, 3, Web(1, 2, "openURL", "", false, later),
+                    Web(2, 2, "webExtractTabularData", "'col_to':'all','locators':{'table':[{'locator_type':'0','locator':'table'}],'nextButton':[{'locator_type':'0','locator':'#next'}]}", true));
+                Assert.Contains("\"table_data\":[{\"Name\":\"apple\",\"Qty\":\"3\"},{\"Name\":\"pear\",\"Qty\":\"5\"}]", Result(reply, 2));
             }
         }
 
