@@ -229,8 +229,7 @@ namespace ZALLATRA
         /// </summary>
         private static void GlobalUnhandledExceptionHandler(object sender, UnhandledExceptionEventArgs e)
         {
-            Exception ex = null;
-            ex = (Exception)e.ExceptionObject;
+            Exception ex = (Exception)e.ExceptionObject;
             RPALogger.GetLogger().Info("GlobalUnhandledExceptionHandler", ex.StackTrace);
             WebDriverManager.QuitAllWebdriversOpened();
             SendCrashData();
@@ -242,8 +241,7 @@ namespace ZALLATRA
         /// </summary>
         private static void GlobalThreadExceptionHandler(object sender, ThreadExceptionEventArgs e)
         {
-            Exception ex = null;
-            ex = e.Exception;
+            Exception ex = e.Exception;
             RPALogger.GetLogger().Info("GlobalThreadExceptionHandler", ex.StackTrace);
             WebDriverManager.QuitAllWebdriversOpened();
             SendCrashData();

@@ -25,8 +25,7 @@ namespace RPAAgentUpdater
         static void Main(string[] args)
         {
 
-            AppDomain domain = null;
-            domain = AppDomain.CurrentDomain;
+            AppDomain domain = AppDomain.CurrentDomain;
             domain.UnhandledException += new UnhandledExceptionEventHandler(GlobalUnhandledExceptionHandler);
             System.Windows.Forms.Application.ThreadException += new ThreadExceptionEventHandler(GlobalThreadExceptionHandler);
             string functionName = classname + ".Main";
@@ -100,8 +99,7 @@ namespace RPAAgentUpdater
                             communicationString += " pipeStarterFailed privilegechange";
                             communicationString = communicationString.Replace("newlinechar", "\n");
                             logger.Info(functionName, "Pipe communication failed. starting agent", false);
-                            Process p = null;
-                            p = Process.Start(starterPath, communicationString);
+                            Process.Start(starterPath, communicationString);
                         }
                     }
                 }
@@ -197,15 +195,13 @@ namespace RPAAgentUpdater
         }
         private static void GlobalUnhandledExceptionHandler(object sender, UnhandledExceptionEventArgs e)
         {
-            Exception exception = null;
-                            exception = (Exception)e.ExceptionObject;
+            Exception exception = (Exception)e.ExceptionObject;
 
             ZALLATRA.RPALogger.GetLogger().Info("GlobalUnhandledExceptionHandler",exception.StackTrace,false);
         }
         private static void GlobalThreadExceptionHandler(object sender, ThreadExceptionEventArgs e)
         {
-            Exception exception = null;
-                            exception = e.Exception;
+            Exception exception = e.Exception;
             ZALLATRA.RPALogger.GetLogger().Info("GlobalThreadExceptionHandler", exception.StackTrace,false);
         }
     }

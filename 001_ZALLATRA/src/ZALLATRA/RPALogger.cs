@@ -161,8 +161,7 @@ namespace ZALLATRA
                 else
                     IsBeyondMaxCount = false;
 
-                string fileName = null;
-                fileName = logFileDir + "\\Other logs\\RPAUpdaterLog" + i + ".txt";
+                string fileName = logFileDir + "\\Other logs\\RPAUpdaterLog" + i + ".txt";
 
                 if (File.Exists(fileName))
                 {

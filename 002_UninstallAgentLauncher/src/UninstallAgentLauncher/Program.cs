@@ -231,15 +231,13 @@ namespace UninstallAgentLauncher
 
         private static void GlobalUnhandledExceptionHandler( Object sender, UnhandledExceptionEventArgs e)
         {
-            Exception ex = null;
-            ex = (Exception)e.ExceptionObject;
+            Exception ex = (Exception)e.ExceptionObject;
             logger.Info("GlobalUnhandledExceptionHandler", ex.StackTrace);
         }
 
         private static void GlobalThreadExceptionHandler(Object sender, ThreadExceptionEventArgs e)
         {
-            Exception ex = null;
-            ex = e.Exception;
+            Exception ex = e.Exception;
             logger.Info("GlobalThreadExceptionHandler", ex.StackTrace);
         }
     }

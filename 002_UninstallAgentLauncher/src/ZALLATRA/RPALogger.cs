@@ -230,8 +230,7 @@ namespace ZALLATRA
                 {
                     isLastIndexOfLogFile = false;
                 }
-                string sourceFile = null;
-                sourceFile = logFileDir + @"\" + CommonConstants.OTHER_LOG_FOLDER + @"\" + CommonConstants.UTILITY_FILENAME + index + ".txt";
+                string sourceFile = logFileDir + @"\" + CommonConstants.OTHER_LOG_FOLDER + @"\" + CommonConstants.UTILITY_FILENAME + index + ".txt";
             
                 if (File.Exists(sourceFile))
                 {
@@ -241,8 +240,7 @@ namespace ZALLATRA
                     }
                     else
                     {
-                        string destFile = null;
-                        destFile = logFileDir + @"\" + CommonConstants.OTHER_LOG_FOLDER + @"\" + CommonConstants.UTILITY_FILENAME + (index + 1) + ".txt";
+                        string destFile = logFileDir + @"\" + CommonConstants.OTHER_LOG_FOLDER + @"\" + CommonConstants.UTILITY_FILENAME + (index + 1) + ".txt";
                         FileInfo fileInfo = new FileInfo(sourceFile);
                         fileInfo.MoveTo(destFile);
                     }

@@ -620,8 +620,7 @@ namespace ZALLATRA.WebAutomation
             for (int i = 0; i < tableRowElements.Count; i++)
             {
                 var rowCellElements = new List<IWebElement>(tableRowElements[i].FindElements(By.XPath("./td | ./th")));
-                int tdCount = 0;
-                tdCount = rowCellElements.Count;
+                int tdCount = rowCellElements.Count;
 
                 if (INTfreqAry.Contains(tdCount))
                 {

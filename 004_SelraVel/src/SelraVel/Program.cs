@@ -189,8 +189,7 @@ namespace SelraVel
 
         private static void GlobalThreadExceptionHandler(object sender, System.Threading.ThreadExceptionEventArgs e)
         {
-            Exception ex = null;
-            ex = e.Exception;
+            Exception ex = e.Exception;
             RPALogger.GetLogger().Info("GlobalThreadExceptionHandler", ex.StackTrace);
         }
     }

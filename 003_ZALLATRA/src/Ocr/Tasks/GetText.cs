@@ -557,8 +557,7 @@ namespace ZALLATRA.Ocr.Tasks
                 GetTextUserData gtud = userData.get_text;
                 using (var pix = GetTheSourceImage())
                 {
-                    Pix procImg = pix;
-                    procImg = GetProcessedImage(gtud, pix);
+                    Pix procImg = GetProcessedImage(gtud, pix);
                     float scaleValue = float.Parse(rpaCommand.ReplaceText(gtud.scale, 1));
                     using (procImg != pix ? procImg : null)
                     using (TesseractEngine engine = GetTesseractEngine())
