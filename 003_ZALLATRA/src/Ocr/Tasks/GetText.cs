@@ -384,30 +384,6 @@ namespace ZALLATRA.Ocr.Tasks
             rpaCommand.CompleteCommand(ErrorCode.agentExited, ErrorConstants.GetErrorMsg(ErrorCode.agentExited));
         }
 
-        private Pix GetProcessedImage(GetTextUserData dataReceived, Pix image)
-        {
-            string className = GetText.className + ".GetProcessedImage";
-            logger.Entry(className);
-            Pix original = image;
-            try
-            {
-                // The steps run in order: scale, then invert, then binarize. If one fails, the
-                // exception is logged and the image as processed so far is returned.
-                float scaleValue = float.Parse(dataReceived.scale);
-                if (scaleValue != 1)
-                    image = ReplaceImage(image, image.Scale(scaleValue, scaleValue), original);
-                if (dataReceived.adv_options.invert)
-                    image = ReplaceImage(image, image.Invert(), original);
-                if (dataReceived.adv_options.pre_process)
-                    image = ReplaceImage(image, GetBinarizedImage(image), original);
-            }
-            catch (Exception ex)
-            {
-                logger.Exception(className, ex);
-            }
-            return image;
-        }
-
         private RectWithDelX GetkeyBoundingRect(Page page, Rect position)
         {
             string methodName = className + ".GetkeyBoundingRect";

@@ -121,10 +121,48 @@ namespace ZALLATRA.Ocr.Tasks
         }
 
         /// <summary>
+        /// Each step replaces the image reference; any parse or processing error is logged and the
+        /// image built so far is returned, not thrown.
+        /// </summary>
+        protected Pix GetProcessedImage(GetTextUserData dataReceived, Pix image)
+        {
+            var logName = className + ".GetProcessedImage";
+            logger.Entry(logName);
+            Pix original = image;
+
+            try
+            {
+                float scale = float.Parse(dataReceived.scale);
+                // An exact 1 skips scaling; scale must parse with the current culture's float
+                // format.
+                if (scale != 1)
+                {
+                    image = ReplaceImage(image, image.Scale(scale, scale), original);
+                }
+
+                if (dataReceived.adv_options.invert)
+                {
+                    image = ReplaceImage(image, image.Invert(), original);
+                }
+
+                if (dataReceived.adv_options.pre_process)
+                {
+                    image = ReplaceImage(image, GetBinarizedImage(image), original);
+                }
+            }
+            catch (Exception e)
+            {
+                logger.Exception(logName, e);
+            }
+
+            return image;
+        }
+
+        /// <summary>
         /// One step of the image processing: disposes the image the step replaced, unless it is
         /// the caller's original.
         /// </summary>
-        protected static Pix ReplaceImage(Pix current, Pix next, Pix original)
+        private static Pix ReplaceImage(Pix current, Pix next, Pix original)
         {
             if (current != original && current != next)
                 current.Dispose();

@@ -388,44 +388,6 @@ namespace ZALLATRA.Ocr.Tasks
         }
 
         /// <summary>
-        /// Each step replaces the image reference; any parse or processing error is logged and the
-        /// image built so far is returned, not thrown.
-        /// </summary>
-        private Pix GetProcessedImage(GetTextUserData dataReceived, Pix image)
-        {
-            var logName = classname + ".GetProcessedImage";
-            logger.Entry(logName);
-            Pix original = image;
-
-            try
-            {
-                float scale = float.Parse(dataReceived.scale);
-                // An exact 1 skips scaling; scale must parse with the current culture's float
-                // format.
-                if (scale != 1)
-                {
-                    image = ReplaceImage(image, image.Scale(scale, scale), original);
-                }
-
-                if (dataReceived.adv_options.invert)
-                {
-                    image = ReplaceImage(image, image.Invert(), original);
-                }
-
-                if (dataReceived.adv_options.pre_process)
-                {
-                    image = ReplaceImage(image, GetBinarizedImage(image), original);
-                }
-            }
-            catch (Exception e)
-            {
-                logger.Exception(logName, e);
-            }
-
-            return image;
-        }
-
-        /// <summary>
         /// Returns the union box of all words inside the key rectangle, or null on error; delta_x
         /// is the gap from the first word's left edge to the union's left edge.
         /// </summary>
