@@ -175,8 +175,8 @@ namespace UninstallAgentLauncher
                             logger.Info(loggerName, "agent processes exited");
                             Boolean isTaskPresent = false;
                             var taskService = (ITaskService)new TaskScheduler.TaskScheduler();
-                            taskService.NewTask(InstallerConstants.noFlags);
                             taskService.Connect();
+                            taskService.NewTask(InstallerConstants.noFlags);
                             // TASK_ENUM_HIDDEN includes hidden tasks when checking for the agent
                             // task in the root folder.
                             IRegisteredTaskCollection taskCollection = taskService.GetFolder(@"\").GetTasks((int)_TASK_ENUM_FLAGS.TASK_ENUM_HIDDEN);
