@@ -72,8 +72,8 @@ namespace ZALLATRA
                     // Wakes the loop so it sees stopTracking without waiting out the 100 ms
                     // timeout.
                     waitHandle.Set();
-                    trackerThread.Join();
                 }
+                trackerThread.Join();
             }
         }
 
