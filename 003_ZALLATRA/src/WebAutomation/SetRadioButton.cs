@@ -16,17 +16,16 @@ namespace ZALLATRA.WebAutomation
             string methodName = className + "." + nameof(Run);
             logger.Entry(methodName);
 
-            // The element is found only once, before the loop. A stale reference therefore keeps
-            // failing until the time runs out instead of being located again.
-            webElement = FindElement(UInt32.Parse(rpaConfig.c_user_data.wait_for_el));
-            if (webElement == null)
-            {
-                throw new System.Windows.Automation.ElementNotAvailableException("Element not found");
-            }
-
             uint ticks = NativeUtils.GetTickCount();
             while (true)
             {
+                // The element is located again on every pass, so a stale reference from an earlier
+                // attempt gets replaced.
+                webElement = FindElement(UInt32.Parse(rpaConfig.c_user_data.wait_for_el));
+                if (webElement == null)
+                {
+                    throw new System.Windows.Automation.ElementNotAvailableException("Element not found");
+                }
                 try
                 {
                     // Clicking is enough because a radio button cannot be deselected by clicking
