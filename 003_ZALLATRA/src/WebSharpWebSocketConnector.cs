@@ -78,8 +78,17 @@ namespace ZALLATRA
                 var ip = RPAUtils.GetLocalIPv4And6();
                 Thread connectionThread = new Thread(() =>
                 {
-                    socket.Connect();
-                    Logger.Info(loggername, string.Format("Connected to DMS server with websocket client Id : {0}, Ip Address : {1}", webSocketId, ip));
+                    // A throw here would end the process; it is logged, and the monitor timer
+                    // reconnects a link that is down.
+                    try
+                    {
+                        socket.Connect();
+                        Logger.Info(loggername, string.Format("Connected to DMS server with websocket client Id : {0}, Ip Address : {1}", webSocketId, ip));
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.Exception(loggername, e);
+                    }
                 });
                 connectionThread.Start();
                 // If the blocking Connect has not returned within 60 s, a fresh-session reconnect
