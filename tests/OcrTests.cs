@@ -172,6 +172,12 @@ namespace Tests
                 a.Send(RunMessage(3002, Step(1, 1, "extractTextPDF", "'pdf_user_data':" + Member(upload, "pdf_user_data"))));
                 string reply = Frame(a, 60, "\"opr\":\"RUN\"", "\"session_id\":3002", "\"is_completed\":true");
                 Assert.Contains("\"pdf_extract_text\":{\"inv\":\"12345\"}", Result(reply, 1));
+
+                // A key box that holds no words ends the marking with an error.
+                File.WriteAllText(a.S.P("marks.json"), Q("{'readMode':1,'keyValues':[{'name':'none','pageNo':0,'keyRect':{'x':128,'y':200,'width':88,'height':22},"
+                    + "'valueRect':{'x':216,'y':200,'width':51,'height':22}}]}"));
+                a.Send(Config("D92", "extractTextPDF", pdf));
+                Assert.Contains("\"error_code\":1009", Frame(a, 60, "\"opr\":\"CONFIG\"", "\"dms_unique_id\":\"D92\""));
             }
         }
     }

@@ -186,141 +186,154 @@ namespace ZALLATRA.PDFProcessing
                             {
                                 case IDPConfigResult.confirmed:
                                     {
-                                        ExtractTextUserData extr_user_data = null;
-                                        var image_map = new Dictionary<string, string>();
-
-                                        List<UploadFileInfo> uploadFileInfos = new List<UploadFileInfo>();
-                                        switch (confirmData.readMode)
+                                        try
                                         {
-                                            case SocketIDPReadMode.fixedPosition:
-                                                {
-                                                    List<ExtractTextUserDataField> fields = new List<ExtractTextUserDataField>();
+                                            ExtractTextUserData extr_user_data = null;
+                                            var image_map = new Dictionary<string, string>();
 
-                                                    int i = 1;
-                                                    foreach (var item in confirmData.fields)
+                                            List<UploadFileInfo> uploadFileInfos = new List<UploadFileInfo>();
+                                            switch (confirmData.readMode)
+                                            {
+                                                case SocketIDPReadMode.fixedPosition:
                                                     {
-                                                        // The unique name ties together the field's image
-                                                        // entry, its upload file and the key in image_map.
-                                                        var uniqueName = RPAUtils.FileUniqueNameForIndex(i);
-                                                        fields.Add(new ExtractTextUserDataField
+                                                        List<ExtractTextUserDataField> fields = new List<ExtractTextUserDataField>();
+
+                                                        int i = 1;
+                                                        foreach (var item in confirmData.fields)
                                                         {
-                                                            image = uniqueName,
-                                                            name = item.name,
-                                                            page_no = item.pageNo + 1,
-                                                            v_rect = item.valueRect
-                                                        });
-                                                        uploadFileInfos.Add(new UploadFileInfo { path = item.valueImgPath, fieldName = $"file{i}", name = uniqueName});
-                                                        image_map.Add(uniqueName, RPAUtils.Base64StringFromImage(item.valueImgPath));
-                                                        i++;
-                                                    }
-
-                                                    extr_user_data = new ExtractTextUserData
-                                                    {
-                                                        fields = fields.ToArray(),
-                                                        r_mode = ExtractTextReadMode.FixedPosition
-                                                    };
-                                                    break;
-                                                }
-                                            case SocketIDPReadMode.keyValue:
-                                                {
-                                                    List<ExtractTextUserDataKeyValue> keys = new List<ExtractTextUserDataKeyValue>();
-
-                                                    int i = 1;
-
-                                                    ParsingOptions parsingOptions = null;
-                                                    if (confirmData.password != null)
-                                                    {
-                                                        parsingOptions = new ParsingOptions();
-                                                        parsingOptions.Password = confirmData.password;
-                                                    }
-                                                    using (PdfDocument document = PdfDocument.Open(confirmData.path, parsingOptions))
-                                                    {
-                                                        foreach (var item in confirmData.keyValues)
-                                                        {
+                                                            // The unique name ties together the field's image
+                                                            // entry, its upload file and the key in image_map.
                                                             var uniqueName = RPAUtils.FileUniqueNameForIndex(i);
-                                                            ExtractTextUserDataKeyValue newKey = new ExtractTextUserDataKeyValue {
+                                                            fields.Add(new ExtractTextUserDataField
+                                                            {
                                                                 image = uniqueName,
                                                                 name = item.name,
                                                                 page_no = item.pageNo + 1,
-                                                                k_rect = item.keyRect,
                                                                 v_rect = item.valueRect
-                                                            };
-
-                                                            // When the client asks to keep the server text, the
-                                                            // key description is copied from the field at
-                                                            // fieldIndex, so this path only applies to a single
-                                                            // indicated field.
-                                                            if (idpConfigData.individualIndicatekeyVal != null && item.useTextFromServer)
-                                                            {
-                                                                var oldField = confData.adtnl_info.task_config.pdf_user_data.get_text.k_value[fieldIndex];
-                                                                newKey.text = oldField.text;
-                                                                newKey.b_rect = oldField.b_rect;
-                                                                newKey.key_ocur = oldField.key_ocur;
-                                                                newKey.anchor = oldField.anchor;
-                                                                newKey.anchor_ocur = oldField.anchor_ocur;
-                                                            }
-                                                            else {
-                                                                var page = document.GetPage(item.pageNo + 1);
-
-                                                                // In dialog mode the key text, its bounding box and
-                                                                // which occurrence it is are worked out from the
-                                                                // page words.
-                                                                var (keyText, rectWithDelX, keyOccurrence) = GetKeyBoundingRectAndOccurrenceForModel(item, page.GetWords());
-                                                                newKey.text = keyText;
-                                                                newKey.b_rect = rectWithDelX;
-                                                                newKey.key_ocur = keyOccurrence;
-                                                            }
-
-                                                            keys.Add(newKey);
-                                                            uploadFileInfos.Add(new UploadFileInfo { path = item.keyImgPath, fieldName = $"file{i}", name = uniqueName });
-                                                            image_map.Add(uniqueName, RPAUtils.Base64StringFromImage(item.keyImgPath));
+                                                            });
+                                                            uploadFileInfos.Add(new UploadFileInfo { path = item.valueImgPath, fieldName = $"file{i}", name = uniqueName});
+                                                            image_map.Add(uniqueName, RPAUtils.Base64StringFromImage(item.valueImgPath));
                                                             i++;
                                                         }
+
+                                                        extr_user_data = new ExtractTextUserData
+                                                        {
+                                                            fields = fields.ToArray(),
+                                                            r_mode = ExtractTextReadMode.FixedPosition
+                                                        };
+                                                        break;
                                                     }
-                                                    extr_user_data = new ExtractTextUserData
+                                                case SocketIDPReadMode.keyValue:
                                                     {
-                                                        k_value = keys.ToArray(),
-                                                        r_mode = ExtractTextReadMode.KeyValue
-                                                    };
-                                                    break;
-                                                }
-                                        }
+                                                        List<ExtractTextUserDataKeyValue> keys = new List<ExtractTextUserDataKeyValue>();
 
-                                        var paths = new[] { new BrowsePath { type = BrowseType.File, value = confirmData.path, password = confirmData.password } };
-                                        var userData = new PDFUserData { path = paths, get_text = extr_user_data };
+                                                        int i = 1;
 
-                                        if (confData.sub_type == "field_indicate") // configuration through indicate
-                                        {
-                                            confData.ret_obj.ret_value = new RPAConfig
+                                                        ParsingOptions parsingOptions = null;
+                                                        if (confirmData.password != null)
+                                                        {
+                                                            parsingOptions = new ParsingOptions();
+                                                            parsingOptions.Password = confirmData.password;
+                                                        }
+                                                        using (PdfDocument document = PdfDocument.Open(confirmData.path, parsingOptions))
+                                                        {
+                                                            foreach (var item in confirmData.keyValues)
+                                                            {
+                                                                var uniqueName = RPAUtils.FileUniqueNameForIndex(i);
+                                                                ExtractTextUserDataKeyValue newKey = new ExtractTextUserDataKeyValue {
+                                                                    image = uniqueName,
+                                                                    name = item.name,
+                                                                    page_no = item.pageNo + 1,
+                                                                    k_rect = item.keyRect,
+                                                                    v_rect = item.valueRect
+                                                                };
+
+                                                                // When the client asks to keep the server text, the
+                                                                // key description is copied from the field at
+                                                                // fieldIndex, so this path only applies to a single
+                                                                // indicated field.
+                                                                if (idpConfigData.individualIndicatekeyVal != null && item.useTextFromServer)
+                                                                {
+                                                                    var oldField = confData.adtnl_info.task_config.pdf_user_data.get_text.k_value[fieldIndex];
+                                                                    newKey.text = oldField.text;
+                                                                    newKey.b_rect = oldField.b_rect;
+                                                                    newKey.key_ocur = oldField.key_ocur;
+                                                                    newKey.anchor = oldField.anchor;
+                                                                    newKey.anchor_ocur = oldField.anchor_ocur;
+                                                                }
+                                                                else {
+                                                                    var page = document.GetPage(item.pageNo + 1);
+
+                                                                    // In dialog mode the key text, its bounding box and
+                                                                    // which occurrence it is are worked out from the
+                                                                    // page words.
+                                                                    var (keyText, rectWithDelX, keyOccurrence) = GetKeyBoundingRectAndOccurrenceForModel(item, page.GetWords());
+                                                                    newKey.text = keyText;
+                                                                    newKey.b_rect = rectWithDelX;
+                                                                    newKey.key_ocur = keyOccurrence;
+                                                                }
+
+                                                                keys.Add(newKey);
+                                                                uploadFileInfos.Add(new UploadFileInfo { path = item.keyImgPath, fieldName = $"file{i}", name = uniqueName });
+                                                                image_map.Add(uniqueName, RPAUtils.Base64StringFromImage(item.keyImgPath));
+                                                                i++;
+                                                            }
+                                                        }
+                                                        extr_user_data = new ExtractTextUserData
+                                                        {
+                                                            k_value = keys.ToArray(),
+                                                            r_mode = ExtractTextReadMode.KeyValue
+                                                        };
+                                                        break;
+                                                    }
+                                            }
+
+                                            var paths = new[] { new BrowsePath { type = BrowseType.File, value = confirmData.path, password = confirmData.password } };
+                                            var userData = new PDFUserData { path = paths, get_text = extr_user_data };
+
+                                            if (confData.sub_type == "field_indicate") // configuration through indicate
                                             {
-                                                pdf_user_data = userData
-                                            };
+                                                confData.ret_obj.ret_value = new RPAConfig
+                                                {
+                                                    pdf_user_data = userData
+                                                };
 
-                                            // If no exec_path is present yet, the indicated path becomes the exec_path
-                                            if (confData.adtnl_info.task_config.pdf_user_data.exec_path == null)
+                                                // If no exec_path is present yet, the indicated path becomes the exec_path
+                                                if (confData.adtnl_info.task_config.pdf_user_data.exec_path == null)
+                                                {
+                                                    userData.exec_path = paths;
+                                                    confData.pdf_user_data = userData;
+                                                }
+                                            }
+                                            else // configuration through dialog
                                             {
                                                 userData.exec_path = paths;
+
                                                 confData.pdf_user_data = userData;
+
+                                                // Recent paths are cleared before the configuration is
+                                                // sent back in dialog mode.
+                                                confData.rec_paths = null;   
                                             }
+
+                                            // The additional info is removed before sending so the
+                                            // request input is not sent back as configuration.
+                                            confData.adtnl_info = null;
+
+                                            confData.img_cnt_obj = image_map;
+
+                                            zallatraAutomation.SendBulkConfigData(confData, uploadFileInfos);
                                         }
-                                        else // configuration through dialog
+                                        catch (Exception ex)
                                         {
-                                            userData.exec_path = paths;
-
-                                            confData.pdf_user_data = userData;
-
-                                            // Recent paths are cleared before the configuration is
-                                            // sent back in dialog mode.
-                                            confData.rec_paths = null;   
+                                            // A failure here ends the configuration as a cancel does:
+                                            // the delegate is removed and the command completes
+                                            // with the error.
+                                            logger.Exception(methodName, ex);
+                                            clientController.RemoveClientDataDelegate(idpConfigData.delegateId);
+                                            rpaCommand.CompleteCommand(ZALLATRACommand.ErrorCodeFor(ex), ex.Message);
+                                            break;
                                         }
-
-                                        // The additional info is removed before sending so the
-                                        // request input is not sent back as configuration.
-                                        confData.adtnl_info = null;
-
-                                        confData.img_cnt_obj = image_map;
-
-                                        zallatraAutomation.SendBulkConfigData(confData, uploadFileInfos);
 
                                         // The delegate is removed before the command completes, so
                                         // no further client messages are handled for this

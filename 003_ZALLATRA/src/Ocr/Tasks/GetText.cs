@@ -175,160 +175,172 @@ namespace ZALLATRA.Ocr.Tasks
                         switch (confirmData.result)
                         {
                             case IDPConfigResult.confirmed:
-                                GetTextUserData gtfr = null;
-                                List<UploadFileInfo> finalUploadFiles = new List<UploadFileInfo>();
-                                Dictionary<string, string> imgContents = new Dictionary<string, string>();
-                                switch (confirmData.readMode)
+                                try
                                 {
-                                    case SocketIDPReadMode.fixedPosition:
-                                        List<GetTextUserDataField> fields = new List<GetTextUserDataField>();
-                                        // Numbering starts at 1. The upload field "fileN" and the
-                                        // unique name for index N stay paired with the image
-                                        // content stored under that name.
-                                        int fieldNam = 1;
-                                        foreach (var field in confirmData.fields)
-                                        {
-                                            string fName = RPAUtils.FileUniqueNameForIndex(fieldNam);
-                                            fields.Add(new GetTextUserDataField
+                                    GetTextUserData gtfr = null;
+                                    List<UploadFileInfo> finalUploadFiles = new List<UploadFileInfo>();
+                                    Dictionary<string, string> imgContents = new Dictionary<string, string>();
+                                    switch (confirmData.readMode)
+                                    {
+                                        case SocketIDPReadMode.fixedPosition:
+                                            List<GetTextUserDataField> fields = new List<GetTextUserDataField>();
+                                            // Numbering starts at 1. The upload field "fileN" and the
+                                            // unique name for index N stay paired with the image
+                                            // content stored under that name.
+                                            int fieldNam = 1;
+                                            foreach (var field in confirmData.fields)
                                             {
-                                                image = fName,
-                                                name = field.name,
-                                                v_rect = field.valueRect
-                                            });
-                                            finalUploadFiles.Add(new UploadFileInfo
-                                            {
-                                                path = field.valueImgPath,
-                                                fieldName = "file" + fieldNam,
-                                                name = fName
-                                            });
-                                            imgContents.Add(fName, RPAUtils.Base64StringFromImage(field.valueImgPath));
-                                            fieldNam++;
-                                        }
-                                        gtfr = new GetTextUserData
-                                        {
-                                            fields = fields.ToArray(),
-                                            r_mode = SearchMode.FixedPosition
-                                        };
-                                        break;
-                                    case SocketIDPReadMode.keyValue:
-                                        List<GetTextUserDataKeyValue> keyVals = new List<GetTextUserDataKeyValue>();
-                                        int keyValNam = 1;
-                                        using (Pix pix = Pix.LoadFromFile(confirmData.path))
-                                        {
-                                            using (TesseractEngine engine = GetTesseractEngine())
-                                            {
-                                                using (Page page = engine.Process(pix))
+                                                string fName = RPAUtils.FileUniqueNameForIndex(fieldNam);
+                                                fields.Add(new GetTextUserDataField
                                                 {
-                                                    foreach (var keyVal in confirmData.keyValues)
+                                                    image = fName,
+                                                    name = field.name,
+                                                    v_rect = field.valueRect
+                                                });
+                                                finalUploadFiles.Add(new UploadFileInfo
+                                                {
+                                                    path = field.valueImgPath,
+                                                    fieldName = "file" + fieldNam,
+                                                    name = fName
+                                                });
+                                                imgContents.Add(fName, RPAUtils.Base64StringFromImage(field.valueImgPath));
+                                                fieldNam++;
+                                            }
+                                            gtfr = new GetTextUserData
+                                            {
+                                                fields = fields.ToArray(),
+                                                r_mode = SearchMode.FixedPosition
+                                            };
+                                            break;
+                                        case SocketIDPReadMode.keyValue:
+                                            List<GetTextUserDataKeyValue> keyVals = new List<GetTextUserDataKeyValue>();
+                                            int keyValNam = 1;
+                                            using (Pix pix = Pix.LoadFromFile(confirmData.path))
+                                            {
+                                                using (TesseractEngine engine = GetTesseractEngine())
+                                                {
+                                                    using (Page page = engine.Process(pix))
                                                     {
-                                                        //Convert the Top left coordinate to bottom left
-                                                        keyVal.valueRect.y = Math.Abs(pix.Height - keyVal.valueRect.y);
+                                                        foreach (var keyVal in confirmData.keyValues)
+                                                        {
+                                                            //Convert the Top left coordinate to bottom left
+                                                            keyVal.valueRect.y = Math.Abs(pix.Height - keyVal.valueRect.y);
 
-                                                        string fName = RPAUtils.FileUniqueNameForIndex(keyValNam);
-                                                        GetTextUserDataKeyValue keyValData = new GetTextUserDataKeyValue();
-                                                        // When the client asks for the server copy, the key
-                                                        // text, rectangles, occurrence and match settings
-                                                        // come from the stored entry at fieldIndex instead
-                                                        // of being computed again by OCR. The anchor is
-                                                        // carried over only when it is non-empty.
-                                                        if (idpConfigData.individualIndicatekeyVal != null && keyVal.useTextFromServer)
-                                                        {
-                                                            //Taking values from server instead of from user
-                                                            GetTextUserDataKeyValue gtudkv = confData.adtnl_info.task_config.ocr_user_data.get_text.k_value[fieldIndex];
-                                                            keyValData.text = gtudkv.text;
-                                                            keyValData.key_ocur = gtudkv.key_ocur;
-                                                            keyValData.b_rect = gtudkv.b_rect;
-                                                            keyValData.k_rect = gtudkv.k_rect;
-                                                            keyValData.key_match = gtudkv.key_match;
-                                                            if (gtudkv.anchor.IsNonNullNonEmpty())
+                                                            string fName = RPAUtils.FileUniqueNameForIndex(keyValNam);
+                                                            GetTextUserDataKeyValue keyValData = new GetTextUserDataKeyValue();
+                                                            // When the client asks for the server copy, the key
+                                                            // text, rectangles, occurrence and match settings
+                                                            // come from the stored entry at fieldIndex instead
+                                                            // of being computed again by OCR. The anchor is
+                                                            // carried over only when it is non-empty.
+                                                            if (idpConfigData.individualIndicatekeyVal != null && keyVal.useTextFromServer)
                                                             {
-                                                                keyValData.anchor = gtudkv.anchor;
+                                                                //Taking values from server instead of from user
+                                                                GetTextUserDataKeyValue gtudkv = confData.adtnl_info.task_config.ocr_user_data.get_text.k_value[fieldIndex];
+                                                                keyValData.text = gtudkv.text;
+                                                                keyValData.key_ocur = gtudkv.key_ocur;
+                                                                keyValData.b_rect = gtudkv.b_rect;
+                                                                keyValData.k_rect = gtudkv.k_rect;
+                                                                keyValData.key_match = gtudkv.key_match;
+                                                                if (gtudkv.anchor.IsNonNullNonEmpty())
+                                                                {
+                                                                    keyValData.anchor = gtudkv.anchor;
+                                                                }
+                                                                if (gtudkv.anchor_ocur.IsNonNullNonEmpty())
+                                                                {
+                                                                    keyValData.anchor_ocur = gtudkv.anchor_ocur;
+                                                                }
                                                             }
-                                                            if (gtudkv.anchor_ocur.IsNonNullNonEmpty())
+                                                            else
                                                             {
-                                                                keyValData.anchor_ocur = gtudkv.anchor_ocur;
+                                                                //Constructing value from user
+                                                                page.RegionOfInterest = new Tesseract.Rect(keyVal.keyRect.x, keyVal.keyRect.y, keyVal.keyRect.width, keyVal.keyRect.height);
+                                                                keyValData.text = page.GetText().TrimEnd('\n');
+                                                                keyValData.k_rect = keyVal.keyRect;
+                                                                // The bounding box and occurrence are worked out
+                                                                // now, against this image, so that at run time the
+                                                                // key can be found again and told apart from repeats
+                                                                // of the same text.
+                                                                keyValData.b_rect = GetkeyBoundingRect(page, keyVal.keyRect);
+                                                                keyValData.key_ocur = GetKeyTextOccurrence(page, pix, keyValData.text, keyVal.keyRect, keyValData.b_rect);
                                                             }
+                                                            keyValData.image = fName;
+                                                            keyValData.name = keyVal.name;
+                                                            keyValData.v_rect = keyVal.valueRect;
+                                                            keyVals.Add(keyValData);
+                                                            finalUploadFiles.Add(new UploadFileInfo
+                                                            {
+                                                                path = keyVal.keyImgPath,
+                                                                fieldName = "file" + keyValNam,
+                                                                name = fName
+                                                            });
+                                                            imgContents.Add(fName, RPAUtils.Base64StringFromImage(keyVal.keyImgPath));
+                                                            keyValNam++;
                                                         }
-                                                        else
-                                                        {
-                                                            //Constructing value from user
-                                                            page.RegionOfInterest = new Tesseract.Rect(keyVal.keyRect.x, keyVal.keyRect.y, keyVal.keyRect.width, keyVal.keyRect.height);
-                                                            keyValData.text = page.GetText().TrimEnd('\n');
-                                                            keyValData.k_rect = keyVal.keyRect;
-                                                            // The bounding box and occurrence are worked out
-                                                            // now, against this image, so that at run time the
-                                                            // key can be found again and told apart from repeats
-                                                            // of the same text.
-                                                            keyValData.b_rect = GetkeyBoundingRect(page, keyVal.keyRect);
-                                                            keyValData.key_ocur = GetKeyTextOccurrence(page, pix, keyValData.text, keyVal.keyRect, keyValData.b_rect);
-                                                        }
-                                                        keyValData.image = fName;
-                                                        keyValData.name = keyVal.name;
-                                                        keyValData.v_rect = keyVal.valueRect;
-                                                        keyVals.Add(keyValData);
-                                                        finalUploadFiles.Add(new UploadFileInfo
-                                                        {
-                                                            path = keyVal.keyImgPath,
-                                                            fieldName = "file" + keyValNam,
-                                                            name = fName
-                                                        });
-                                                        imgContents.Add(fName, RPAUtils.Base64StringFromImage(keyVal.keyImgPath));
-                                                        keyValNam++;
                                                     }
                                                 }
                                             }
-                                        }
-                                        gtfr = new GetTextUserData
-                                        {
-                                            k_value = keyVals.ToArray(),
-                                            r_mode = SearchMode.KeyValue
-                                        };
-                                        break;
-                                    default:
-                                        break;
-                                }
-
-                                BrowsePath[] execPath = new BrowsePath[] {
-                                    new BrowsePath
-                                    {
-                                        type = BrowseType.File,
-                                        value = confirmData.path
+                                            gtfr = new GetTextUserData
+                                            {
+                                                k_value = keyVals.ToArray(),
+                                                r_mode = SearchMode.KeyValue
+                                            };
+                                            break;
+                                        default:
+                                            break;
                                     }
-                                };
-                                OcrUserData ocrUserData = new OcrUserData
-                                {
-                                    path = execPath,
-                                    get_text = gtfr
-                                };
-                                if (confData.sub_type == "field_indicate")
-                                {
-                                    confData.ret_obj.ret_value = new RPAConfig
-                                    {
-                                        ocr_user_data = ocrUserData
+
+                                    BrowsePath[] execPath = new BrowsePath[] {
+                                        new BrowsePath
+                                        {
+                                            type = BrowseType.File,
+                                            value = confirmData.path
+                                        }
                                     };
-                                    // An existing exec_path is kept. Only a missing one is filled
-                                    // in from this configuration.
-                                    if(confData.adtnl_info.task_config.ocr_user_data.exec_path == null)
+                                    OcrUserData ocrUserData = new OcrUserData
+                                    {
+                                        path = execPath,
+                                        get_text = gtfr
+                                    };
+                                    if (confData.sub_type == "field_indicate")
+                                    {
+                                        confData.ret_obj.ret_value = new RPAConfig
+                                        {
+                                            ocr_user_data = ocrUserData
+                                        };
+                                        // An existing exec_path is kept. Only a missing one is filled
+                                        // in from this configuration.
+                                        if(confData.adtnl_info.task_config.ocr_user_data.exec_path == null)
+                                        {
+                                            ocrUserData.exec_path = execPath;
+                                            confData.ocr_user_data = ocrUserData;
+                                        }
+                                    }
+                                    else
                                     {
                                         ocrUserData.exec_path = execPath;
                                         confData.ocr_user_data = ocrUserData;
+                                        // Outside field_indicate, the new image becomes the execution
+                                        // path and the recent-path list is cleared.
+                                        confData.rec_paths = null;
                                     }
+                                    // adtnl_info is cleared only after every read of it above. Setting
+                                    // it earlier would break the field_indicate branches.
+                                    confData.adtnl_info = null;
+
+                                    confData.img_cnt_obj = imgContents;
+
+                                    zallatraAutomation.SendBulkConfigData(confData, finalUploadFiles);
                                 }
-                                else
+                                catch (Exception ex)
                                 {
-                                    ocrUserData.exec_path = execPath;
-                                    confData.ocr_user_data = ocrUserData;
-                                    // Outside field_indicate, the new image becomes the execution
-                                    // path and the recent-path list is cleared.
-                                    confData.rec_paths = null;
+                                    // A failure here ends the configuration as a cancel does: the delegate is removed
+                                    // and the command completes with the error.
+                                    logger.Exception(methodName, ex);
+                                    clientController.RemoveClientDataDelegate(idpConfigData.delegateId);
+                                    rpaCommand.CompleteCommand(ZALLATRACommand.ErrorCodeFor(ex), ex.Message);
+                                    break;
                                 }
-                                // adtnl_info is cleared only after every read of it above. Setting
-                                // it earlier would break the field_indicate branches.
-                                confData.adtnl_info = null;
-
-                                confData.img_cnt_obj = imgContents;
-
-                                zallatraAutomation.SendBulkConfigData(confData, finalUploadFiles);
 
                                 clientController.RemoveClientDataDelegate(idpConfigData.delegateId);
 

@@ -203,154 +203,166 @@ namespace ZALLATRA.Ocr.Tasks
                                 clientController.RemoveClientDataDelegate(idpConfigData.delegateId);
                                 break;
                             case IDPConfigResult.confirmed:
-                                GetTextUserData ocrGetTextData = null;
-                                var uploadFileItems = new List<UploadFileInfo>();
-                                var dict = new Dictionary<string, string>();
-
-                                switch (configOutPutData.readMode)
+                                try
                                 {
-                                    case SocketIDPReadMode.fixedPosition:
-                                        var fieldList = new List<GetTextUserDataField>();
-                                        // Indexes start at 1 and give both the unique image name
-                                        // and the "fileN" upload field, so images, uploads and
-                                        // dict entries line up.
-                                        var index = 1;
-                                        foreach (var data in configOutPutData.fields)
-                                        {
-                                            var imageName = RPAUtils.FileUniqueNameForIndex(index);
-                                            fieldList.Add(new GetTextUserDataField
+                                    GetTextUserData ocrGetTextData = null;
+                                    var uploadFileItems = new List<UploadFileInfo>();
+                                    var dict = new Dictionary<string, string>();
+
+                                    switch (configOutPutData.readMode)
+                                    {
+                                        case SocketIDPReadMode.fixedPosition:
+                                            var fieldList = new List<GetTextUserDataField>();
+                                            // Indexes start at 1 and give both the unique image name
+                                            // and the "fileN" upload field, so images, uploads and
+                                            // dict entries line up.
+                                            var index = 1;
+                                            foreach (var data in configOutPutData.fields)
                                             {
-                                                image = imageName,
-                                                name = data.name,
-                                                v_rect = data.valueRect
-                                            });
-                                            uploadFileItems.Add(new UploadFileInfo()
-                                            {
-                                                path = data.valueImgPath,
-                                                fieldName = "file" + index.ToString(),
-                                                name = imageName
-                                            });
-                                            // Dictionary.Add throws on a repeated key, so each
-                                            // image name must be unique within one confirmation.
-                                            dict.Add(imageName, RPAUtils.Base64StringFromImage(data.valueImgPath));
-                                            index += 1;
-                                        }
-                                        ocrGetTextData = new GetTextUserData
-                                        {
-                                            fields = fieldList.ToArray(),
-                                            r_mode = SearchMode.FixedPosition
-                                        };
-                                        confData.img_cnt_obj = dict;
-                                        break;
-                                    case SocketIDPReadMode.keyValue:
-                                        var keyValList = new List<GetTextUserDataKeyValue>();
-                                        var index_ = 1;
-                                        using (var image = Pix.LoadFromFile(configOutPutData.path))
-                                        {
-                                            using (var engine = GetTesseractEngine())
-                                            {
-                                                using (var page = engine.Process(image))
+                                                var imageName = RPAUtils.FileUniqueNameForIndex(index);
+                                                fieldList.Add(new GetTextUserDataField
                                                 {
-                                                    foreach (var data in configOutPutData.keyValues)
+                                                    image = imageName,
+                                                    name = data.name,
+                                                    v_rect = data.valueRect
+                                                });
+                                                uploadFileItems.Add(new UploadFileInfo()
+                                                {
+                                                    path = data.valueImgPath,
+                                                    fieldName = "file" + index.ToString(),
+                                                    name = imageName
+                                                });
+                                                // Dictionary.Add throws on a repeated key, so each
+                                                // image name must be unique within one confirmation.
+                                                dict.Add(imageName, RPAUtils.Base64StringFromImage(data.valueImgPath));
+                                                index += 1;
+                                            }
+                                            ocrGetTextData = new GetTextUserData
+                                            {
+                                                fields = fieldList.ToArray(),
+                                                r_mode = SearchMode.FixedPosition
+                                            };
+                                            confData.img_cnt_obj = dict;
+                                            break;
+                                        case SocketIDPReadMode.keyValue:
+                                            var keyValList = new List<GetTextUserDataKeyValue>();
+                                            var index_ = 1;
+                                            using (var image = Pix.LoadFromFile(configOutPutData.path))
+                                            {
+                                                using (var engine = GetTesseractEngine())
+                                                {
+                                                    using (var page = engine.Process(image))
                                                     {
-                                                        // Value rects come back from the client in the
-                                                        // flipped vertical orientation and are flipped again
-                                                        // against this image's height before saving.
-                                                        data.valueRect.y = Math.Abs(image.Height - data.valueRect.y);
-                                                        var imageName = RPAUtils.FileUniqueNameForIndex(index_);
-                                                        var val = new GetTextUserDataKeyValue();
-                                                        // When the client keeps the server text, key text,
-                                                        // occurrence and rects are copied from the stored
-                                                        // field at fieldIndex instead of being recognised
-                                                        // again.
-                                                        if ((idpConfigData.individualIndicatekeyVal != null) &&
-                                                            data.useTextFromServer)
+                                                        foreach (var data in configOutPutData.keyValues)
                                                         {
-                                                            var keyValData = confData.adtnl_info.task_config.ocr_user_data
-                                                                .get_text.k_value[fieldIndex];
-                                                            val.text = keyValData.text;
-                                                            val.key_ocur = keyValData.key_ocur;
-                                                            val.b_rect = keyValData.b_rect;
-                                                            val.k_rect = keyValData.k_rect;
-                                                            val.key_match = keyValData.key_match;
-                                                            if (keyValData.anchor.IsNonNullNonEmpty())
+                                                            // Value rects come back from the client in the
+                                                            // flipped vertical orientation and are flipped again
+                                                            // against this image's height before saving.
+                                                            data.valueRect.y = Math.Abs(image.Height - data.valueRect.y);
+                                                            var imageName = RPAUtils.FileUniqueNameForIndex(index_);
+                                                            var val = new GetTextUserDataKeyValue();
+                                                            // When the client keeps the server text, key text,
+                                                            // occurrence and rects are copied from the stored
+                                                            // field at fieldIndex instead of being recognised
+                                                            // again.
+                                                            if ((idpConfigData.individualIndicatekeyVal != null) &&
+                                                                data.useTextFromServer)
                                                             {
-                                                                val.anchor = keyValData.anchor;
+                                                                var keyValData = confData.adtnl_info.task_config.ocr_user_data
+                                                                    .get_text.k_value[fieldIndex];
+                                                                val.text = keyValData.text;
+                                                                val.key_ocur = keyValData.key_ocur;
+                                                                val.b_rect = keyValData.b_rect;
+                                                                val.k_rect = keyValData.k_rect;
+                                                                val.key_match = keyValData.key_match;
+                                                                if (keyValData.anchor.IsNonNullNonEmpty())
+                                                                {
+                                                                    val.anchor = keyValData.anchor;
+                                                                }
+
+                                                                if (keyValData.anchor_ocur.IsNonNullNonEmpty())
+                                                                {
+                                                                    val.anchor_ocur = keyValData.anchor_ocur;
+                                                                }
+                                                            }
+                                                            else
+                                                            {
+                                                                // Otherwise the key text, its word bounding box and
+                                                                // which occurrence it is on the page are all worked
+                                                                // out now, so Run can find the key again.
+                                                                page.RegionOfInterest = new Tesseract.Rect(data.keyRect.x,
+                                                                    data.keyRect.y, data.keyRect.width, data.keyRect.height);
+                                                                val.text = page.GetText().TrimEnd('\n');
+                                                                val.k_rect = data.keyRect;
+                                                                val.b_rect = GetkeyBoundingRect(page, data.keyRect);
+                                                                val.key_ocur =
+                                                                    GetKeyTextOccurrence(page, image, val.text, data.keyRect,
+                                                                        val.b_rect);
                                                             }
 
-                                                            if (keyValData.anchor_ocur.IsNonNullNonEmpty())
+                                                            val.image = imageName;
+                                                            val.name = data.name;
+                                                            val.v_rect = data.valueRect;
+                                                            keyValList.Add(val);
+                                                            uploadFileItems.Add(new UploadFileInfo()
                                                             {
-                                                                val.anchor_ocur = keyValData.anchor_ocur;
-                                                            }
+                                                                path = data.keyImgPath,
+                                                                fieldName = "file" + index_.ToString(),
+                                                                name = imageName
+                                                            });
+                                                            dict.Add(imageName, RPAUtils.Base64StringFromImage(data.keyImgPath));
+                                                            index_ += 1;
                                                         }
-                                                        else
-                                                        {
-                                                            // Otherwise the key text, its word bounding box and
-                                                            // which occurrence it is on the page are all worked
-                                                            // out now, so Run can find the key again.
-                                                            page.RegionOfInterest = new Tesseract.Rect(data.keyRect.x,
-                                                                data.keyRect.y, data.keyRect.width, data.keyRect.height);
-                                                            val.text = page.GetText().TrimEnd('\n');
-                                                            val.k_rect = data.keyRect;
-                                                            val.b_rect = GetkeyBoundingRect(page, data.keyRect);
-                                                            val.key_ocur =
-                                                                GetKeyTextOccurrence(page, image, val.text, data.keyRect,
-                                                                    val.b_rect);
-                                                        }
-
-                                                        val.image = imageName;
-                                                        val.name = data.name;
-                                                        val.v_rect = data.valueRect;
-                                                        keyValList.Add(val);
-                                                        uploadFileItems.Add(new UploadFileInfo()
-                                                        {
-                                                            path = data.keyImgPath,
-                                                            fieldName = "file" + index_.ToString(),
-                                                            name = imageName
-                                                        });
-                                                        dict.Add(imageName, RPAUtils.Base64StringFromImage(data.keyImgPath));
-                                                        index_ += 1;
                                                     }
                                                 }
                                             }
-                                        }
 
-                                        ocrGetTextData = new GetTextUserData
-                                        {
-                                            k_value = keyValList.ToArray(),
-                                            r_mode = SearchMode.KeyValue
-                                        };
-                                        confData.img_cnt_obj = dict;
-                                        break;
-                                }
-                                var ocrUserData = new OcrUserData
-                                {
-                                    path = new BrowsePath[]
-                                    {
-                                        new BrowsePath{type = BrowseType.File, value = configOutPutData.path}
-                                    },
-                                    get_text = ocrGetTextData
-                                };
-                                // Field-indicate results go into ret_obj and only fill exec_path
-                                // if none was set; a full configuration replaces ocr_user_data and
-                                // clears rec_paths.
-                                if (confData.sub_type == ZALLATRA.PDFProcessing.IDPSubtypeConstants.fieldIndicate)
-                                {
-                                    confData.ret_obj.ret_value = new RPAConfig { ocr_user_data = ocrUserData };
-
-                                    if (confData.adtnl_info.task_config.ocr_user_data.exec_path == null)
-                                    {
-                                        confData.adtnl_info.task_config.ocr_user_data.exec_path = ocrUserData.path;
+                                            ocrGetTextData = new GetTextUserData
+                                            {
+                                                k_value = keyValList.ToArray(),
+                                                r_mode = SearchMode.KeyValue
+                                            };
+                                            confData.img_cnt_obj = dict;
+                                            break;
                                     }
-                                }
-                                else
-                                {
-                                    ocrUserData.exec_path = ocrUserData.path;
-                                    confData.ocr_user_data = ocrUserData;
-                                    confData.rec_paths = null;
-                                }
+                                    var ocrUserData = new OcrUserData
+                                    {
+                                        path = new BrowsePath[]
+                                        {
+                                            new BrowsePath{type = BrowseType.File, value = configOutPutData.path}
+                                        },
+                                        get_text = ocrGetTextData
+                                    };
+                                    // Field-indicate results go into ret_obj and only fill exec_path
+                                    // if none was set; a full configuration replaces ocr_user_data and
+                                    // clears rec_paths.
+                                    if (confData.sub_type == ZALLATRA.PDFProcessing.IDPSubtypeConstants.fieldIndicate)
+                                    {
+                                        confData.ret_obj.ret_value = new RPAConfig { ocr_user_data = ocrUserData };
 
-                                zallatraAutomation.SendBulkConfigData(confData, uploadFileItems);
+                                        if (confData.adtnl_info.task_config.ocr_user_data.exec_path == null)
+                                        {
+                                            confData.adtnl_info.task_config.ocr_user_data.exec_path = ocrUserData.path;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        ocrUserData.exec_path = ocrUserData.path;
+                                        confData.ocr_user_data = ocrUserData;
+                                        confData.rec_paths = null;
+                                    }
+
+                                    zallatraAutomation.SendBulkConfigData(confData, uploadFileItems);
+                                }
+                                catch (Exception ex)
+                                {
+                                    // A failure here ends the configuration as a cancel does: the delegate is removed
+                                    // and the command completes with the error.
+                                    logger.Exception(logName, ex);
+                                    clientController.RemoveClientDataDelegate(idpConfigData.delegateId);
+                                    rpaCommand.CompleteCommand(ZALLATRACommand.ErrorCodeFor(ex), ex.Message);
+                                    break;
+                                }
                                 // On a timed-out confirmation the command is completed with a
                                 // timeout error before the success completion below.
                                 if (configOutPutData.timedOut)
