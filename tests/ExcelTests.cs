@@ -92,6 +92,16 @@ namespace Tests
                     Xl(3, 3, "readExcel", "'sheet_name':'Other','selector':{'data_select':'2','col_op':'specific','col_no':'A'},'read':{'r_mode':'hidden'}"));
                 Assert.Contains("\"excel_read_data\":[{\"A\":\"x\"}]", Result(reply, 2));
                 Assert.Contains("\"excel_read_data\":{\"A\":[\"x\"]}", Result(reply, 3));
+                // Hidden columns excluded: column 2 is the second visible one, C, as at setup.
+                using (var wb = new XLWorkbook(path = Book(a, "hidden.xlsx")))
+                {
+                    wb.Worksheet("Data").Column("B").Hide();
+                    wb.Save();
+                }
+                reply = Session(a, 7005,
+                    Xl(1, 2, "openExcel", Open(path)),
+                    Xl(2, 2, "readExcel", "'sheet_name':'Data','selector':{'data_select':'2','col_op':'specific','col_no':'2'},'header_option':'auto','read':{'r_mode':'visible'}"));
+                Assert.Contains("\"excel_read_data\":{\"Price\":[\"1.5\",\"2\",\"0.5\"]}", Result(reply, 2));
             }
         }
 
@@ -185,6 +195,28 @@ namespace Tests
                 {
                     var ws = wb.Worksheet("Data");
                     Assert.Equal(new[] { "9", "", "Apple", "Size", "q1", "", "s1" }, new[] { "A2", "B2", "A3", "D1", "B7", "C7", "D7" }.Select(c => ws.Cell(c).GetString()));
+                }
+                // A row written by headers that start in column B; a range with headers on an empty sheet from row 1.
+                path = a.S.P("b.xlsx");
+                using (var wb = new XLWorkbook())
+                {
+                    wb.Worksheets.Add("Data").Cell("B1").InsertData(new[] { new object[] { "Name", "Qty", "Price" } });
+                    wb.Worksheets.Add("Empty");
+                    wb.SaveAs(path);
+                }
+                reply = Session(a, 7106,
+                    Xl(1, 4, "openExcel", Open(path)),
+                    Xl(2, 4, "writeExcel", "'sheet_name':'Data','header_option':'auto','selector':{'data_select':'1','row_op':'specific','row_no':'2'},'write':{'data_exists':'replace','write_value':{'Name':'Fig','Price':'9'}}"),
+                    Xl(3, 4, "writeExcel", "'sheet_name':'Empty','header_option':'auto','selector':{'data_select':'3','col_from':'A','row_from':'1','col_to':'','row_to':''},'write':{'write_value':[{'K':'k1','V':'v1'},{'K':'k2','V':'v2'}]}"),
+                    Xl(4, 4, "closeExcel", "'close':{'save_b_close':true}"));
+                for (int i = 1; i <= 4; i++)
+                {
+                    Assert.Contains("\"status\":true", Result(reply, i));
+                }
+                using (var wb = new XLWorkbook(path))
+                {
+                    Assert.Equal(new[] { "Fig", "", "9" }, new[] { "B2", "C2", "D2" }.Select(c => wb.Worksheet("Data").Cell(c).GetString()));
+                    Assert.Equal(new[] { "K", "V", "k1", "v1", "k2", "v2" }, new[] { "A1", "B1", "A2", "B2", "A3", "B3" }.Select(c => wb.Worksheet("Empty").Cell(c).GetString()));
                 }
             }
         }

@@ -664,6 +664,19 @@ namespace ZALLATRA
                 case ExcelReadOption.Specific:
                     {
                         colFinal = rpaCommand.ReplaceText(selector.col_no);
+                        // As at setup, with hidden columns excluded a numeric col_no counts
+                        // visible columns only.
+                        if (!userData.read.includeHidden && Int32.TryParse(colFinal, out int index))
+                        {
+                            for (int i = 1, r = 0; i <= Math.Pow(2, 14); i++)
+                            {
+                                if (worksheet.Columns[i].Hidden == false && ++r == index)
+                                {
+                                    colFinal = i.ToString();
+                                    break;
+                                }
+                            }
+                        }
                         break;
                     }
 

@@ -178,9 +178,9 @@ namespace ZALLATRA
                     indexPairDict = GetHeaderIndexPairAndWriteAdditionalHeadersIfNeeded(headerRowRange, valueDict, (int)Math.Pow(2, 14));
 
                     var (firstCell, lastCell) = UsedRangeInRow(headerRowRange);
-                    // Width of the used header span. Example: headers in B..E give 5 - 2 + 1 = 4
-                    // array slots.
-                    maxColumn = lastCell.Column - firstCell.Column + 1;
+                    // The array starts at column A, so it reaches the last header's column.
+                    // Example: headers in B..E give 5 array slots.
+                    maxColumn = lastCell.Column;
                 }
                 else
                 {
@@ -659,6 +659,9 @@ namespace ZALLATRA
                     {
                         firstCell = firstCell.EntireColumn.Cells[firstCell.Row + 1];
                         lastCell = lastCell.EntireColumn.Cells[lastCell.Row + 1];
+                        // The rows below are taken again after the shift, so they move too.
+                        startingRow = Convert.ToString(firstCell.Row);
+                        rowTo = Convert.ToString(lastCell.Row);
                     }
                 }
                 else
