@@ -311,8 +311,9 @@ namespace Tests
             }
         }
 
-        static string Trigger(string action, string folder, bool debug) => Q("{'msg':{'opr':'TRIGGER','data':{'action':'" + action + "','type':'files','dms_unique_id':'D4','user_workflow_id':'W9','is_debug':"
-            + (debug ? "true" : "false") + ",'locale':'en','zuid':'Z1','files':{'folder_path':'" + folder + "','inc_sub_fol':false,'file':{'event':['created','modified','renamed','deleted'],'name':'*.txt'}}}}}");
+        static string Trigger(string action, string folder, bool debug, string filter = "'file':{'event':['created','modified','renamed','deleted'],'name':'*.txt'}") => Q("{'msg':{'opr':'TRIGGER','data':{'action':'"
+            + action + "','type':'files','dms_unique_id':'D4','user_workflow_id':'W9','is_debug':" + (debug ? "true" : "false") + ",'locale':'en','zuid':'Z1','files':{'folder_path':'" + folder
+            + "','inc_sub_fol':false," + filter + "}}}}");
 
 
         [Fact]
@@ -391,6 +392,13 @@ namespace Tests
                 Assert.Contains("\"name\":\"debug.txt\"", Frame(a, 30, "\"opr\":\"TRIGGER\"", "\"is_debug\":true"));
                 a.WaitAgentLog("TRIGGER completed with error code 0.");
                 Assert.Equal("", AgentServer.Sql(db, "select workflow_id from trigger"));
+                // A folder with a dot in its name is a folder.
+                a.Send(Trigger("CREATE", watch, true, "'folder':{'event':['created'],'name':'*'}"));
+                AgentServer.Wait(() => a.AgentLog, "[DesktopTriggerController.DebugTriggerPreprocess] :: Entry", 2, 30);
+                Thread.Sleep(1000);
+                Directory.CreateDirectory(Path.Combine(watch, "v1.2"));
+                Assert.Contains("{\"is_file\":false,\"is_folder\":true,\"created\":true", Frame(a, 30, "\"opr\":\"TRIGGER\"", "\"name\":\"v1.2\""));
+                AgentServer.Wait(() => a.AgentLog, "TRIGGER completed with error code 0.", 2, 30);
 
                 // A debug trigger on a folder that is not there goes back as the trigger's error.
                 a.Send(Trigger("CREATE", watch + "/missing", true));

@@ -255,9 +255,9 @@ namespace ZALLATRA
 
             var extn = Path.GetExtension(eventArgs.FullPath);
             var isFile = false; var isFolder = false;
-            // Without an extension, a deleted or renamed-away file fails File.Exists and is
-            // treated as a folder.
-            if (extn.IsNonNullNonEmpty() || File.Exists(eventArgs.FullPath))
+            // A folder that exists is a folder even with a dot in its name. Without an extension,
+            // a deleted or renamed-away file fails File.Exists and is treated as a folder.
+            if ((extn.IsNonNullNonEmpty() && !Directory.Exists(eventArgs.FullPath)) || File.Exists(eventArgs.FullPath))
             {
                 isFile = true;
                 // Each watcher keeps only its own kind. The folder watcher drops file events and
