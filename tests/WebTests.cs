@@ -160,6 +160,11 @@ namespace Tests
                 reply = Reply(a, 3, Web(1, 2, "openURL", "", false, later),
                     Web(2, 2, "webExtractTabularData", "'col_to':'all','locators':{'table':[{'locator_type':'0','locator':'table'}],'nextButton':[{'locator_type':'0','locator':'#next'}]}", true));
                 Assert.Contains("\"table_data\":[{\"Name\":\"apple\",\"Qty\":\"3\"},{\"Name\":\"pear\",\"Qty\":\"5\"}]", Result(reply, 2));
+                // A header that repeats an earlier one's text is named by its position.
+                string twice = Page(a, "z.html", "<table><tr><th>Name</th><th>Qty</th><th>Qty</th></tr><tr><td>fig</td><td>1</td><td>2</td></tr></table>");
+                reply = Reply(a, 4, Web(1, 2, "openURL", "", false, twice),
+                    Web(2, 2, "webExtractTabularData", "'col_to':'all','locators':{'table':[{'locator_type':'0','locator':'table'}]}", true));
+                Assert.Contains("\"table_data\":[{\"Name\":\"fig\",\"Qty\":\"1\",\"Column 3\":\"2\"}]", Result(reply, 2));
             }
         }
 

@@ -575,8 +575,7 @@ namespace ZALLATRA.WebAutomation
                 }
                 for (int j = 0; j < headerRowCellValues.Count; j++)
                 {
-                    // headerValueDict.Add throws if two headers have the same text. Missing values
-                    // were padded above so that dataRow[j] exists.
+                    // Missing values were padded above so that dataRow[j] exists.
                     headerValueDict.Add(headerRowCellValues[j], dataRow[j] ?? "");
                 }
 
@@ -746,7 +745,9 @@ namespace ZALLATRA.WebAutomation
                     }
                 }
 
-                if (ExtensionClass.IsNullOrEmpty(str))
+                // An empty header, or one whose text an earlier column already has, is named by
+                // its position, so each column keeps its own key.
+                if (ExtensionClass.IsNullOrEmpty(str) || headerValueTemp.Contains(str))
                 {
                     str = $"Column {i + 1}";
                 }
