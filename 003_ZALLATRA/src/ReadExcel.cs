@@ -154,32 +154,7 @@ namespace ZALLATRA
                                     colFinal = col_no;
                                     if (!userData.read.includeHidden)
                                     {
-                                        int index;
-                                        int r = 0;
-                                        // With hidden columns excluded, a numeric col_no counts
-                                        // visible columns only. For example, if B is hidden, 2
-                                        // maps to sheet column 3 (C). A non-numeric value such as
-                                        // a column letter is used as given.
-                                        if (Int32.TryParse(col_no, out index))
-                                        {
-                                            for (int i = 1; i <= Math.Pow(2, 14); i++)
-                                            {
-                                                var col = worksheet.Columns[i];
-                                                if (col.Hidden == false)
-                                                {
-                                                    r++;
-                                                }
-
-                                                // The check runs after counting, so index 0 or a
-                                                // negative index never matches and the scan runs to
-                                                // the last column, leaving colFinal at col_no.
-                                                if (r == index)
-                                                {
-                                                    colFinal = i.ToString();
-                                                    break;
-                                                }
-                                            }
-                                        }
+                                        colFinal = VisibleColumnNumber(worksheet, col_no);
                                     }
                                     break;
 
@@ -375,6 +350,36 @@ namespace ZALLATRA
             string methodname = classname + ".AddOutputVariable";
             logger.Entry(methodname);
             AddOutputVariable(runTaskData);
+        }
+
+        /// <summary>
+        /// A numeric col_no counted over visible columns only, as a sheet column number. For
+        /// example, if B is hidden, 2 maps to sheet column 3 (C). A non-numeric value such as a
+        /// column letter is returned as given.
+        /// </summary>
+        private static string VisibleColumnNumber(Excel.Worksheet worksheet, string col_no)
+        {
+            int index;
+            int r = 0;
+            if (Int32.TryParse(col_no, out index))
+            {
+                for (int i = 1; i <= Math.Pow(2, 14); i++)
+                {
+                    var col = worksheet.Columns[i];
+                    if (col.Hidden == false)
+                    {
+                        r++;
+                    }
+
+                    // The check runs after counting, so a negative index never matches and the
+                    // scan runs to the last column, leaving col_no as it is.
+                    if (r == index)
+                    {
+                        return i.ToString();
+                    }
+                }
+            }
+            return col_no;
         }
 
         /// <summary>
@@ -664,18 +669,10 @@ namespace ZALLATRA
                 case ExcelReadOption.Specific:
                     {
                         colFinal = rpaCommand.ReplaceText(selector.col_no);
-                        // As at setup, with hidden columns excluded a numeric col_no counts
-                        // visible columns only.
-                        if (!userData.read.includeHidden && Int32.TryParse(colFinal, out int index))
+                        // As at setup, hidden columns excluded.
+                        if (!userData.read.includeHidden)
                         {
-                            for (int i = 1, r = 0; i <= Math.Pow(2, 14); i++)
-                            {
-                                if (worksheet.Columns[i].Hidden == false && ++r == index)
-                                {
-                                    colFinal = i.ToString();
-                                    break;
-                                }
-                            }
+                            colFinal = VisibleColumnNumber(worksheet, colFinal);
                         }
                         break;
                     }
