@@ -177,7 +177,7 @@ namespace ZALLATRA
                     // must run before UsedRangeInRow so maxColumn includes the headers just added.
                     indexPairDict = GetHeaderIndexPairAndWriteAdditionalHeadersIfNeeded(headerRowRange, valueDict, (int)Math.Pow(2, 14));
 
-                    var (firstCell, lastCell) = UsedRangeInRow(headerRowRange);
+                    var (_, lastCell) = UsedRangeInRow(headerRowRange);
                     // The array starts at column A, so it reaches the last header's column.
                     // Example: headers in B..E give 5 array slots.
                     maxColumn = lastCell.Column;
